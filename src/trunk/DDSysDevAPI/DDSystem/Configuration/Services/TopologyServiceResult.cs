@@ -1,0 +1,9 @@
+namespace RENLAVO.SysDev.System
+{
+    public enum ServiceResult
+    {
+        ServiceRejected,
+        ServiceCancelled,
+        ServiceAccepted
+    }
+}

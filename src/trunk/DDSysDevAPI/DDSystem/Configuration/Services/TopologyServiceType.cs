@@ -1,0 +1,9 @@
+namespace RENLAVO.SysDev.System
+{
+    public enum TopologyServiceType
+    {
+        None,
+        BeforeTopologyUpdate,
+        AfterTopologyUpdate
+    }
+}
