@@ -49,7 +49,7 @@ namespace RENLAVO.SysDev.System
 
                 if (!isFilenameOk)
                 {
-                    MsgConf messageConf = new MsgConf(MsgIco.ERROR, MsgStyle.AUTOCLOSE, MsgBt.OK, Properties.Resources.MESSAGE_IMPORT_ERROR_TITLE);
+                    MsgConf messageConf = new MsgConf(MsgIco.Error, MsgStyle.AUTOCLOSE, MsgBt.Ok, Properties.Resources.MESSAGE_IMPORT_ERROR_TITLE);
                     systemDevice.functionManager.DisplayMessageDialogBox(messageConf, new List<string> { Properties.Resources.MESSAGE_IMPORT_ERROR });
                 }
             }

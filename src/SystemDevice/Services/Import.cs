@@ -68,7 +68,7 @@ namespace RENLAVO.SysDev.System
             if (result == null)
             {
                 systemDevice.functionManager.DisplayMessageDialogBox(new MsgConf(MsgIco.Error, MsgStyle.Yes_No_Cancel,
-                MsgBt.OK, Resources.MESSAGE_IMPORT_ERROR_TITLE), new List<string>() { Resources.MESSAGE_IMPORT_ERROR });
+                MsgBt.Ok, Resources.MESSAGE_IMPORT_ERROR_TITLE), new List<string>() { Resources.MESSAGE_IMPORT_ERROR });
             }
 
             return result;

@@ -43,9 +43,9 @@ namespace RENLAVO.SysDev.System
 
             if (systemDevice != null && this.systemDevice.TopologyCreated && !systemDevice.IsPS3FDT())
             {
-                ServiceResult syncDisconnectResult;
+                DD.FM.Architecture.ServiceResult syncDisconnectResult;
                 this.systemDevice.functionManager.ExecuteFunctionId("Connect", this, out syncDisconnectResult);
-                if (syncDisconnectResult == ServiceResult.PENDING)
+                if (syncDisconnectResult == DD.FM.Architecture.ServiceResult.PENDING)
                 {
                     connectFinishedEvent.WaitOne();
                 }
@@ -78,9 +78,9 @@ namespace RENLAVO.SysDev.System
             {
                 if (this.systemDevice.TopologyCreated)
                 {
-                    ServiceResult syncConnectResult;
+                    DD.FM.Architecture.ServiceResult syncConnectResult;
                     this.systemDevice.functionManager.ExecuteFunctionId("Connect", this, out syncConnectResult);
-                    if (syncConnectResult == ServiceResult.SYNCHRONOUS_SUCCESS)
+                    if (syncConnectResult == DD.FM.Architecture.ServiceResult.SYNCHRONOUS_SUCCESS)
                     {
                         connectFinishedEvent.Set();
                     }

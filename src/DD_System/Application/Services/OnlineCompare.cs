@@ -3,7 +3,6 @@ using ArchitectureLayer.Services;
 
 using RENLAVO.SysDev.Device;
 using RENLAVO.SysDev.Architecture;
-using RENLAVO.SysDev.CommonServices;
 
 
 namespace RENLAVO.SysDev.System

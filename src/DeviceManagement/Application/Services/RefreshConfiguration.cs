@@ -1,7 +1,6 @@
 using System;
 using ArchitectureLayer.Services;
 using RENLAVO.SysDev.Architecture;
-using RENLAVO.SysDev.CommonServices;
 using RENLAVO.SysDev.Device;
 using RENLAVO.SysDev.Properties;
 using ParametersManager.Valorizations.Attributes;

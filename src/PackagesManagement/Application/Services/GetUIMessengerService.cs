@@ -1,6 +1,5 @@
 using ArchitectureLayer.Architecture.Attributes;
 using RENLAVO.SysDev.Architecture;
-using RENLAVO.SysDev.CommonServices;
 
 namespace RENLAVO.SysDev.System
 {

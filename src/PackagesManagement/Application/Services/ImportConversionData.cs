@@ -75,7 +75,7 @@ namespace RENLAVO.SysDev.System
                 holderXmlDoc.XmlResolver = null;
                 holderXmlDoc.InnerXml = savedModelNode.OuterXml;
                 XmlElement zippedModelDataNode = savedModelNode as XmlElement;
-                string transformModelDataString = FilesManager.Decompress(savedModelNode.InnerText);
+                string transformModelDataString = CommonTools.IO.FilesManager.Decompress(savedModelNode.InnerText);
                 // create the DOM node
                 modelDataNode = holderXmlDoc.CreateElement("ModelData");
                 XmlAttribute modelIdAttribute = holderXmlDoc.CreateAttribute("modelId");
@@ -319,7 +319,7 @@ namespace RENLAVO.SysDev.System
                         {
                             if (zippedDataNode.FirstChild.Name == "ZippedSavedData")
                             {
-                                storedData = FilesManager.Decompress(zippedDataNode.FirstChild.InnerText);
+                                storedData = CommonTools.IO.FilesManager.Decompress(zippedDataNode.FirstChild.InnerText);
                             }
                             else
                             {

@@ -2275,7 +2275,7 @@ namespace RENLAVO.SysDev.Architecture
                 }
                 else
                 {
-                    kernel.ServicesManager.NotifyError(ErrorLevel._ERROR, base.FullId + String.Format(CultureInfo.InvariantCulture, _ErrorMsgBrickContextNotValid, new[] { base.GetType().FullName, _FunctionNameOnLoadContext }));
+                    kernel.ServicesManager.NotifyError(ErrorLevel.Error, base.FullId + String.Format(CultureInfo.InvariantCulture, _ErrorMsgBrickContextNotValid, new[] { base.GetType().FullName, _FunctionNameOnLoadContext }));
                 }
             }
         }
@@ -2622,7 +2622,7 @@ namespace RENLAVO.SysDev.Architecture
         /// <param name="serviceId">The service id for initialization and execution</param>
         /// <param name="arguments">The initialization arguments</param>
         /// <returns>The execute service results</returns>
-        public object[] ExecuteSynchronousDeviceService(string serviceId, object[] arguments)
+        public object[] ExecuteSynchronousDeviceService(string serviceId, params object[] arguments)
         {
             return kernel.ServicesManager.ExecuteInternalService(serviceId, this, arguments);
         }
@@ -2653,7 +2653,7 @@ namespace RENLAVO.SysDev.Architecture
         /// <param name="serviceId">The service id.</param>
         /// <param name="callBack">The connection monitoring service.</param>
         /// <param name="parameters">The parameteres of the service.</param>
-        public bool ExecuteAsynchronousDeviceService(string serviceId, IAsynchronousServiceLauncher callBack, object[] parameters)
+        public bool ExecuteAsynchronousDeviceService(string serviceId, IAsynchronousServiceLauncher callBack, params object[] parameters)
         {
             return kernel.ServicesManager.Start(serviceId, this, callBack, parameters);
         }
@@ -2866,7 +2866,7 @@ namespace RENLAVO.SysDev.Architecture
                     else
                     {
                         kernel.ServicesManager.NotifyError(
-                            ErrorLevel._WARNING,
+                            ErrorLevel.Warning,
                             "DeviceGetParameterTableToPrint service returned an invalid xml (schema: " + _DataToPrintParameterTableXmlFileDeviceValidationSchemaName + ")");
                     }
                 }

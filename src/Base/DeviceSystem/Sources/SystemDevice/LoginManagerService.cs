@@ -63,7 +63,7 @@ namespace RENLAVO.SysDev.src.System
                                 object[] results = sysDeviceBrick.FunctionManager.DisplayComplexDialogBoxNoBorder("CALLoginDialog");
                                 if (results != null)
                                 {
-                                    if ((DialogBoxResult)results[0] != DialogBoxResult.OK)
+                                    if ((DialogBoxResult)results[0] != DialogBoxResult.Ok)
                                     {
                                         break;
                                     }
@@ -122,13 +122,13 @@ namespace RENLAVO.SysDev.src.System
 
                         switch (result_code)
                         {
-                            case ZallanexSecurity.ModbusSecurityManager.E_SECURITY_CODE.E_MODBUS_CODE_SECURITY_PASSWORD_VERIFICATION_FAILED:
+                            case ZallanexSecurity.ModbusSecurityManager.E_SECURITY_CODE.MODBUS_CODE_SECURITY_PASSWORD_VERIFICATION_FAILED:
                                 loginCredential.ErrorDescription = "MODBUS_CODE_SECURITY_PASSWORD_VERIFICATION_FAILED";
                                 break;
-                            case ZallanexSecurity.ModbusSecurityManager.E_SECURITY_CODE.E_MODBUS_CODE_DRIVE_CONNECTION_ERROR:
+                            case ZallanexSecurity.ModbusSecurityManager.E_SECURITY_CODE.MODBUS_CODE_DRIVE_CONNECTION_ERROR:
                                 loginCredential.ErrorDescription = "MODBUS_CODE_DRIVE_CONNECTION_ERROR";
                                 break;
-                            case ZallanexSecurity.ModbusSecurityManager.E_SECURITY_CODE.E_MODBUS_CODE_SECURITY_PASSWORD_ERROR:
+                            case ZallanexSecurity.ModbusSecurityManager.E_SECURITY_CODE.MODBUS_CODE_SECURITY_PASSWORD_ERROR:
                                 loginCredential.ErrorDescription = "MODBUS_CODE_SECURITY_PASSWORD_ERROR";
                                 break;
                             default:

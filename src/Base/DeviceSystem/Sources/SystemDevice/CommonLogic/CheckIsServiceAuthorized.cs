@@ -271,7 +271,7 @@ namespace RENLAVO.SysDev.System
                     {
                         object[] result = systemDevice.functionManager.DisplayComplexDialogBoxNoBorder("SafetyPopup.FirstActivationDangerScreen");
 
-                        if (result != null && (int)result[0] == (int)FM.DialogResult.Ok)
+                        if (result != null && (int)result[0] == (int)DD.FM.DialogResult.Ok)
                         {
                             answerDisplayFirst = true;
                             this.isFirstWarning = false;

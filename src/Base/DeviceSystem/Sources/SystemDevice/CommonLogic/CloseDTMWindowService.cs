@@ -78,9 +78,9 @@ namespace RENLAVO.SysDev.System
 
             if (isActiveState)
             {
-                FM.MsgConf mConf = new FM.MsgConf();
-                mConf.buttonsList = FM.MsgStyle.OkOnly;
-                mConf.iconType = FM.MsgIco.Warning;
+                DD.FM.MsgConf mConf = new DD.FM.MsgConf();
+                mConf.buttonsList = DD.FM.MsgStyle.OkOnly;
+                mConf.iconType = DD.FM.MsgIco.Warning;
                 mConf.title = Properties.Resources.Close_Window_Title;
 
 
@@ -163,7 +163,7 @@ namespace RENLAVO.SysDev.System
         /// </summary>
         /// <param name="theCommandPanel">Command panel</param>
         /// <param name="theFunctionsManager">Functions manager</param>
-        public void Initialize(GUILibraryInterfaces.BaseClassContainer.IPanelContainer theCommandPanel, FM.Architecture.IFunctionsProvider theFunctionsManager)
+        public void Initialize(GUILibraryInterfaces.BaseClassContainer.IPanelContainer theCommandPanel, DD.FM.Architecture.IFunctionsProvider theFunctionsManager)
         {
             commandPanel = theCommandPanel;
             functionManager = theFunctionsManager;
@@ -197,7 +197,7 @@ namespace RENLAVO.SysDev.System
         GUILibraryInterfaces.BaseClassContainer.IPanelContainer commandPanel;
 
         //the functions manager
-        FM.Architecture.IFunctionsProvider functionManager;
+        DD.FM.Architecture.IFunctionsProvider functionManager;
 
         #region fonction id
 

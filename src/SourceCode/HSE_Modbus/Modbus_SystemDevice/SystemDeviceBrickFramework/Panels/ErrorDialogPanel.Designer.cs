@@ -5,7 +5,7 @@ namespace RENLAVO.SysDev.Panels
         /// <summary>
         /// Required designer variable.
         /// </summary>
-        private System.ComponentModel.IContainer components = null;
+        private global::System.ComponentModel.IContainer components = null;
 
         /// <summary>
         /// Clean up any resources being used.
@@ -27,64 +27,64 @@ namespace RENLAVO.SysDev.Panels
         /// </summary>
         private void InitializeComponent()
         {
-            this.lbErrorDialogTitle = new System.Windows.Forms.Label();
-            this.txtBoxErrorMessages = new System.Windows.Forms.RichTextBox();
-            this.butClose = new System.Windows.Forms.Button();
+            this.lbErrorDialogTitle = new global::System.Windows.Forms.Label();
+            this.txtBoxErrorMessages = new global::System.Windows.Forms.RichTextBox();
+            this.butClose = new global::System.Windows.Forms.Button();
             this.SuspendLayout();
             // 
             // lbErrorDialogTitle
             // 
-            this.lbErrorDialogTitle.BorderStyle = System.Windows.Forms.BorderStyle.Fixed3D;
-            this.lbErrorDialogTitle.Dock = System.Windows.Forms.DockStyle.Top;
-            this.lbErrorDialogTitle.Location = new System.Drawing.Point(0, 0);
+            this.lbErrorDialogTitle.BorderStyle = global::System.Windows.Forms.BorderStyle.Fixed3D;
+            this.lbErrorDialogTitle.Dock = global::System.Windows.Forms.DockStyle.Top;
+            this.lbErrorDialogTitle.Location = new global::System.Drawing.Point(0, 0);
             this.lbErrorDialogTitle.Name = "lbErrorDialogTitle";
-            this.lbErrorDialogTitle.Size = new System.Drawing.Size(818, 60);
+            this.lbErrorDialogTitle.Size = new global::System.Drawing.Size(818, 60);
             this.lbErrorDialogTitle.TabIndex = 0;
             this.lbErrorDialogTitle.Text = "Installation Consistency Check";
-            this.lbErrorDialogTitle.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+            this.lbErrorDialogTitle.TextAlign = global::System.Drawing.ContentAlignment.MiddleCenter;
             // 
             // txtBoxErrorMessages
             // 
-            this.txtBoxErrorMessages.BackColor = System.Drawing.SystemColors.ControlLightLight;
-            this.txtBoxErrorMessages.Dock = System.Windows.Forms.DockStyle.Top;
-            this.txtBoxErrorMessages.Location = new System.Drawing.Point(0, 60);
+            this.txtBoxErrorMessages.BackColor = global::System.Drawing.SystemColors.ControlLightLight;
+            this.txtBoxErrorMessages.Dock = global::System.Windows.Forms.DockStyle.Top;
+            this.txtBoxErrorMessages.Location = new global::System.Drawing.Point(0, 60);
             this.txtBoxErrorMessages.Name = "txtBoxErrorMessages";
-            this.txtBoxErrorMessages.ScrollBars = System.Windows.Forms.RichTextBoxScrollBars.Vertical;
-            this.txtBoxErrorMessages.Size = new System.Drawing.Size(818, 346);
+            this.txtBoxErrorMessages.ScrollBars = global::System.Windows.Forms.RichTextBoxScrollBars.Vertical;
+            this.txtBoxErrorMessages.Size = new global::System.Drawing.Size(818, 346);
             this.txtBoxErrorMessages.TabIndex = 1;
             this.txtBoxErrorMessages.Text = "";
             this.txtBoxErrorMessages.IsAccessible = false;
             // 
             // butClose
             // 
-            this.butClose.Anchor = ((System.Windows.Forms.AnchorStyles)(((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left)
-            | System.Windows.Forms.AnchorStyles.Right)));
-            this.butClose.Location = new System.Drawing.Point(337, 458);
+            this.butClose.Anchor = ((global::System.Windows.Forms.AnchorStyles)(((global::System.Windows.Forms.AnchorStyles.Bottom | global::System.Windows.Forms.AnchorStyles.Left)
+            | global::System.Windows.Forms.AnchorStyles.Right)));
+            this.butClose.Location = new global::System.Drawing.Point(337, 458);
             this.butClose.Name = "butClose";
-            this.butClose.Size = new System.Drawing.Size(91, 23);
+            this.butClose.Size = new global::System.Drawing.Size(91, 23);
             this.butClose.TabIndex = 2;
             this.butClose.Text = "OK";
             this.butClose.UseVisualStyleBackColor = true;
-            this.butClose.Click += new System.EventHandler(this.OnClickButton);
+            this.butClose.Click += new global::System.EventHandler(this.OnClickButton);
             // 
             // ErrorDialogPanel
             // 
-            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleDimensions = new global::System.Drawing.SizeF(6F, 13F);
             this.Controls.Add(this.butClose);
             this.Controls.Add(this.txtBoxErrorMessages);
             this.Controls.Add(this.lbErrorDialogTitle);
             this.Name = "ErrorDialogPanel";
             this.PSWidgetIdentifer.AttributeName = "";
             this.PSWidgetIdentifer.AttributeType = "";
-            this.Size = new System.Drawing.Size(818, 512);
+            this.Size = new global::System.Drawing.Size(818, 512);
             this.ResumeLayout(false);
 
         }
 
         #endregion
 
-        private System.Windows.Forms.Label lbErrorDialogTitle;
-        private System.Windows.Forms.RichTextBox txtBoxErrorMessages;
-        private System.Windows.Forms.Button butClose;
+        private global::System.Windows.Forms.Label lbErrorDialogTitle;
+        private global::System.Windows.Forms.RichTextBox txtBoxErrorMessages;
+        private global::System.Windows.Forms.Button butClose;
     }
 }

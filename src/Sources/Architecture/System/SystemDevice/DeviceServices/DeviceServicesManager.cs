@@ -6,7 +6,6 @@ using System.Xml;
 
 using ArchitectureLayer.Architecture;
 using ArchitectureLayer.Services;
-using RENLAVO.Tools;
 using RENLAVO.SysDev.Architecture;
 
 namespace RENLAVO.SysDev.DeviceServices

@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using ExtGUILibrary.Controls.Syncfusion.ExtPSGridGrouping.GridSetting;
+using ParametersManager.Valorizations.Parameters;
+
+namespace RENLAVO.SysDev.Device
+{
+    public abstract partial class GetParameterTableToPrint
+    {
+        #region Sorting
+
+        /// <summary>
+        /// Gets the comparer sorting the parameters of a table according to the sort order of the visible columns
+        /// of the table setting, or null when no visible column is sorted (the parameters then keep their model order).
+        /// </summary>
+        protected virtual IComparer<IParameter> ParameterComparer
+        {
+            get
+            {
+                if ((m_tableSetting == null) || (m_tableSetting.ColumnSettings == null))
+                {
+                    return null;
+                }
+                bool sortedColumnExists = false;
+                foreach (ColumnSetting columnSetting in m_tableSetting.ColumnSettings)
+                {
+                    if (!columnSetting.Hidden && (columnSetting.SortOrder > 0))
+                    {
+                        sortedColumnExists = true;
+                        break;
+                    }
+                }
+                if (!sortedColumnExists)
+                {
+                    return null;
+                }
+                ServicesManagerExecuteInternalService executeInternalService = null;
+                if ((kernel != null) && (kernel.ServicesManager != null))
+                {
+                    executeInternalService = kernel.ServicesManager.ExecuteInternalService;
+                }
+                return new IParameterComparer(m_tableSetting, executeInternalService);
+            }
+        }
+
+        #endregion
+    }
+}
