@@ -314,6 +314,8 @@ namespace RENLAVO.SysDev.Architecture
 		/// </summary>
 		[ProvidedService]
 		private CALPasswordChangeService calPasswordChangeService;
+		[ProvidedService]
+		private CertificateManagerService certificateManagerService;
 
 		/// <summary>
 		/// Implements the ManageSingleConnection provided service
@@ -420,6 +422,8 @@ namespace RENLAVO.SysDev.Architecture
 
 		[ProvidedService]
 		private CommandPanelDisplayService commandPanelDisplayService;
+		[ProvidedService]
+		private CloseDTMWindowService closeDTMWindowService;
 
 		private const string _GetTopologyTableToPrintServiceId = "SystemGetTopologyTableToPrint";
 
@@ -454,6 +458,10 @@ namespace RENLAVO.SysDev.Architecture
 		[ProvidedService]
 		private SystemTopologyService topologyService;
 		[ProvidedService]
+		private SystemUpdateTopologyFromPhysical updateTopologyFromPhysical;
+		[ProvidedService]
+		private SystemGetDevicesModulesToLoad getDevicesModulesToLoad;
+		[ProvidedService]
 		private ManageItemListService manageItemListService;
 		[ProvidedService]
 		private GoOnlineService GoOnlineService;
@@ -461,6 +469,8 @@ namespace RENLAVO.SysDev.Architecture
 		private WizardRegistrationService wizardService;
 		[ProvidedService]
 		private OnlineCompare onlineCompareService;
+		[ProvidedService]
+		private GetModbusTCPChannels getModbusTCPChannels;
 
 		private bool topologyCreated;
 		private bool isInSynchroMode;
@@ -561,6 +571,7 @@ namespace RENLAVO.SysDev.Architecture
 			this.importPS2Data = new ImportPS2Data(this);
 			this.importConversionData = new ImportConversionData(this);
 			this.commandPanelDisplayService = new CommandPanelDisplayService(this);
+			this.closeDTMWindowService = new CloseDTMWindowService(this);
 
 			// Scope services
 			this.systemStartAcquisition = new SystemStartAcquisition(this);
@@ -574,6 +585,8 @@ namespace RENLAVO.SysDev.Architecture
 
 			this.parametersManagerServices = new SystemParametersManagerServices(this);
 			this.topologyService = new SystemTopologyService(this);
+			this.updateTopologyFromPhysical = new SystemUpdateTopologyFromPhysical(this);
+			this.getDevicesModulesToLoad = new SystemGetDevicesModulesToLoad(this);
 			this.wizardService = new WizardRegistrationService(this);
 			this.compareInstanceDataService = new CompareInstanceData(this);
 			this.getInstanceDataService = new GetInstanceData(this);
@@ -587,6 +600,7 @@ namespace RENLAVO.SysDev.Architecture
 			this.loginManagerService = new LoginManagerService(this);
 			this.defaultPasswordChangeService = new DefaultPasswordChangeService(this);
 			this.calPasswordChangeService = new CALPasswordChangeService(this);
+			this.certificateManagerService = new SystemDeviceCertificateManagerService(this);
 			this.manageSingleConnectionService = new ManageSingleConnectionService(this);
 
 			this.getDtmTag = new GetDtmTag(this);
@@ -594,6 +608,7 @@ namespace RENLAVO.SysDev.Architecture
 			this.manageItemListService = new ManageItemListService(this);
 
 			this.GoOnlineService = new GoOnlineService(this);
+			this.getModbusTCPChannels = new GetModbusTCPChannels(this);
 		}
 
 		/// <summary>
@@ -1143,7 +1158,7 @@ namespace RENLAVO.SysDev.Architecture
 			IAttribute messageAttribute;
 			StringBuilder errorMessage = new StringBuilder();
 			errorMessage.AppendLine("{\\rtf1\\ansi\\deff0{\\fonttbl{\\f0 Courier New;}}\\fs20\n");
-			errorMessage.AppendLine("{\\colortbl;\n \\red255\\green158\\blue61;\n \\red255\\green0\\blue0;}");
+			errorMessage.AppendLine("{\\colortbl;\n\\red255\\green158\\blue61;\n\\red255\\green0\\blue0;}");
 
 			if (this.IsPS3FDT())
 			{
@@ -1460,6 +1475,8 @@ namespace RENLAVO.SysDev.Architecture
 					}
 					break;
 			}
+			if (UserLevelValue != UserLevel.APPLICATIVE_OBSERVER_ON_ACCESIT)
+				this.functionManager.EnableFunctions(new string[] { "EditTopologyDialog" });
 			kernel.UserLevel = UserLevelValue;
 		}
 

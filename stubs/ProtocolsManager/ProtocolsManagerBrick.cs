@@ -24,7 +24,7 @@ namespace ProtocolsManager.Protocols
     /// <c>&lt;Protocol id="ModbusTCP"/&gt;</c> elements (the known physical protocols) and <c>&lt;Drives&gt;</c> elements holding
     /// <c>&lt;Drive&gt;</c> elements (see <see cref="SimulatedDrive.FromXml"/>), inline or in a file of the brick's data folder
     /// named by <c>&lt;Drives file="…"/&gt;</c> (root element <c>Drives</c>). The communication services address the drive with the
-    /// lowest slot reachable with the working protocol. Output lines: <c>PROTOCOL &lt;event&gt; …</c>.
+    /// lowest slot reachable with the working protocol (GetDevicesIdentification: every drive answering). Output lines: <c>PROTOCOL &lt;event&gt; …</c>.
     /// </summary>
     public class ProtocolsManagerBrick : Brick, IProtocolsManagerPort
     {
@@ -390,9 +390,39 @@ namespace ProtocolsManager.Protocols
                     return new object[] { security != null && security.Logout(TextArgument(args, 0)) };
                 case "RecordGoodbye":
                     return new object[] { security != null && security.Goodbye() };
+                case "GetDevicesIdentification":
+                    return DevicesIdentification();
                 default:
                     return null;
             }
+        }
+
+        /// <summary>
+        /// The identity of each drive answering with the working protocol, as one string
+        /// <c>&lt;Devices&gt;&lt;Device slot address type name version/&gt;…&lt;/Devices&gt;</c>; null when none answers.
+        /// </summary>
+        private object[] DevicesIdentification()
+        {
+            string protocol = GetWorkingPhysicalProtocol();
+            IList<SimulatedDrive> answering = protocol == null ? new List<SimulatedDrive>() : drives.AnsweringWith(protocol);
+            if (answering.Count == 0)
+            {
+                return null;
+            }
+            XmlDocument document = new XmlDocument();
+            XmlElement root = document.CreateElement("Devices");
+            document.AppendChild(root);
+            foreach (SimulatedDrive drive in answering)
+            {
+                XmlElement device = document.CreateElement("Device");
+                device.SetAttribute("slot", drive.Slot.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                device.SetAttribute("address", drive.Address.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                device.SetAttribute("type", drive.DeviceType);
+                device.SetAttribute("name", drive.Name);
+                device.SetAttribute("version", drive.Version);
+                root.AppendChild(device);
+            }
+            return new object[] { document.OuterXml };
         }
 
         private static object[] CodeResult(DriveSecurityCode code)

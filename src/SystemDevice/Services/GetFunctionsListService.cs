@@ -57,7 +57,7 @@ namespace RENLAVO.SysDev.System
 
         protected override object[] EncodeResult(object[] parameters)
         {
-            return parameters;
+            return new object[] { global::System.Convert.ToString(parameters[0]) };
         }
     }
 }

@@ -62,7 +62,7 @@ namespace RENLAVO.SysDev.System
 
         protected override object[] EncodeResult(object[] parameters)
         {
-            return parameters;
+            return new object[] { Convert.ToString(parameters[0], CultureInfo.InvariantCulture) };
         }
     }
 }

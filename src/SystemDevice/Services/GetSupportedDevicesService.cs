@@ -60,7 +60,7 @@ namespace RENLAVO.SysDev.System
         protected override object[] EncodeResult(object[] parameters)
         {
             string returnedString="";
-            string protocolId = (string)parameters[0];
+            string protocolId = parameters[0] as string ?? "";
 
             if (returnedFilesByProtocolId.ContainsKey(protocolId))
             {

@@ -12,6 +12,7 @@ namespace RENLAVO.SysDev.Panels
         {
             this.rootForm = root;
             InitializeComponent();
+            IntPtr textBoxHandle = this.txtBoxErrorMessages.Handle; // Mono drops (or fails on) the formatting of an RTF set before the handle exists
             this.txtBoxErrorMessages.Rtf = error;
         }
 		

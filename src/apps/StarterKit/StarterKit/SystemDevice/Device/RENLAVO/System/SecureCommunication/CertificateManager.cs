@@ -44,10 +44,10 @@ namespace RENLAVO.SysDev.System.SecureCommunication
 
             if (success && _certificateManager != null && !string.IsNullOrEmpty(_baseFilePath) && _certificateInfo != null)
             {
-                byte[] privCertBytes = _certificateManager.DecryptCertificateFile(_baseFilePath + _privateCertFileName, true);
+                byte[] privCertBytes = _certificateManager.DecryptCertificateFile(global::System.IO.Path.Combine(_baseFilePath, _privateCertFileName), true);
                 _certificateInfo.PrivateCertificateBytes = privCertBytes;
 
-                byte[] pubCertBytes = _certificateManager.DecryptCertificateFile(_baseFilePath + _publicCertFileName, false);
+                byte[] pubCertBytes = _certificateManager.DecryptCertificateFile(global::System.IO.Path.Combine(_baseFilePath, _publicCertFileName), false);
                 _certificateInfo.PublicCertificateBytes = pubCertBytes;
             }
             else

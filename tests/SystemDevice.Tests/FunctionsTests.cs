@@ -1,0 +1,149 @@
+using System.Collections;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using DD.FM;
+using GUILibraryInterfaces.DialogBox;
+using ParametersManager.Architecture;
+using RENLAVO.SysDev.Architecture;
+using RENLAVO.SysDev.System;
+using Xunit;
+
+namespace SystemDevice.Tests
+{
+    /// <summary>Functions, their services and who may run them (issue 18).</summary>
+    public class FunctionsTests
+    {
+        private const string ConnexionStatus = "MDL#Environment|CFG#ApplicativeStates|PRM#ConnexionStatus|ATB#value";
+        private const string CommandActive = "MDL#Environment|CFG#CommandStates|PRM#Command.Connect|ATB#command.state";
+        private const string CompareMode = "MDL#Environment|CFG#States|CFG#ApplicativeStates|ATB#CompareMode";
+        private const string FirstActivation = "SafetyPopup.FirstActivationDangerScreen";
+
+        [Fact]
+        public void TheFunctionsAreListedLookedUpAndRunThroughTheFunctionsManager()
+        {
+            using (BrickHost host = new BrickHost())
+            {
+                host.RunLine("GetFunctions <GetFunctionsArgs operationPhase=\"\"/>");
+                Assert.Contains("<Function id=\"3\" name=\"EditTopologyDialog\" provider=\"SystemFunctions\" serviceId=\"EditTopologyDialogService\"", host.Output);
+                Assert.Contains("<Function id=\"14\" name=\"Oscilloscope\" provider=\"SystemFunctions\" serviceId=\"Oscilloscope\"", host.Output);
+                FieldInfo loaded = typeof(DeviceBrick).GetField("functionServices", BindingFlags.Instance | BindingFlags.NonPublic);
+                Assert.Single(((IEnumerable)loaded.GetValue(Brick(host))).OfType<EditTopologyService>());
+
+                host.RunLine("GetServiceId <GetServiceIdArgs functionId=\"3\"/>");
+                Assert.Contains("<GetServiceIdRet functionId=\"3\" found=\"true\" name=\"EditTopologyDialog\" serviceId=\"EditTopologyDialogService\" />", host.Output);
+
+                host.RunLine("InvokeFunctionRequest <InvokeFunctionArgs functionId=\"3\"/>");
+                WaitFor(host, "FUNCTION SystemFunctions EditTopologyDialog finished True");
+                Assert.Contains("result=\"PENDING\"", host.Output);
+                Assert.Contains("DIALOG EditTopologyDialog (owner System)", host.Output);
+                host.RunLine("InvokeFunctionRequest <InvokeFunctionArgs functionId=\"15\"/>");
+                WaitFor(host, "FUNCTION SystemFunctions CommandPanelDisplay Status.checked true");
+                host.RunLine("InvokeFunctionRequest <InvokeFunctionArgs functionId=\"14\"/>");
+                Assert.Contains("DIALOG Oscilloscope", host.Output);
+                Assert.DoesNotContain("ERROR", host.Output);
+
+                Assert.Equal(new object[] { "False" }, host.Execute("GetServiceId", "<GetServiceIdArgs/>"));
+                Assert.Equal(new object[] { "False" }, host.Execute("InvokeFunctionRequest", "<InvokeFunctionArgs operationPhase=\"Online\"/>"));
+            }
+        }
+
+        [Fact]
+        public void DisconnectIsRefusedOnlyWhileOnlineWithTheCommandPanelActive()
+        {
+            using (BrickHost host = new BrickHost())
+            {
+                IParametersManagerPort environment = Brick(host).ExtraDataParametersManager;
+                environment.GetAttribute(CommandActive).ChangeFrom(this, true);
+                Assert.Equal("ServiceAccepted", Authorize(host, "Disconnect"));
+
+                environment.GetAttribute(ConnexionStatus).ChangeFromString(this, "ONLINE");
+                Assert.Equal("ServiceRejected", Authorize(host, "Disconnect"));
+                Assert.Contains("DIALOG SafetyPopup.SafetyCommandActiveDanger", host.Output);
+
+                environment.GetAttribute(CommandActive).ChangeFrom(this, false);
+                Assert.Equal("ServiceAccepted", Authorize(host, "Disconnect"));
+            }
+        }
+
+        [Fact]
+        public void TheFirstActivationScreenGuardsConnectUploadAndDownloadUntilTheUserAcceptsIt()
+        {
+            using (BrickHost host = new BrickHost())
+            {
+                FunctionsManagerBrick functions = host.Kernel.ElementsProvider.GetElement<FunctionsManagerBrick>(host.Kernel.DomainId + "#Host#FunctionsManager");
+                functions.SetDialogAnswer(FirstActivation, DialogBoxResult.Cancel);
+                Assert.Equal("ServiceRejected", Authorize(host, "Connect"));
+                Assert.Equal("ServiceRejected", Authorize(host, "Upload", "task7"));
+                Assert.Contains("EVENT OnUploadFinished", host.Output);
+                Assert.Contains("invokeId=\"task7\" success=\"True\"", host.Output);
+
+                IParametersManagerPort environment = Brick(host).ExtraDataParametersManager;
+                environment.GetAttribute(CompareMode).ChangeFrom(this, "DOWNLOAD_COMPARE");
+                Assert.Equal("ServiceAccepted", AuthorizeSilently(host, "Download", "task8"));
+                environment.GetAttribute(CompareMode).ChangeFrom(this, "");
+
+                functions.SetDialogAnswer(FirstActivation, DialogBoxResult.Ok);
+                Assert.Equal("ServiceAccepted", Authorize(host, "Connect"));
+                Assert.Equal("ServiceAccepted", AuthorizeSilently(host, "Download", "task9"));
+                Assert.Equal("ServiceAccepted", Authorize(host, "NoSuchService"));
+            }
+        }
+
+        [Fact]
+        public void TheObserverLevelAndTransfersTakeTheFunctionsAwayUntilTheyAreAllowedAgain()
+        {
+            using (BrickHost host = new BrickHost())
+            {
+                host.RunLine("SetUserInfo <SetUserInfoArgs projectName=\"P\" userName=\"U\" userLevel=\"observer\"/>");
+                Assert.Contains("reason=\"disabled\"", InvokeEditTopology(host));
+                host.RunLine("SetUserInfo <SetUserInfoArgs projectName=\"P\" userName=\"U\" userLevel=\"maintenance\"/>");
+                Assert.Contains("started=\"true\"", InvokeEditTopology(host));
+
+                Brick(host).ChangeUserActionsStateDuringTransfer(true);
+                Assert.Contains("reason=\"suspended\"", InvokeEditTopology(host));
+                Assert.Contains("GUI DeviceViewPanel ENABLED False", host.Output);
+                Brick(host).ChangeUserActionsStateDuringTransfer(false);
+                Assert.Contains("suspended=\"false\"", (string)host.Execute("GetFunctions", "<GetFunctionsArgs operationPhase=\"\"/>")[0]);
+                Assert.Contains("GUI DeviceViewPanel ENABLED True", host.Output);
+            }
+        }
+
+        private static SystemDeviceBrick Brick(BrickHost host)
+        {
+            return host.Kernel.ElementsProvider.GetElement<SystemDeviceBrick>(host.Kernel.DomainId + "#SystemDeviceModule#SystemDevice");
+        }
+
+        private static string InvokeEditTopology(BrickHost host)
+        {
+            return (string)host.Execute("InvokeFunctionRequest", "<InvokeFunctionArgs functionId=\"3\"/>")[0];
+        }
+
+        private static string Authorize(BrickHost host, string serviceId, params object[] serviceArgs)
+        {
+            object[] arguments = serviceArgs.Length == 0 ? new object[] { serviceId } : new object[] { serviceId, serviceArgs };
+            object[] result = host.Execute("CheckIsServiceAuthorized", arguments);
+            Assert.Equal(true, result[0]);
+            return result[1].ToString();
+        }
+
+        private static string AuthorizeSilently(BrickHost host, string serviceId, params object[] serviceArgs)
+        {
+            int before = host.Output.Length;
+            string answer = Authorize(host, serviceId, serviceArgs);
+            Assert.DoesNotContain("DIALOG", host.Output.Substring(before));
+            return answer;
+        }
+
+        private static void WaitFor(BrickHost host, string line)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!host.Output.Contains(line) && watch.ElapsedMilliseconds < 10000)
+            {
+                Thread.Sleep(20);
+            }
+            Assert.Contains(line, host.Output);
+        }
+    }
+}

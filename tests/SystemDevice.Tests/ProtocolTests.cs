@@ -1,0 +1,120 @@
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+using ProtocolsManager.Protocols;
+using RENLAVO.SysDev.Architecture;
+using Xunit;
+
+namespace SystemDevice.Tests
+{
+    /// <summary>Choosing and releasing the communication protocol (issue 10).</summary>
+    public class ProtocolTests
+    {
+        private const string ActiveProtocolId = "MDL#Environment|CFG#Communication|PRM#ActiveProtocol|ATB#ActiveProtocolId";
+        private const string CommunicationSet = "MDL#Environment|CFG#States|CFG#ApplicativeStates|PRM#CommunicationSet|ATB#value";
+        private const string ReadyEvent = "EVENT OnReadyToReleaseProtocol <PrepareToReleaseCurrentProtocolFinished success=";
+
+        [Fact]
+        public void SetCurrentProtocolSwapsTheProtocolServicesAndReleaseDropsThem()
+        {
+            using (BrickHost host = new BrickHost())
+            {
+                SystemDeviceBrick brick = Brick(host);
+                Assert.Null(host.Execute("ModbusScan"));
+
+                Assert.Equal("<?xml version=\"1.0\"?><SetCurrentProtocolRet accepted=\"true\" />", SetProtocol(host, "ModbusTCP"));
+                Assert.Equal("modbustcp", Value(brick, ActiveProtocolId));
+                Assert.Equal("true", Value(brick, CommunicationSet));
+                Assert.Contains("<Device address=\"2\" slot=\"2\" type=\"RD100S\"", Text(host.Execute("ModbusScan")));
+                Assert.Equal("<ModbusParametersRet address=\"2\" success=\"true\"><Parameter id=\"DEC\" value=\"2.5\" /></ModbusParametersRet>",
+                    Text(host.Execute("ModbusParameters", "<ModbusParametersArgs address=\"2\"><Parameter id=\"DEC\" value=\"2.5\"/></ModbusParametersArgs>")));
+
+                // The frame writes the active protocol item (project opening): it lands where SetWorkingProtocol writes it.
+                object[] written = host.Execute("ManageItemListService", "Write",
+                    "<FDT xmlns:fdt=\"x-schema:FDTDataTypesSchema.xml\"><DtmItem fdt:id=\"activeProtocolId\"><fdt:StringData string=\"ModbusSL\"/></DtmItem></FDT>");
+                Assert.Equal(new List<string> { "activeProtocolId" }, written[0]);
+                Assert.Equal("modbussl", Value(brick, ActiveProtocolId));
+                Assert.Contains("<DtmItemInfo fdt:id=\"activeProtocolId\" fdt:name=\"activeProtocol\"", Text(host.Execute("ManageItemListService", "Read",
+                    "<FDT xmlns:fdt=\"x-schema:FDTDataTypesSchema.xml\"><DtmItemSelection fdt:id=\"activeProtocolId\"/></FDT>")));
+
+                // CANopen: its own services replace the Modbus ones; no drive answers on it, so the communication is not set.
+                Assert.Contains("accepted=\"true\"", SetProtocol(host, "CANopen"));
+                Assert.Null(host.Execute("ModbusScan"));
+                Assert.Equal("<CANopenScanRet protocol=\"canopen\" />", Text(host.Execute("CANopenScan")));
+                Assert.Equal("", Value(brick, ActiveProtocolId));
+                Assert.Equal("false", Value(brick, CommunicationSet));
+
+                Assert.Equal("<?xml version=\"1.0\"?><PrepareToReleaseCurrentProtocolRet ready=\"True\" />",
+                    Text(host.Execute("PrepareToReleaseCurrentProtocol")));
+                Assert.Equal("True", WaitReady(host));
+
+                Assert.Equal("<?xml version=\"1.0\"?><ReleaseCurrentProtocolRet released=\"True\" />", Text(host.Execute("ReleaseCurrentProtocol")));
+                Assert.Null(Manager(host).GetWorkingPhysicalProtocol());
+                Assert.Null(host.Execute("CANopenScan"));
+                Assert.DoesNotContain("ERROR", host.Output);
+            }
+        }
+
+        [Fact]
+        public void UnknownProtocolAndReleaseWhileLockedAreRefused()
+        {
+            using (BrickHost host = new BrickHost())
+            {
+                SystemDeviceBrick brick = Brick(host);
+                SetProtocol(host, "modbustcp");
+
+                Assert.Contains("accepted=\"false\"", SetProtocol(host, "Profibus"));
+                Assert.Contains("accepted=\"false\"", Text(host.Execute("SetCurrentProtocol", "<SetCurrentProtocolArgs/>")));
+                Assert.Equal("modbustcp", Manager(host).GetWorkingPhysicalProtocol());
+                Assert.Equal("modbustcp", Value(brick, ActiveProtocolId));
+                Assert.Contains("<ModbusScanRet protocol=\"modbustcp\">", Text(host.Execute("ModbusScan")));
+
+                Assert.True(Manager(host).LockProtocol());
+                Assert.Contains("ready=\"True\"", Text(host.Execute("PrepareToReleaseCurrentProtocol")));
+                Assert.Equal("False", WaitReady(host));
+                Assert.Equal("modbustcp", Manager(host).GetWorkingPhysicalProtocol());
+                Manager(host).ReleaseProtocolLock();
+            }
+        }
+
+        private static string SetProtocol(BrickHost host, string protocolId)
+        {
+            return Text(host.Execute("SetCurrentProtocol", "<SetCurrentProtocolArgs protocolId=\"" + protocolId + "\"/>"));
+        }
+
+        private static string Text(object[] result)
+        {
+            Assert.NotNull(result);
+            return (string)Assert.Single(result);
+        }
+
+        private static SystemDeviceBrick Brick(BrickHost host)
+        {
+            return host.Kernel.ElementsProvider.GetElement<SystemDeviceBrick>(host.Kernel.DomainId + "#SystemDeviceModule#SystemDevice");
+        }
+
+        private static ProtocolsManagerBrick Manager(BrickHost host)
+        {
+            return host.Kernel.ElementsProvider.GetElement<ProtocolsManagerBrick>(host.Kernel.DomainId + "#Host#ProtocolsManager");
+        }
+
+        private static string Value(SystemDeviceBrick brick, string path)
+        {
+            return brick.extraDataParametersManager.GetAttribute(path).AsString();
+        }
+
+        /// <summary>The success of the OnReadyToReleaseProtocol event, waited for at most 10 s.</summary>
+        private static string WaitReady(BrickHost host)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            int start;
+            while ((start = host.Output.IndexOf(ReadyEvent)) < 0 && watch.ElapsedMilliseconds < 10000)
+            {
+                Thread.Sleep(20);
+            }
+            Assert.True(start >= 0, "no OnReadyToReleaseProtocol event");
+            string rest = host.Output.Substring(start + ReadyEvent.Length + 1);
+            return rest.Substring(0, rest.IndexOf('"'));
+        }
+    }
+}

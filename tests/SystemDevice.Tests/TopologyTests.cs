@@ -1,0 +1,199 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using ArchitectureLayer.Services;
+using Devices.Simulation;
+using ProtocolsManager.Protocols;
+using RENLAVO.SysDev.Architecture;
+using RENLAVO.SysDev.System;
+using Xunit;
+
+namespace SystemDevice.Tests
+{
+    /// <summary>Topology: identify the drives, load their device modules, edit and apply the topology.</summary>
+    public class TopologyTests
+    {
+        private const string Temp = "MDL#Topology|CFG#System_Temp|CFG#";
+        private const string SetProtocol = "SetCurrentProtocol <SetCurrentProtocolArgs protocolId=\"ModbusTCP\"/>";
+
+        [Fact]
+        public void IdentifyLoadsADeviceModulePerDriveAndEditingUnloadsAndLoadsThem()
+        {
+            using (BrickHost host = new BrickHost())
+            {
+                SystemDeviceBrick brick = Brick(host);
+                TopologyRecorder recorder = Record(host, brick);
+                int applied = 0;
+                brick.TopologyApplied += () => applied++;
+
+                host.RunLine(SetProtocol);
+                RunAndWait(host, "DeepIdentify");
+
+                Assert.Equal(new[] { "1", "2" }, brick.SubDevices.Keys.OrderBy(k => k));
+                foreach (KeyValuePair<string, IDeviceBrick> slot in brick.SubDevices)
+                {
+                    Assert.Equal("DEV#" + slot.Key, slot.Value.DeviceId);
+                    Assert.Same(brick, slot.Value.ParentDevice);
+                    Assert.Equal(slot.Key, slot.Value.SlotId);
+                }
+                Assert.Equal(new[] { "Before {} {DEV#1=data\\RD100, DEV#2=data\\RD100}", "After {} {DEV#1=data\\RD100, DEV#2=data\\RD100}" }, recorder.Calls);
+                Assert.Equal(1, applied);
+                Assert.Equal("Drive2", brick.ParametersManager.GetAttribute("MDL#Topology|CFG#System_Current|CFG#2_Current|PRM#DeviceName|ATB#value").AsString());
+
+                RunAndWait(host, "EditTopologyDialogService");
+                Assert.Contains("GUI EditTopologyDialog MODE Update", host.Output);
+                Assert.Contains("DIALOG EditTopologyDialog", host.Output);
+
+                // The dialog's part: drive 2 taken out, a drive put in slot 3
+                IDeviceBrick first = brick.SubDevices["1"];
+                recorder.Calls.Clear();
+                brick.PrepareForEditTopology(false);
+                brick.ParametersManager.GetAttribute(Temp + "2_Temp|PRM#DeviceType|ATB#value").ChangeFromString(this, "");
+                brick.ParametersManager.GetAttribute(Temp + "3_Temp|PRM#DeviceType|ATB#value").ChangeFromString(this, "RD100");
+                brick.ApplyTopology(true);
+
+                Assert.Equal(new[] { "1", "3" }, brick.SubDevices.Keys.OrderBy(k => k));
+                Assert.Same(first, brick.SubDevices["1"]);
+                Assert.Null(host.Kernel.ElementsProvider.GetElement("Domain#DEV#2"));
+                Assert.Equal("Before {DEV#2=data\\RD100} {DEV#3=data\\RD100}", recorder.Calls[0]);
+                Assert.Equal(2, applied);
+                Assert.DoesNotContain("ERROR", host.Output);
+            }
+        }
+
+        [Fact]
+        public void UpdateTopologyAddsRemovesAndKeepsTheModuleOfEachSlot()
+        {
+            using (BrickHost host = new BrickHost())
+            {
+                SystemDeviceBrick brick = Brick(host);
+                TopologyRecorder recorder = Record(host, brick);
+
+                SetModules(brick, "New", "{data\\RD100}", "{data\\RD100}", "{}");
+                brick.UpdateTopology();
+                Assert.Equal("Before {} {DEV#1=data\\RD100, DEV#2=data\\RD100}", recorder.Calls[0]);
+                Assert.Equal(new[] { "1", "2" }, brick.SubDevices.Keys.OrderBy(k => k));
+                IDeviceBrick kept = brick.SubDevices["1"];
+
+                SetModules(brick, "Current", "{data\\RD100}", "{data\\RD100}", "{}");
+                SetModules(brick, "New", "{data\\RD100}", "{}", "{}");
+                recorder.Calls.Clear();
+                brick.UpdateTopology();
+                Assert.Equal("Before {DEV#2=data\\RD100} {}", recorder.Calls[0]);
+                Assert.Equal(new[] { "1" }, brick.SubDevices.Keys);
+                Assert.Same(kept, brick.SubDevices["1"]);
+                Assert.Null(host.Kernel.ElementsProvider.GetElement("Domain#DEV#2"));
+                Assert.DoesNotContain("ERROR", host.Output);
+            }
+        }
+
+        [Fact]
+        public void IdentifyShowsTheErrorDialogWhenNoDriveAnswersOrNoneHasADeviceModule()
+        {
+            using (BrickHost host = new BrickHost())
+            {
+                SystemDeviceBrick brick = Brick(host);
+                host.RunLine(SetProtocol);
+                RunAndWait(host, "DeepIdentify");
+                IList<SimulatedDrive> drives =
+                    host.Kernel.ElementsProvider.GetElement<ProtocolsManagerBrick>("Domain#Host#ProtocolsManager").Drives.Drives;
+
+                // Still connected, the drives stop answering: the topology is kept
+                drives.ToList().ForEach(d => d.Answering = false);
+                RunAndWait(host, "DeepIdentify");
+                Assert.Contains("DIALOG ErrorMessageDisplayPanel Error2002", host.Output);
+                Assert.Equal(2, brick.SubDevices.Count);
+
+                // They answer again with a type no device module loads: the drives are unloaded
+                drives.ToList().ForEach(d => { d.Answering = true; d.DeviceType = "XY"; });
+                RunAndWait(host, "DeepIdentify");
+                Assert.Contains("DIALOG ErrorMessageDisplayPanel Error2003", host.Output);
+                Assert.Empty(brick.SubDevices);
+                Assert.DoesNotContain("ERROR", host.Output);
+            }
+        }
+
+        [Fact]
+        public void LoadPredefinedTopolgyAppliesTheDataFileOnlyWhenNoProjectWasOpened()
+        {
+            string project = Path.GetTempFileName();
+            try
+            {
+                using (BrickHost host = new BrickHost())
+                {
+                    host.Kernel.SaveProject(project);
+                    Brick(host).LoadPredefinedTopolgy();
+                    Assert.Equal(new[] { "1", "2" }, Brick(host).SubDevices.Keys.OrderBy(k => k));
+                }
+                using (BrickHost host = new BrickHost(project))
+                {
+                    Brick(host).LoadPredefinedTopolgy();
+                    Assert.Empty(Brick(host).SubDevices);
+                    Assert.DoesNotContain("ERROR", host.Output);
+                }
+            }
+            finally
+            {
+                File.Delete(project);
+            }
+        }
+
+        private static SystemDeviceBrick Brick(BrickHost host)
+        {
+            return host.Kernel.ElementsProvider.GetElement<SystemDeviceBrick>(host.Kernel.DomainId + "#SystemDeviceModule#SystemDevice");
+        }
+
+        private static void SetModules(SystemDeviceBrick brick, string kind, params string[] modules)
+        {
+            for (int i = 0; i < modules.Length; i++)
+            {
+                brick.ParametersManager.GetAttribute("MDL#Topology|CFG#System_" + kind + "|CFG#" + (i + 1) + "_" + kind + "|ATB#DeviceModuleToLoad")
+                    .ChangeFromString(brick, modules[i]);
+            }
+        }
+
+        private static void RunAndWait(BrickHost host, string serviceId)
+        {
+            int start = host.Output.Length;
+            host.RunLine(serviceId);
+            for (int i = 0; i < 200 && !host.Output.Substring(start).Contains("FINISHED " + serviceId); i++)
+            {
+                Thread.Sleep(50);
+            }
+            Assert.Contains("FINISHED " + serviceId, host.Output.Substring(start));
+        }
+
+        private static TopologyRecorder Record(BrickHost host, SystemDeviceBrick brick)
+        {
+            TopologyRecorder recorder = new TopologyRecorder(brick);
+            host.Kernel.ServicesManager.RegisterSynchronousService(recorder);
+            return recorder;
+        }
+
+        /// <summary>A TopologyService that records its hooks' calls (registered last, so the one the brick runs).</summary>
+        private sealed class TopologyRecorder : TopologyService
+        {
+            public readonly List<string> Calls = new List<string>();
+
+            public TopologyRecorder(IServiceOwner owner) : base(owner)
+            {
+            }
+
+            protected override void BeforeTopologyUpdate(Dictionary<string, string> unloaded, Dictionary<string, string> loaded)
+            {
+                Calls.Add("Before " + Text(unloaded) + " " + Text(loaded));
+            }
+
+            protected override void AfterTopologyUpdate(Dictionary<string, string> unloaded, Dictionary<string, string> loaded)
+            {
+                Calls.Add("After " + Text(unloaded) + " " + Text(loaded));
+            }
+
+            private static string Text(Dictionary<string, string> modules)
+            {
+                return "{" + string.Join(", ", modules.OrderBy(m => m.Key).Select(m => m.Key + "=" + m.Value)) + "}";
+            }
+        }
+    }
+}
