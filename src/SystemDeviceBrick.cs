@@ -790,6 +790,7 @@ namespace RENLAVO.SysDev.Architecture
 			this.RegisterRefreshConfigurationService();
 			this.RegisterSelectPrintableData();
 			this.RegisterIdentifyInformationService();
+			this.InitializeImportExportServices();
 			// Initialize UIs
 			this.InitializeDeviceView(this.ownerUI);
 			this.InitializeIdentificationPanel(this.ownerUI);
@@ -3267,6 +3268,8 @@ namespace RENLAVO.SysDev.Architecture
 			}
 		}
 
+		private bool userActionsSuspendedDuringTransfer;
+
 		public void ChangeUserActionsStateDuringTransfer(bool suspendState)
 		{
 			if (suspendState)
@@ -3274,11 +3277,12 @@ namespace RENLAVO.SysDev.Architecture
 				this.functionManager.SuspendAllFunctions();
 				this.guiManager.ChangePanelEnableState("DeviceViewPanel", false);
 			}
-			else
+			else if (this.userActionsSuspendedDuringTransfer)
 			{
 				this.functionManager.RestoreAllFunctions();
 				this.guiManager.ChangePanelEnableState("DeviceViewPanel", true);
 			}
+			this.userActionsSuspendedDuringTransfer = suspendState;
 		}
 		#endregion
 		public void NotifyDomainInformationChanged(string domainId, string infoId, string newValue)

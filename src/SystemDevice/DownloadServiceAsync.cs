@@ -117,7 +117,7 @@ namespace RENLAVO.SysDev.System
 
         public void NotifyAsynchronousServiceExecutionFinished(string serviceId, IServiceOwner owner, object[] result)
         {
-            systemDevice.ProtocolManager.ReleaseProtocolLock();
+            if (serviceId == "DownloadSystem") systemDevice.ProtocolManager.ReleaseProtocolLock();
 
             bool downloadFinished = (bool)result[0];
 

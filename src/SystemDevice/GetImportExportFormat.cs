@@ -80,7 +80,7 @@ namespace RENLAVO.SysDev.System
                 doc.XmlResolver = null;
                 doc.InnerXml = document.DocumentElement.InnerXml;
                 if ((importFormat == MULTILOADER_FORMAT)
-                    || (doc.DocumentElement.NamespaceURI.StartsWith("http://schemas.zallanex-electric.com/ML/configuration/")))
+                    || (doc.DocumentElement.NamespaceURI.StartsWith("http://schemas.devicevendor.example/ML/configuration/")))
                 {
                     formatId = MULTILOADER_FORMAT;
                 }

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Text;
 using System.Xml;
 using ParametersManager.Valorizations;
@@ -112,7 +113,7 @@ namespace ParametersManager
 
         /// <summary>
         /// Writes the values of a model's attributes as a ModelData element. With persistedOnly, only the attributes of
-        /// parameters marked persisted are written.
+        /// parameters marked persisted and the configuration attributes marked persisted are written.
         /// </summary>
         public static string WriteModelData(ParametersModel model, bool persistedOnly)
         {
@@ -140,10 +141,7 @@ namespace ParametersManager
 
         private static void WriteConfigurationValues(XmlWriter writer, Configuration configuration, string path, bool persistedOnly)
         {
-            if (!persistedOnly)
-            {
-                WriteValues(writer, configuration.GetAttributeList(), path);
-            }
+            WriteValues(writer, configuration.GetAttributeList().Where(a => !persistedOnly || configuration.PersistedAttributeIds.Contains(a.Id)), path);
             foreach (IParameter parameter in configuration.GetParameters())
             {
                 if (!persistedOnly || parameter.Persisted)
@@ -185,6 +183,10 @@ namespace ParametersManager
                 {
                     case "Attribute":
                         MergeAttribute(child, configuration.GetAttribute(RequiredId(child)) as AttributeBase, a => configuration.AddAttribute(a));
+                        if (ReadBool(child, "persisted", false))
+                        {
+                            configuration.PersistedAttributeIds.Add(RequiredId(child));
+                        }
                         break;
                     case "Parameter":
                         Parameter parameter = configuration.AddParameter(new Parameter(RequiredId(child), ReadBool(child, "persisted", false)));

@@ -12,6 +12,7 @@
 //   <PrintableHierarchy><Node label="…" [modelId="…"] [context="…"] [dataId="…"]> Node* </Node>*</PrintableHierarchy>
 //   A node prints the printable data of the registered models matching all its given attributes (none given: nothing),
 //   then its child nodes. Report format: PrintManager.Report.PrintReportWriter.
+// Service SelectPrintableData (the function of that name): see CD.PrintManager.Services.SelectPrintableDataService.
 // Output line after each print: "PRINT <modelId | hierarchy file name | -> <number of data printed> <report path>".
 using System;
 using System.Collections.Generic;
@@ -20,6 +21,7 @@ using System.Xml;
 using ArchitectureLayer.Architecture;
 using ArchitectureLayer.Architecture.Attributes;
 using ArchitectureLayer.Services;
+using CD.PrintManager.Services;
 using PrintManager.Report;
 
 namespace CD.PrintManager.Architecture
@@ -27,7 +29,7 @@ namespace CD.PrintManager.Architecture
     /// <summary>
     /// Print manager brick providing the port "PrintManager".
     /// </summary>
-    public class PrintManagerBrick : Brick, IPrintManagerPort
+    public class PrintManagerBrick : Brick, IPrintManagerPort, IServiceOwner
     {
         private sealed class RegisteredFile
         {
@@ -43,10 +45,19 @@ namespace CD.PrintManager.Architecture
         [ProvidedPort("PrintManager")]
         public IPrintManagerPort port;
 
+        [ProvidedService]
+        private readonly SelectPrintableDataService selectPrintableDataService;
+
         private readonly object registrationLock = new object();
         private readonly List<RegisteredFile> files = new List<RegisteredFile>();
         private XmlElement hierarchy;
         private string hierarchyFilePath = string.Empty;
+
+        /// <summary>Creates the brick and its SelectPrintableData service.</summary>
+        public PrintManagerBrick()
+        {
+            selectPrintableDataService = new SelectPrintableDataService(this);
+        }
 
         /// <summary>Sets the provided port.</summary>
         protected override void Loading(XmlDocument architectureElementConfiguration)

@@ -15,7 +15,7 @@ namespace SystemDevice.Tests
     /// <summary>Functions, their services and who may run them (issue 18).</summary>
     public class FunctionsTests
     {
-        private const string ConnexionStatus = "MDL#Environment|CFG#ApplicativeStates|PRM#ConnexionStatus|ATB#value";
+        private const string ConnexionStatus = "MDL#Environment|CFG#States|CFG#ApplicativeStates|PRM#ConnexionStatus|ATB#value";
         private const string CommandActive = "MDL#Environment|CFG#CommandStates|PRM#Command.Connect|ATB#command.state";
         private const string CompareMode = "MDL#Environment|CFG#States|CFG#ApplicativeStates|ATB#CompareMode";
         private const string FirstActivation = "SafetyPopup.FirstActivationDangerScreen";

@@ -36,6 +36,7 @@ namespace RENLAVO.SysDev.System
         public override bool BeforeRun(params object[] arguments)
         {
             synchroFinished = new ManualResetEvent(false);
+            servicesEnded = false;
             syncrhroAtt = systemDevice.extraDataParametersManager.GetAttribute(SYNCHRO_ATT_PATH);
             return true;
         }

@@ -135,7 +135,7 @@ namespace RENLAVO.SysDev.System
                     {
                         case _DeviceNode:
                             if (deviceNodeCreated) {
-                                thisDevice.SubDevices.Add(ParseDeviceNode(reader, version));
+                                thisDevice.SubDevices.Add(ParseDeviceNode(reader.ReadSubtree(), version));
                             } else {
                                 deviceNodeCreated = true;
                                 thisDevice.Slot = reader.GetAttribute(_DeviceNodeAttribute_DeviceSlot);

@@ -16,7 +16,7 @@ namespace ParametersManager.Architecture
     /// Context element (any name): optional attribute pmId, and any number of descendants
     /// &lt;ModelFile file="brick-relative path" group="optional group id"/&gt; loaded in order.
     /// Saving writes &lt;ParametersManagerData version="1.0.0.0"&gt; with one ModelData per model holding the values of the
-    /// persisted parameters; LoadingData applies them (now, or when the model gets loaded).
+    /// persisted parameters and configuration attributes; LoadingData applies them (now, or when the model gets loaded).
     /// </summary>
     public class ParametersManagerBrick : Brick, IParametersManagerPort
     {

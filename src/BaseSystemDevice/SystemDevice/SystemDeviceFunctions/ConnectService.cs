@@ -36,13 +36,14 @@ namespace RENLAVO.SysDev.System
 		/// <returns>True if service terminates correctly</returns>
         public override bool BeforeRun(params object[] arguments)
         {
+            this.servicesStarted = false;
             if (systemDevice.extraDataParametersManager.GetAttribute(@"MDL#Environment|CFG#States|CFG#ApplicativeStates|PRM#CommandPanelUses|ATB#Name").AsString() != "CommandPanel")
             {
                 this.launchCommand = false;
             }
             if(this.connectedAtt == null)
             {
-                this.connectedAtt = systemDevice.extraDataParametersManager.GetAttribute(@"MDL#Environment|CFG#ApplicativeStates|PRM#ConnexionStatus|ATB#value");
+                this.connectedAtt = systemDevice.extraDataParametersManager.GetAttribute(@"MDL#Environment|CFG#States|CFG#ApplicativeStates|PRM#ConnexionStatus|ATB#value");
             }
               
             return true;            

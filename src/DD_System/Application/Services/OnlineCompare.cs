@@ -47,6 +47,7 @@ namespace RENLAVO.SysDev.System
 			{
 				returnValue = systemDevice.ExecuteSynchronousDeviceService("SystemOnlineCompare", null);
 			}
+            systemDevice.ChangeUserActionsStateDuringTransfer(false);
             return returnValue;
 		}
 

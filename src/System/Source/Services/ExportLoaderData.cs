@@ -55,7 +55,7 @@ namespace RENLAVO.SysDev.System
         {
             bool success = true;
             StringBuilder output = new StringBuilder();
-            XmlWriter endWriter = Writing.CreateXmlWriter(false, true, output);
+            XmlWriter endWriter = Writing.CreateXmlWriter(true, true, output);
 
             object[] res = systemDevice.ExecuteSynchronousDeviceService(_Device_GetProtocolID);
             // write the beginning of configuration file

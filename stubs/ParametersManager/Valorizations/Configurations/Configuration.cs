@@ -118,6 +118,9 @@ namespace ParametersManager.Valorizations.Configurations
             return attributes.All();
         }
 
+        /// <summary>Ids of the own attributes marked persisted="true" (saved with the persisted parameters).</summary>
+        internal HashSet<string> PersistedAttributeIds { get; } = new HashSet<string>();
+
         /// <summary>Adds (or replaces) an attribute.</summary>
         public AttributeBase AddAttribute(AttributeBase attribute)
         {

@@ -152,7 +152,8 @@ namespace ParametersManager.Valorizations.Model
 
         /// <summary>
         /// Resolves a model-relative path ("CFG#a|CFG#b|PRM#p|ATB#v|PRP#Enable", "GRP#g|ATB#label") to a configuration,
-        /// group, parameter, attribute or property; null when any node is missing.
+        /// group, parameter, attribute or property; null when any node is missing. A first GRP node names a root group or,
+        /// when there is none of that id, the group of that id at any depth (as <see cref="GetGroup"/>).
         /// </summary>
         public object ResolvePath(string path)
         {
@@ -185,7 +186,8 @@ namespace ParametersManager.Valorizations.Model
                 case "GRP":
                     if (current is ParametersModel)
                     {
-                        return ((ParametersModel)current).FindRootGroup(id);
+                        // A group right under the model node: a root group, else the group of that id at any depth
+                        return ((ParametersModel)current).FindRootGroup(id) ?? ((ParametersModel)current).GetGroup(id);
                     }
                     Group parentGroup = current as Group;
                     if (parentGroup == null)

@@ -525,7 +525,7 @@ namespace RENLAVO.SysDev.SystemTools {
             protected void AttributeValueChangedHandler(object sender, IAttribute attribute) {
                 if (hierarchyLabelValueChanged != null) {
                     // Informs all the subscribers.
-                    hierarchyLabelValueChanged(tools.DeviceId, labelId, attribute.ToString());
+                    hierarchyLabelValueChanged(tools.DeviceId, labelId, attribute.AsString());
                 }
             }
             #endregion

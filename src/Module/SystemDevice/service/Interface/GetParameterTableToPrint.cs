@@ -381,7 +381,7 @@ namespace RENLAVO.SysDev.Device
             else if (dataSet is IConfiguration)
             {
                 IList<IConfiguration> subconfigurations = ((IConfiguration)dataSet).GetSubConfigurations();
-                IList<IParameter> parameters = ((IGroup)dataSet).GetParameters();
+                IList<IParameter> parameters = ((IConfiguration)dataSet).GetParameters();
 
                 if (m_tableSetting.HideNodeWithNoChild && subconfigurations.Count == 0 && parameters.Count == 0)
                 {
@@ -553,7 +553,7 @@ namespace RENLAVO.SysDev.Device
 
             if (subDataSets != null)
             {
-                foreach (IGroup subData in subDataSets)
+                foreach (IElement subData in subDataSets)
                 {
                     WriteHierarchizedParameterTable(xmlWriter, subData, true, level + 1);
                 }

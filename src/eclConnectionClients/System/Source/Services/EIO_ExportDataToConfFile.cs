@@ -56,7 +56,7 @@ namespace RENLAVO.SysDev.System
             object[] result = new object[1];
 
             string success = parameters[0].ToString();
-            string data = parameters[1].ToString();
+            string data = parameters.Length > 1 ? parameters[1].ToString() : string.Empty;
 
             StringBuilder output = new StringBuilder();
             XmlWriter endWriter = Writing.CreateXmlWriter(true, true, output);

@@ -17,8 +17,8 @@ namespace RENLAVO.SysDev.Scope.System
     /// 2) keeps the scope state: the state asked by the services (ScopeStateNew) becomes ScopeStateCurrent
     ///    (the former one ScopeStateLast), and the GUI enable flags follow it;
     /// 3) runs the acquisition: NONE (not configured) -> STOPPED (configured) -> WAITING (start asked) -> TRIGGERING
-    ///    (waiting for the start trigger, then its delay) -> READY (recording: every step SystemGetScopeData gives the
-    ///    channel values, landed as (time in s since the recording start, value) pairs in the active TraceDatasN of
+    ///    (waiting for the start trigger, then its delay) -> READY (recording: every step SystemGetScopeData lands the
+    ///    channel values as (time in s since the recording start, value) pairs in the active TraceDatasN of
     ///    each channel) -> STOPPED when the duration has elapsed, the stop trigger fired (mode StartStop) or a stop came.
     /// Trigger modes: "Auto" records at once; "Single" and "StartStop" wait for the start trigger conditions.
     /// The sampling period is the selected rate, read as milliseconds.
@@ -378,29 +378,12 @@ namespace RENLAVO.SysDev.Scope.System
         }
 
         /// <summary>
-        /// Lands the channel values in the traces and ends the recording when its time has come
+        /// Has the channel values landed in the traces and ends the recording when its time has come
         /// </summary>
         private void Record()
         {
-            object[] answer = systemDevice.ExecuteSynchronousDeviceService(ScopeConstants.SERVICE_ID_SYSTEM_GET_SCOPE_DATA, new object[0]);
             double time = Now() - recordingStartTime;
-
-            double[] values = (answer != null && answer.Length > 2) ? answer[2] as double[] : null;
-            if (values != null)
-            {
-                for (int i = 0; i < values.Length && i < ScopeConstants.SCOPE_CHANNELS_NUMBER; i++)
-                {
-                    if (double.IsNaN(values[i]))
-                    {
-                        continue;
-                    }
-                    ScopeTraceAttributes trace = SystemScopeTools.GetActiveTrace(scopeInterfaceAttrs, i);
-                    if (trace != null && trace.TraceAttr != null)
-                    {
-                        trace.TraceAttr.Enqueue(this, time, values[i]);
-                    }
-                }
-            }
+            systemDevice.ExecuteSynchronousDeviceService(ScopeConstants.SERVICE_ID_SYSTEM_GET_SCOPE_DATA, new object[] { time });
 
             double duration = GetDuration();
             bool ended = duration > 0.0 && time >= duration;

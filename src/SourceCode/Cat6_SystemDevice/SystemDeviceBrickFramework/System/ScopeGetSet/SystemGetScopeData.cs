@@ -6,10 +6,11 @@ using RENLAVO.SysDev.Scope.ScopeInterface;
 namespace RENLAVO.SysDev.Scope.System
 {
     /// <summary>
-    /// System service that gets the scope data: runs DeviceGetScopeData on each device of the topology, then samples the
-    /// device parameter of each channel of the selected scope.
-    /// Answers object[]{ bool ok, string message, double[] values } where values[i] is the value of channel i+1
-    /// (NaN when the channel is not configured or its parameter can not be read). Polled by ScopeSynchroService.
+    /// System service that gets the scope data: runs DeviceGetScopeData on each device of the topology; given the time of
+    /// the sample (arguments[0], double, s since the recording start), it then samples the device parameter of each
+    /// configured channel of the selected scope and lands the (time, value) pair in the channel's active TraceDatasN
+    /// (a channel whose parameter can not be read gets no pair). Answers object[]{ bool ok, string message }.
+    /// Polled by ScopeSynchroService while recording.
     /// </summary>
     [DefaultServiceAttribute(true)]
     public class SystemGetScopeData : SystemScopeService
@@ -45,10 +46,14 @@ namespace RENLAVO.SysDev.Scope.System
                 object[] retour = ExecuteOnDevices(ScopeConstants.SERVICE_ID_DEVICE_GET_SCOPE_DATA, scopeInterfaceAttrs);
                 if (!Succeeded(retour))
                 {
-                    retour = Failure(scopeInterfaceAttrs, MessageOf(retour));
+                    return Failure(scopeInterfaceAttrs, MessageOf(retour));
                 }
 
-                return new object[3] { retour[0], retour[1], ReadChannels(scopeInterfaceAttrs) };
+                if (arguments != null && arguments.Length > 0 && arguments[0] is double)
+                {
+                    LandChannels(scopeInterfaceAttrs, (double)arguments[0]);
+                }
+                return retour;
             }
         }
 
@@ -57,28 +62,23 @@ namespace RENLAVO.SysDev.Scope.System
         #region private methods
 
         /// <summary>
-        /// Reads the current value of the parameter of each channel of the selected scope
+        /// Lands the current value of the parameter of each configured channel of the selected scope in its active trace
         /// </summary>
-        private double[] ReadChannels(ScopeInterfaceAttributes scopeInterfaceAttrs)
+        private void LandChannels(ScopeInterfaceAttributes scopeInterfaceAttrs, double time)
         {
-            double[] values = new double[ScopeConstants.SCOPE_CHANNELS_NUMBER];
             ScopeSubConfigAttributes subConfig = scopeInterfaceAttrs.SelectedSubConfig;
-
-            for (int i = 0; i < values.Length; i++)
+            for (int i = 0; subConfig != null && i < ScopeConstants.SCOPE_CHANNELS_NUMBER; i++)
             {
-                values[i] = double.NaN;
-                ChannelAttributes channel = (subConfig != null) ? subConfig.ChannelsConfig.ChannelsArray[i] : null;
-                if (SystemScopeTools.IsChannelConfigured(channel))
+                ChannelAttributes channel = subConfig.ChannelsConfig.ChannelsArray[i];
+                ScopeTraceAttributes trace = SystemScopeTools.GetActiveTrace(scopeInterfaceAttrs, i);
+                double value;
+                if (SystemScopeTools.IsChannelConfigured(channel) && trace != null && trace.TraceAttr != null &&
+                    SystemScopeTools.TryReadDeviceValue(systemDevice, channel.ParameterDeviceName.AsString(),
+                                                        channel.ParameterPath.AsString(), out value))
                 {
-                    double value;
-                    if (SystemScopeTools.TryReadDeviceValue(systemDevice, channel.ParameterDeviceName.AsString(),
-                                                            channel.ParameterPath.AsString(), out value))
-                    {
-                        values[i] = value;
-                    }
+                    trace.TraceAttr.Enqueue(this, time, value);
                 }
             }
-            return values;
         }
 
         #endregion

@@ -55,7 +55,7 @@ namespace RENLAVO.SysDev.Scope.System
         }
 
         /// <summary>
-        /// Runs a device scope service on each device of the topology providing it.
+        /// Runs a device scope service on each device of the topology that supports the scope and provides it.
         /// </summary>
         /// <param name="deviceServiceId">The id of the device service (ScopeConstants.SERVICE_ID_DEVICE_*)</param>
         /// <param name="scopeInterfaceAttrs">The shared scope interface attributes, given as the single argument</param>
@@ -67,7 +67,7 @@ namespace RENLAVO.SysDev.Scope.System
 
             foreach (IDeviceBrick device in SystemScopeTools.GetTopologyDevices(systemDevice))
             {
-                if (!device.SynchronousServiceExists(deviceServiceId))
+                if (!device.ScopeSupported || !device.SynchronousServiceExists(deviceServiceId))
                 {
                     continue;
                 }
@@ -90,7 +90,7 @@ namespace RENLAVO.SysDev.Scope.System
             object[] retour;
             if (devicesCount == 0)
             {
-                retour = new object[2] { false, Id + ": no device of the topology provides " + deviceServiceId };
+                retour = new object[2] { false, Id + ": no device of the topology supports the scope" };
             }
             else
             {

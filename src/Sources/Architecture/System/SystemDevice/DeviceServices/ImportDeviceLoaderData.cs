@@ -31,7 +31,7 @@ namespace RENLAVO.SysDev.Device
 
         private const string _DeviceNodeAttribute_DeviceSlot = "DeviceSlot";
 
-        private const string _DeviceNodeAttribute_DeviceID = "DeviceId";
+        private const string _DeviceNodeAttribute_DeviceID = "DeviceID";
 
         private const string _DeviceCompatibilityData = "DeviceCompatibilityData";
 

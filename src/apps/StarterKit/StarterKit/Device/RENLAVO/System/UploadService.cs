@@ -206,7 +206,7 @@ namespace RENLAVO.SysDev.System
 
         public void NotifyAsynchronousServiceExecutionFinished(string serviceId, IServiceOwner owner, object[] result)
         {
-            this.systemDevice.ProtocolManager.ReleaseProtocolLock();
+            if (serviceId == "UploadSystem") this.systemDevice.ProtocolManager.ReleaseProtocolLock();
             bool success = (bool)result[0];
             // Notify Event
             StringBuilder sb = new StringBuilder();

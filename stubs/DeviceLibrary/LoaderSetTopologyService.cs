@@ -1,0 +1,47 @@
+// Stand-in for the device library's service setting the topology read from a loader configuration file
+// (run by ImportLoaderData before it applies the topology).
+using System.Collections.Generic;
+using RENLAVO.SysDev.Architecture;
+using RENLAVO.SysDev.System;
+
+namespace Devices.Services
+{
+    /// <summary>
+    /// Service "LoaderSetTopology": given <c>{DeviceStructure}</c>, the system read from a loader configuration file,
+    /// sets the temporary topology: each sub-device's slot gets the drive type of its compatibility data, the other slots
+    /// are emptied. Answers <c>{bool}</c>; false, and nothing set, when a sub-device's slot is not in the topology or no
+    /// device module loads its type.
+    /// </summary>
+    public class LoaderSetTopologyService : DeviceServiceBase
+    {
+        /// <summary>Creates the service for the owning device.</summary>
+        public LoaderSetTopologyService(IDeviceBrick device)
+            : base("LoaderSetTopology", device)
+        {
+        }
+
+        /// <summary>Sets the temporary topology.</summary>
+        protected override object[] DoExecute(params object[] arguments)
+        {
+            DeviceStructure system = arguments != null && arguments.Length > 0 ? arguments[0] as DeviceStructure : null;
+            if (system == null)
+            {
+                return new object[] { false };
+            }
+            IList<string> slots = TopologyData.Slots(Device);
+            Dictionary<string, KeyValuePair<string, string>> topology = new Dictionary<string, KeyValuePair<string, string>>();
+            bool success = true;
+            foreach (DeviceStructure device in system.SubDevices)
+            {
+                success = success && slots.Contains(device.Slot) && !topology.ContainsKey(device.Slot)
+                    && TopologyData.IsSupported(Device, device.CompatibilityData);
+                topology[device.Slot] = new KeyValuePair<string, string>(device.CompatibilityData, string.Empty);
+            }
+            if (success)
+            {
+                TopologyData.SetTemporary(Device, topology);
+            }
+            return new object[] { success };
+        }
+    }
+}

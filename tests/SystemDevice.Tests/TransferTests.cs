@@ -1,0 +1,144 @@
+using System;
+using System.Globalization;
+using System.Threading;
+using Devices.Simulation;
+using ParametersManager.Valorizations.Attributes;
+using ProtocolsManager.Protocols;
+using RENLAVO.SysDev.Architecture;
+using RENLAVO.SysDev.Properties;
+using Xunit;
+
+namespace SystemDevice.Tests
+{
+    /// <summary>Upload, download and refresh of the drives' configuration.</summary>
+    public class TransferTests
+    {
+        private static readonly string[] Settings = { "ACC", "DEC", "HSP" };
+
+        [Fact]
+        public void DownloadWritesTheDevicesValuesIntoTheDrivesAndUploadReadsThemBack()
+        {
+            using (BrickHost host = new BrickHost())
+            {
+                SystemDeviceBrick brick = Identify(host);
+                ProtocolsManagerBrick protocols = Protocols(host);
+                SetSettings(brick, 7.5);
+
+                Assert.Contains("success=\"True\"", RunAndWait(host, "Download <DownloadArgs invokeId=\"8\"/>", "OnDownloadFinished"));
+                foreach (SimulatedDrive drive in protocols.Drives.Drives)
+                {
+                    foreach (string id in Settings)
+                    {
+                        string value;
+                        Assert.True(drive.TryReadParameter(id, out value));
+                        Assert.Equal(Expected(drive.Slot, id, 7.5), double.Parse(value, CultureInfo.InvariantCulture));
+                    }
+                }
+
+                SetSettings(brick, 0.25);
+                Assert.Contains("<UploadFinished invokeId=\"7\" success=\"True\" />",
+                    RunAndWait(host, "Upload <UploadArgs invokeId=\"7\"/>", "OnUploadFinished"));
+                foreach (string slot in new[] { "1", "2" })
+                {
+                    foreach (string id in Settings)
+                    {
+                        Assert.Equal(Expected(int.Parse(slot), id, 7.5), Value(brick, slot, id));
+                    }
+                }
+                Assert.True(WaitFor(() => protocols.LockCount == 0));
+                Assert.DoesNotContain("ERROR", host.Output);
+            }
+        }
+
+        [Fact]
+        public void WhileConnectedTransfersAreRefusedAndRefreshReadsTheDrivesAgain()
+        {
+            using (BrickHost host = new BrickHost())
+            {
+                SystemDeviceBrick brick = Identify(host);
+                ProtocolsManagerBrick protocols = Protocols(host);
+
+                // Offline, refresh only reports that it needs the connection
+                Assert.Contains("ERROR Warning " + Resources.SUPPORTED_ONLY_IN_SYNCHRONIZED, RunAndWait(host, "RefreshConfiguration", "FINISHED"));
+
+                RunAndWait(host, "Connect", "FINISHED Connect");
+                Assert.Equal(1, protocols.LockCount);
+                string refused = RunAndWait(host, "Download <DownloadArgs invokeId=\"8\"/>", "OnDownloadFinished")
+                    + RunAndWait(host, "Upload <UploadArgs invokeId=\"7\"/>", "OnUploadFinished");
+                Assert.Contains("ERROR NOTIFY_USER_INFORMATION " + Resources.NOT_SUPPORTED_IN_SYNCHRONIZED, refused);
+                Assert.Contains("ERROR Fatal " + Resources.NOT_SUPPORTED_IN_SYNCHRONIZED, refused);
+                Assert.Contains("<DownloadFinished invokeId=\"8\" success=\"False\" />", refused);
+                Assert.Contains("<UploadFinished invokeId=\"7\" success=\"False\" />", refused);
+                // A refused transfer leaves the connection's protocol lock and the user actions as they were
+                Assert.True(WaitFor(() => !host.Kernel.ServicesManager.IsRunning("DownloadServiceAsync")));
+                Thread.Sleep(200);
+                Assert.Equal(1, protocols.LockCount);
+                Assert.DoesNotContain("DeviceViewPanel ENABLED", refused);
+
+                SimulatedDrive second = protocols.Drives.Drives[1];
+                second.WriteParameter("HSP", "42.5");
+                RunAndWait(host, "RefreshConfiguration", "FINISHED");
+                Assert.True(WaitFor(() => Value(brick, second.Slot.ToString(CultureInfo.InvariantCulture), "HSP") == 42.5));
+            }
+        }
+
+        /// <summary>A distinct value per slot and parameter.</summary>
+        private static double Expected(int slot, string id, double basis)
+        {
+            return basis + 10 * slot + Array.IndexOf(Settings, id);
+        }
+
+        private static void SetSettings(SystemDeviceBrick brick, double basis)
+        {
+            foreach (string slot in new[] { "1", "2" })
+            {
+                foreach (string id in Settings)
+                {
+                    Setting(brick, slot, id).ChangeFromString(brick, Expected(int.Parse(slot), id, basis).ToString(CultureInfo.InvariantCulture));
+                }
+            }
+        }
+
+        private static IAttribute Setting(SystemDeviceBrick brick, string slot, string id)
+        {
+            return brick.SubDevices[slot].ParametersManager.GetAttribute("MDL#DeviceParameters|CFG#Settings|PRM#" + id + "|ATB#Value");
+        }
+
+        private static double Value(SystemDeviceBrick brick, string slot, string id)
+        {
+            return double.Parse(Setting(brick, slot, id).AsString(), CultureInfo.InvariantCulture);
+        }
+
+        private static SystemDeviceBrick Identify(BrickHost host)
+        {
+            host.RunLine("SetCurrentProtocol <SetCurrentProtocolArgs protocolId=\"ModbusTCP\"/>");
+            RunAndWait(host, "DeepIdentify", "FINISHED DeepIdentify");
+            SystemDeviceBrick brick = host.Kernel.ElementsProvider.GetElement<SystemDeviceBrick>(host.Kernel.DomainId + "#SystemDeviceModule#SystemDevice");
+            Assert.Equal(2, brick.SubDevices.Count);
+            return brick;
+        }
+
+        private static ProtocolsManagerBrick Protocols(BrickHost host)
+        {
+            return host.Kernel.ElementsProvider.GetElement<ProtocolsManagerBrick>(host.Kernel.DomainId + "#Host#ProtocolsManager");
+        }
+
+        /// <summary>Runs the line and waits (10 s at most) for the text on the output; answers the output since the line.</summary>
+        private static string RunAndWait(BrickHost host, string line, string text)
+        {
+            int start = host.Output.Length;
+            host.RunLine(line);
+            Assert.True(WaitFor(() => host.Output.IndexOf(text, start, StringComparison.Ordinal) >= 0), line);
+            return host.Output.Substring(start);
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 200 && !condition(); i++)
+            {
+                Thread.Sleep(50);
+            }
+            return condition();
+        }
+    }
+}
