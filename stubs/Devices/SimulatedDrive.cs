@@ -30,6 +30,7 @@ namespace Devices.Simulation
         private DriveDirection direction = DriveDirection.Forward;
         private double commandValue;
         private string fault = string.Empty;
+        private bool localForced;
 
         /// <summary>Creates a drive with an empty identity that answers.</summary>
         public SimulatedDrive()
@@ -144,6 +145,13 @@ namespace Devices.Simulation
         public string Fault
         {
             get { lock (syncRoot) { return fault; } }
+        }
+
+        /// <summary>Whether the drive is forced to local control (its own terminals), out of the command panel's reach.</summary>
+        public bool LocalForced
+        {
+            get { lock (syncRoot) { return localForced; } }
+            set { lock (syncRoot) { localForced = value; } }
         }
 
         /// <summary>Starts the motor; refused while in fault or not answering.</summary>

@@ -37,6 +37,7 @@ namespace RENLAVO.SysDev.System
         public override bool BeforeRun(params object[] arguments)
         {
             this.servicesStarted = false;
+            this.launchCommand = true;
             if (systemDevice.extraDataParametersManager.GetAttribute(@"MDL#Environment|CFG#States|CFG#ApplicativeStates|PRM#CommandPanelUses|ATB#Name").AsString() != "CommandPanel")
             {
                 this.launchCommand = false;

@@ -1,7 +1,9 @@
 // Stand-in for the host command panel's component manager (DeviceView.CommandPanel.Panels.Generic): the set of
-// components of a command panel, by id, driven together by the command loop.
+// components of a command panel, by id, driven together by the command loop, and found by the panel through the
+// element owning it.
 using System;
 using System.Collections.Generic;
+using ArchitectureLayer.Architecture;
 using DeviceView.CommandPanel.Commands.Generic;
 using DeviceView.CommandPanel.Commands.Generic.Component;
 
@@ -10,8 +12,13 @@ namespace DeviceView.CommandPanel.Panels.Generic
     /// <summary>
     /// Components of a command panel, by id.
     /// </summary>
+    /// <remarks>
+    /// Once given a <see cref="DefaultCommandTool"/> with an owner, the manager is the one the command panel of that
+    /// owner shows and sets (<see cref="ForCommandPanelOwner"/>), until its components are released.
+    /// </remarks>
     public class ComponentManager
     {
+        private static readonly Dictionary<IArchitectureElement, ComponentManager> panels = new Dictionary<IArchitectureElement, ComponentManager>();
         private readonly Dictionary<string, ComponentBase> components = new Dictionary<string, ComponentBase>();
         private readonly List<ComponentBase> order = new List<ComponentBase>();
         private ICommandTool tool;
@@ -36,6 +43,35 @@ namespace DeviceView.CommandPanel.Panels.Generic
                 {
                     component.Tool = value;
                 }
+
+                DefaultCommandTool defaultTool = value as DefaultCommandTool;
+                if (defaultTool != null && defaultTool.ArchitectureElementOwner != null)
+                {
+                    lock (panels)
+                    {
+                        panels[defaultTool.ArchitectureElementOwner] = this;
+                    }
+                }
+            }
+        }
+
+        /// <summary>The component of that id; null when none.</summary>
+        public ComponentBase this[string id]
+        {
+            get
+            {
+                ComponentBase component;
+                return id != null && components.TryGetValue(id, out component) ? component : null;
+            }
+        }
+
+        /// <summary>The components the command panel of <paramref name="owner"/> shows and sets; null while no command loop works for it.</summary>
+        public static ComponentManager ForCommandPanelOwner(IArchitectureElement owner)
+        {
+            ComponentManager manager;
+            lock (panels)
+            {
+                return owner != null && panels.TryGetValue(owner, out manager) ? manager : null;
             }
         }
 
@@ -85,9 +121,20 @@ namespace DeviceView.CommandPanel.Panels.Generic
             }
         }
 
-        /// <summary>Releases every component (they stay in the manager).</summary>
+        /// <summary>Releases every component (they stay in the manager); the owner's command panel no longer sees them.</summary>
         public void ReleaseComponents()
         {
+            lock (panels)
+            {
+                DefaultCommandTool defaultTool = tool as DefaultCommandTool;
+                ComponentManager shown;
+                if (defaultTool != null && defaultTool.ArchitectureElementOwner != null
+                    && panels.TryGetValue(defaultTool.ArchitectureElementOwner, out shown) && shown == this)
+                {
+                    panels.Remove(defaultTool.ArchitectureElementOwner);
+                }
+            }
+
             foreach (ComponentBase component in order)
             {
                 component.Release();
