@@ -392,9 +392,34 @@ namespace ProtocolsManager.Protocols
                     return new object[] { security != null && security.Goodbye() };
                 case "GetDevicesIdentification":
                     return DevicesIdentification();
+                case "ReadParameter":
+                    return ReadParameter(SlotDrive(TextArgument(args, 1), drive), TextArgument(args, 0));
+                case "WriteParameter":
+                    drive = SlotDrive(TextArgument(args, 2), drive);
+                    return new object[] { drive != null && drive.WriteParameter(TextArgument(args, 0), TextArgument(args, 1)) };
                 default:
                     return null;
             }
+        }
+
+        /// <summary>The drive of the slot given, when one is reachable with the working protocol; the target drive when no slot is given.</summary>
+        private SimulatedDrive SlotDrive(string slot, SimulatedDrive targetDrive)
+        {
+            int slotNumber;
+            if (!int.TryParse(slot, out slotNumber))
+            {
+                return targetDrive;
+            }
+            SimulatedDrive drive = drives.FindBySlot(slotNumber);
+            string protocol = GetWorkingPhysicalProtocol();
+            return drive != null && protocol != null && drive.IsReachableWith(protocol) ? drive : null;
+        }
+
+        /// <summary><c>{true, value}</c> when the drive holds the parameter, else <c>{false}</c>.</summary>
+        private static object[] ReadParameter(SimulatedDrive drive, string parameterId)
+        {
+            string value;
+            return drive != null && drive.TryReadParameter(parameterId, out value) ? new object[] { true, value } : new object[] { false };
         }
 
         /// <summary>

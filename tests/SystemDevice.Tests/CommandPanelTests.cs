@@ -1,10 +1,6 @@
-using System;
-using System.Threading;
-using System.Threading.Tasks;
 using DeviceView.CommandPanel.Commands.Generic.Component;
 using DeviceView.CommandPanel.Panels.Generic;
 using Devices.Simulation;
-using ProtocolsManager.Protocols;
 using RENLAVO.SysDev.Architecture;
 using Xunit;
 
@@ -21,14 +17,15 @@ namespace SystemDevice.Tests
         [Fact]
         public void ThePanelRunsTheDrivesChangesTheValueReversesAndStops()
         {
-            using (BrickHost host = Identified())
+            using (BrickHost host = new BrickHost())
             {
-                SystemDeviceBrick brick = Brick(host);
-                SimulatedDriveSet drives = Manager(host).Drives;
+                Assert.True(host.Identify(15000));
+                SystemDeviceBrick brick = host.Brick;
+                SimulatedDriveSet drives = host.Protocols.Drives;
                 // The panel opened after a first connection: the next connection runs the command loop
-                Assert.Equal(new object[] { true }, Run(host, "GoOnlineService"));
+                Assert.Equal(new object[] { true }, host.Run("GoOnlineService"));
                 Assert.False(host.Kernel.ServicesManager.IsRunning("CommandSynchroService"));
-                Run(host, "OnConnectionAborted", "connection1");
+                host.Run("OnConnectionAborted", "connection1");
                 ComponentManager panel = Connected(host);
                 Assert.Equal("true", brick.ExtraDataParametersManager.GetAttribute(CommandActive).AsString());
                 Assert.Equal("ServiceRejected", host.Execute("CheckIsServiceAuthorized", "Disconnect")[1].ToString());
@@ -53,10 +50,11 @@ namespace SystemDevice.Tests
         [Fact]
         public void ARefusedCommandFailsItsRequestAndDrivesStoppedOrForcedLocallyTakeThePanelBack()
         {
-            using (BrickHost host = Identified())
+            using (BrickHost host = new BrickHost())
             {
-                SimulatedDrive first = Manager(host).Drives.FindBySlot(1);
-                SimulatedDrive second = Manager(host).Drives.FindBySlot(2);
+                Assert.True(host.Identify(15000));
+                SimulatedDrive first = host.Protocols.Drives.FindBySlot(1);
+                SimulatedDrive second = host.Protocols.Drives.FindBySlot(2);
                 ComponentManager panel = Connected(host);
 
                 first.RaiseFault("OHF");
@@ -69,12 +67,12 @@ namespace SystemDevice.Tests
 
                 // Stopped on the drive: local stop, the loop stops every drive
                 first.Stop();
-                WaitUntil(() => Flag(panel, "StopCommandComponent"));
+                Assert.True(BrickHost.WaitUntil(() => Flag(panel, "StopCommandComponent"), 15000));
                 Assert.False(second.Running);
 
                 // Forced to local control: the panel is disconnected and cannot connect again
                 second.LocalForced = true;
-                WaitUntil(() => Flag(panel, "NotConnectedStateComponent"));
+                Assert.True(BrickHost.WaitUntil(() => Flag(panel, "NotConnectedStateComponent"), 15000));
                 Assert.True(Flag(panel, "LocalForcedComponent"));
                 Request(panel, "ConnectDisconnectRequestComponent", Failed, "ConnectCommandComponent", "DisconnectCommandComponent");
                 Assert.Contains("ERROR Warning ConnectCommandService refused: the drive in slot 2 is forced to local control.", host.Output);
@@ -84,9 +82,9 @@ namespace SystemDevice.Tests
         /// <summary>Connects with the command panel in use and connects the panel to the drives; the panel's components.</summary>
         private static ComponentManager Connected(BrickHost host)
         {
-            SystemDeviceBrick brick = Brick(host);
+            SystemDeviceBrick brick = host.Brick;
             brick.ExtraDataParametersManager.GetAttribute(PanelUses).ChangeFromString(host, "CommandPanel");
-            Assert.Equal(new object[] { true }, Run(host, "GoOnlineService"));
+            Assert.Equal(new object[] { true }, host.Run("GoOnlineService"));
             Assert.True(host.Kernel.ServicesManager.IsRunning("CommandSynchroService"));
             ComponentManager panel = ComponentManager.ForCommandPanelOwner(brick);
             Assert.True(Flag(panel, "NotConnectedStateComponent"));
@@ -109,7 +107,7 @@ namespace SystemDevice.Tests
             }
             IntegerDataComponentDefault request = (IntegerDataComponentDefault)panel[requestId];
             request.SetValue(panel, 1);
-            WaitUntil(() => request.GetValue() != 1);
+            Assert.True(BrickHost.WaitUntil(() => request.GetValue() != 1, 15000));
             Assert.Equal(expected, request.GetValue());
         }
 
@@ -121,41 +119,6 @@ namespace SystemDevice.Tests
         private static UnsignedShortDataComponentDefault Value(ComponentManager panel)
         {
             return (UnsignedShortDataComponentDefault)panel["CommandValueComponent"];
-        }
-
-        private static BrickHost Identified()
-        {
-            BrickHost host = new BrickHost();
-            host.RunLine("SetCurrentProtocol <SetCurrentProtocolArgs protocolId=\"ModbusTCP\"/>");
-            host.RunLine("DeepIdentify");
-            WaitUntil(() => host.Output.Contains("FINISHED DeepIdentify"));
-            return host;
-        }
-
-        private static object[] Run(BrickHost host, string serviceId, params object[] arguments)
-        {
-            Task<object[]> run = Task.Run(() => host.Execute(serviceId, arguments));
-            Assert.True(run.Wait(TimeSpan.FromSeconds(40)), serviceId + " did not return");
-            return run.Result;
-        }
-
-        private static void WaitUntil(Func<bool> condition)
-        {
-            for (int i = 0; i < 300 && !condition(); i++)
-            {
-                Thread.Sleep(50);
-            }
-            Assert.True(condition());
-        }
-
-        private static SystemDeviceBrick Brick(BrickHost host)
-        {
-            return host.Kernel.ElementsProvider.GetElement<SystemDeviceBrick>(host.Kernel.DomainId + "#SystemDeviceModule#SystemDevice");
-        }
-
-        private static ProtocolsManagerBrick Manager(BrickHost host)
-        {
-            return host.Kernel.ElementsProvider.GetElement<ProtocolsManagerBrick>(host.Kernel.DomainId + "#Host#ProtocolsManager");
         }
     }
 }

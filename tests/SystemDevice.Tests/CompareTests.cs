@@ -1,10 +1,6 @@
 using System.Linq;
-using System.Threading;
 using System.Xml;
-using DD.FM;
 using ParametersManager.Architecture;
-using ProtocolsManager.Protocols;
-using RENLAVO.SysDev.Architecture;
 using Xunit;
 
 namespace SystemDevice.Tests
@@ -21,12 +17,13 @@ namespace SystemDevice.Tests
         {
             using (BrickHost host = new BrickHost())
             {
-                Identify(host);
+                Assert.True(host.Identify());
+                Assert.Equal(2, host.Brick.SubDevices.Count);
                 string data = (string)host.Execute("GetInstanceData")[0];
 
                 Assert.Equal("True", host.Execute("CompareInstanceData", data)[0]);
                 Assert.Equal("False", host.Execute("CompareInstanceData", Changed(data, DriveAcc, "4"))[0]);
-                Assert.Equal(false, Functions(host).GetFunctionState("SystemFunctions", "RemoveProjectCompare", "Status.enabled"));
+                Assert.Equal(false, host.Functions.GetFunctionState("SystemFunctions", "RemoveProjectCompare", "Status.enabled"));
                 Assert.DoesNotContain("ERROR", host.Output);
             }
         }
@@ -36,7 +33,7 @@ namespace SystemDevice.Tests
         {
             using (BrickHost host = new BrickHost())
             {
-                IParametersManagerPort environment = Brick(host).ExtraDataParametersManager;
+                IParametersManagerPort environment = host.Brick.ExtraDataParametersManager;
                 environment.GetAttribute(States + "CompareMode").ChangeFromString(this, "PROJECT_COMPARE");
                 environment.GetAttribute(States + "ProjectCompareName").ChangeFromString(this, "Other");
                 string data = (string)host.Execute("GetInstanceData")[0];
@@ -48,7 +45,7 @@ namespace SystemDevice.Tests
                 Assert.Contains("COMPARE Other " + Slot1Name + "  | Drive9", host.Output);
                 Assert.False(RemoveProjectCompareHidden(host));
 
-                RunAndWait(host, "RemoveProjectCompare");
+                host.RunAndWait("RemoveProjectCompare");
                 Assert.Contains("COMPARE Other removed", host.Output);
                 Assert.Equal(string.Empty, environment.GetAttribute(States + "CompareMode").AsString());
                 Assert.True(RemoveProjectCompareHidden(host));
@@ -61,15 +58,15 @@ namespace SystemDevice.Tests
         {
             using (BrickHost host = new BrickHost())
             {
-                Identify(host);
+                Assert.True(host.Identify());
+                Assert.Equal(2, host.Brick.SubDevices.Count);
                 string output = Run(host, "OnlineCompare");
                 Assert.Contains("<Difference path=\"" + DriveAcc + "\" project=\"3\" drive=\"5\" />", output);
                 Assert.DoesNotContain("DEV#1|", output);
                 Assert.True(output.IndexOf("FUNCTIONS restored") > output.IndexOf("FUNCTIONS suspended"));
 
                 // No drive answers: the physical reference check fails, nothing is compared
-                host.Kernel.ElementsProvider.GetElement<ProtocolsManagerBrick>(host.Kernel.DomainId + "#Host#ProtocolsManager")
-                    .Drives.Drives.ToList().ForEach(d => d.Answering = false);
+                host.Protocols.Drives.Drives.ToList().ForEach(d => d.Answering = false);
                 output = Run(host, "OnlineCompare");
                 Assert.DoesNotContain("SystemOnlineCompareRet", output);
                 Assert.True(output.IndexOf("FUNCTIONS restored") > output.IndexOf("FUNCTIONS suspended"));
@@ -84,24 +81,6 @@ namespace SystemDevice.Tests
             return host.Output.Substring(start);
         }
 
-        private static void Identify(BrickHost host)
-        {
-            host.RunLine("SetCurrentProtocol <SetCurrentProtocolArgs protocolId=\"ModbusTCP\"/>");
-            RunAndWait(host, "DeepIdentify");
-            Assert.Equal(2, Brick(host).SubDevices.Count);
-        }
-
-        private static void RunAndWait(BrickHost host, string serviceId)
-        {
-            int start = host.Output.Length;
-            host.RunLine(serviceId);
-            for (int i = 0; i < 200 && !host.Output.Substring(start).Contains("FINISHED " + serviceId); i++)
-            {
-                Thread.Sleep(50);
-            }
-            Assert.Contains("FINISHED " + serviceId, host.Output.Substring(start));
-        }
-
         private static string Changed(string data, string path, string value)
         {
             XmlDocument document = new XmlDocument();
@@ -112,20 +91,9 @@ namespace SystemDevice.Tests
 
         private static bool RemoveProjectCompareHidden(BrickHost host)
         {
-            FunctionsManagerBrick functions = Functions(host);
-            bool hidden = (bool)functions.GetFunctionState("SystemFunctions", "RemoveProjectCompare", "Status.hidden");
-            Assert.Equal(!hidden, functions.GetFunctionState("SystemFunctions", "RemoveProjectCompare", "Status.enabled"));
+            bool hidden = (bool)host.Functions.GetFunctionState("SystemFunctions", "RemoveProjectCompare", "Status.hidden");
+            Assert.Equal(!hidden, host.Functions.GetFunctionState("SystemFunctions", "RemoveProjectCompare", "Status.enabled"));
             return hidden;
-        }
-
-        private static FunctionsManagerBrick Functions(BrickHost host)
-        {
-            return host.Kernel.ElementsProvider.GetElement<FunctionsManagerBrick>(host.Kernel.DomainId + "#Host#FunctionsManager");
-        }
-
-        private static SystemDeviceBrick Brick(BrickHost host)
-        {
-            return host.Kernel.ElementsProvider.GetElement<SystemDeviceBrick>(host.Kernel.DomainId + "#SystemDeviceModule#SystemDevice");
         }
     }
 }

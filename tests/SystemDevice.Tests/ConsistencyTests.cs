@@ -69,7 +69,7 @@ namespace SystemDevice.Tests
             string root = Path.Combine(Path.GetTempPath(), "ConsistencyTests." + Guid.NewGuid().ToString("N"));
             try
             {
-                CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"), Path.Combine(root, "data"));
+                BrickHost.CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"), Path.Combine(root, "data"));
                 File.WriteAllText(Path.Combine(root, "data", "PS3DB.xml"), "<PS3DB>" + ps3DatabaseKeys + "</PS3DB>");
                 StringWriter output = new StringWriter();
                 Kernel kernel = SystemDeviceHost.Program.Start(root, null, TextWriter.Synchronized(output));
@@ -151,19 +151,6 @@ namespace SystemDevice.Tests
                     kernel.DomainId + "#SystemDeviceModule#SystemDeviceModule.CD.ExtraData.ParameterModel")
                 .GetAttribute("MDL#Environment|CFG#States|CFG#ApplicativeStates|PRM#ConsistencyErrorMessages|ATB#ConsistencyError")
                 .AsString();
-        }
-
-        private static void CopyFolder(string source, string target)
-        {
-            Directory.CreateDirectory(target);
-            foreach (string file in Directory.GetFiles(source))
-            {
-                File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
-            }
-            foreach (string folder in Directory.GetDirectories(source))
-            {
-                CopyFolder(folder, Path.Combine(target, Path.GetFileName(folder)));
-            }
         }
     }
 }

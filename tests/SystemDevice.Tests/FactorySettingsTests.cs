@@ -1,10 +1,8 @@
 using System.Linq;
-using System.Threading;
 using System.Xml.Linq;
 using System.Xml.Schema;
 using Devices.Simulation;
 using GroupHierarchyTools.Tools;
-using ProtocolsManager.Protocols;
 using RENLAVO.SysDev.Architecture;
 using RENLAVO.SysDev.System;
 using RENLAVO.SysDev.SystemTools;
@@ -22,7 +20,9 @@ namespace SystemDevice.Tests
         {
             using (BrickHost host = new BrickHost())
             {
-                SystemDeviceBrick brick = Identify(host);
+                host.Identify();
+                SystemDeviceBrick brick = host.Brick;
+                Assert.Equal(2, brick.SubDevices.Count);
                 IDeviceBrick first = brick.SubDevices["1"];
                 IDeviceBrick second = brick.SubDevices["2"];
                 HierarchyDataProvidersCollectorDefault collector = new HierarchyDataProvidersCollectorDefault();
@@ -67,7 +67,9 @@ namespace SystemDevice.Tests
         {
             using (BrickHost host = new BrickHost())
             {
-                SystemDeviceBrick brick = Identify(host);
+                host.Identify();
+                SystemDeviceBrick brick = host.Brick;
+                Assert.Equal(2, brick.SubDevices.Count);
                 IDeviceBrick first = brick.SubDevices["1"];
                 XDocument factory = XDocument.Parse(brick.GetFactorySettings(new HierarchyDataProvidersCollectorDefault()));
                 Value(first, "HSP", "70");
@@ -79,20 +81,6 @@ namespace SystemDevice.Tests
                 Assert.Equal("70", first.ParametersManager.GetAttribute(Settings + "HSP|ATB#Value").AsString());
                 Assert.Throws<XmlSchemaValidationException>(() => brick.ApplyMacroConfigurations("<DeviceGroupHierarchy label=\"x\" deviceId=\"y\"/>"));
             }
-        }
-
-        private static SystemDeviceBrick Identify(BrickHost host)
-        {
-            SystemDeviceBrick brick = host.Kernel.ElementsProvider.GetElement<SystemDeviceBrick>(host.Kernel.DomainId + "#SystemDeviceModule#SystemDevice");
-            host.RunLine("SetCurrentProtocol <SetCurrentProtocolArgs protocolId=\"ModbusTCP\"/>");
-            int start = host.Output.Length;
-            host.RunLine("DeepIdentify");
-            for (int i = 0; i < 200 && !host.Output.Substring(start).Contains("FINISHED DeepIdentify"); i++)
-            {
-                Thread.Sleep(50);
-            }
-            Assert.Equal(2, brick.SubDevices.Count);
-            return brick;
         }
 
         private static XElement Device(XDocument hierarchy, IDeviceBrick device)
@@ -123,7 +111,7 @@ namespace SystemDevice.Tests
 
         private static string Drive(BrickHost host, int slot, string parameterId)
         {
-            SimulatedDrive drive = host.Kernel.ElementsProvider.GetElement<ProtocolsManagerBrick>("Domain#Host#ProtocolsManager").Drives.FindBySlot(slot);
+            SimulatedDrive drive = host.Protocols.Drives.FindBySlot(slot);
             string value;
             return drive.TryReadParameter(parameterId, out value) ? value : null;
         }

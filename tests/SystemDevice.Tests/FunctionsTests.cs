@@ -1,8 +1,6 @@
 using System.Collections;
-using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using DD.FM;
 using GUILibraryInterfaces.DialogBox;
 using ParametersManager.Architecture;
@@ -29,7 +27,7 @@ namespace SystemDevice.Tests
                 Assert.Contains("<Function id=\"3\" name=\"EditTopologyDialog\" provider=\"SystemFunctions\" serviceId=\"EditTopologyDialogService\"", host.Output);
                 Assert.Contains("<Function id=\"14\" name=\"Oscilloscope\" provider=\"SystemFunctions\" serviceId=\"Oscilloscope\"", host.Output);
                 FieldInfo loaded = typeof(DeviceBrick).GetField("functionServices", BindingFlags.Instance | BindingFlags.NonPublic);
-                Assert.Single(((IEnumerable)loaded.GetValue(Brick(host))).OfType<EditTopologyService>());
+                Assert.Single(((IEnumerable)loaded.GetValue(host.Brick)).OfType<EditTopologyService>());
 
                 host.RunLine("GetServiceId <GetServiceIdArgs functionId=\"3\"/>");
                 Assert.Contains("<GetServiceIdRet functionId=\"3\" found=\"true\" name=\"EditTopologyDialog\" serviceId=\"EditTopologyDialogService\" />", host.Output);
@@ -54,7 +52,7 @@ namespace SystemDevice.Tests
         {
             using (BrickHost host = new BrickHost())
             {
-                IParametersManagerPort environment = Brick(host).ExtraDataParametersManager;
+                IParametersManagerPort environment = host.Brick.ExtraDataParametersManager;
                 environment.GetAttribute(CommandActive).ChangeFrom(this, true);
                 Assert.Equal("ServiceAccepted", Authorize(host, "Disconnect"));
 
@@ -72,14 +70,14 @@ namespace SystemDevice.Tests
         {
             using (BrickHost host = new BrickHost())
             {
-                FunctionsManagerBrick functions = host.Kernel.ElementsProvider.GetElement<FunctionsManagerBrick>(host.Kernel.DomainId + "#Host#FunctionsManager");
+                FunctionsManagerBrick functions = host.Functions;
                 functions.SetDialogAnswer(FirstActivation, DialogBoxResult.Cancel);
                 Assert.Equal("ServiceRejected", Authorize(host, "Connect"));
                 Assert.Equal("ServiceRejected", Authorize(host, "Upload", "task7"));
                 Assert.Contains("EVENT OnUploadFinished", host.Output);
                 Assert.Contains("invokeId=\"task7\" success=\"True\"", host.Output);
 
-                IParametersManagerPort environment = Brick(host).ExtraDataParametersManager;
+                IParametersManagerPort environment = host.Brick.ExtraDataParametersManager;
                 environment.GetAttribute(CompareMode).ChangeFrom(this, "DOWNLOAD_COMPARE");
                 Assert.Equal("ServiceAccepted", AuthorizeSilently(host, "Download", "task8"));
                 environment.GetAttribute(CompareMode).ChangeFrom(this, "");
@@ -101,18 +99,13 @@ namespace SystemDevice.Tests
                 host.RunLine("SetUserInfo <SetUserInfoArgs projectName=\"P\" userName=\"U\" userLevel=\"maintenance\"/>");
                 Assert.Contains("started=\"true\"", InvokeEditTopology(host));
 
-                Brick(host).ChangeUserActionsStateDuringTransfer(true);
+                host.Brick.ChangeUserActionsStateDuringTransfer(true);
                 Assert.Contains("reason=\"suspended\"", InvokeEditTopology(host));
                 Assert.Contains("GUI DeviceViewPanel ENABLED False", host.Output);
-                Brick(host).ChangeUserActionsStateDuringTransfer(false);
+                host.Brick.ChangeUserActionsStateDuringTransfer(false);
                 Assert.Contains("suspended=\"false\"", (string)host.Execute("GetFunctions", "<GetFunctionsArgs operationPhase=\"\"/>")[0]);
                 Assert.Contains("GUI DeviceViewPanel ENABLED True", host.Output);
             }
-        }
-
-        private static SystemDeviceBrick Brick(BrickHost host)
-        {
-            return host.Kernel.ElementsProvider.GetElement<SystemDeviceBrick>(host.Kernel.DomainId + "#SystemDeviceModule#SystemDevice");
         }
 
         private static string InvokeEditTopology(BrickHost host)
@@ -138,11 +131,7 @@ namespace SystemDevice.Tests
 
         private static void WaitFor(BrickHost host, string line)
         {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!host.Output.Contains(line) && watch.ElapsedMilliseconds < 10000)
-            {
-                Thread.Sleep(20);
-            }
+            BrickHost.WaitUntil(() => host.Output.Contains(line), 10000);
             Assert.Contains(line, host.Output);
         }
     }

@@ -18,8 +18,7 @@ namespace SystemDevice.Tests
             using (BrickHost host = new BrickHost())
             {
                 IServicesManager services = host.Kernel.ServicesManager;
-                SystemDeviceBrick brick = host.Kernel.ElementsProvider.GetElement<SystemDeviceBrick>(
-                    host.Kernel.DomainId + "#SystemDeviceModule#SystemDevice");
+                SystemDeviceBrick brick = host.Brick;
                 Assert.NotNull(brick);
 
                 int count = 0;

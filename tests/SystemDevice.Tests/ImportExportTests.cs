@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Threading;
 using System.Xml;
 using RENLAVO.SysDev.Architecture;
 using Xunit;
@@ -19,18 +18,13 @@ namespace SystemDevice.Tests
             string exported;
             using (BrickHost host = new BrickHost())
             {
-                host.RunLine("SetCurrentProtocol <SetCurrentProtocolArgs protocolId=\"ModbusTCP\"/>");
-                host.RunLine("DeepIdentify");
-                for (int i = 0; i < 200 && !host.Output.Contains("FINISHED DeepIdentify"); i++)
-                {
-                    Thread.Sleep(50);
-                }
-                Brick(host).SubDevices["2"].ParametersManager.GetAttribute(Settings + "ACC|ATB#Value").ChangeFromString(this, "4.5");
+                host.Identify();
+                host.Brick.SubDevices["2"].ParametersManager.GetAttribute(Settings + "ACC|ATB#Value").ChangeFromString(this, "4.5");
                 XmlDocument answer = new XmlDocument();
                 answer.LoadXml((string)host.Execute("Export", "<ExportArg formatId=\"Loader\"/>")[0]);
                 Assert.Equal("True", answer.DocumentElement.GetAttribute("success"));
                 file = answer.DocumentElement.InnerXml;
-                exported = Topology(Brick(host));
+                exported = Topology(host.Brick);
 
                 host.RunLine("GetFunctions <GetFunctionsArgs operationPhase=\"\"/>");
                 foreach (string function in new[] { "Import", "Export", "ImportLoaderData", "ExportLoaderData", "ImportPS2Data", "ImportConversionData" })
@@ -44,7 +38,7 @@ namespace SystemDevice.Tests
             {
                 Assert.Equal("<ImportFormat success=\"Loader\" />", host.Execute("GetImportExportFormat", "<ImportArg>" + file + "</ImportArg>")[0]);
                 Assert.Equal("<ImportRet success=\"True\" />", host.Execute("Import", "<ImportArg formatId=\"Loader\">" + file + "</ImportArg>")[0]);
-                Assert.Equal(exported, Topology(Brick(host)));
+                Assert.Equal(exported, Topology(host.Brick));
                 Assert.DoesNotContain("ERROR", host.Output);
             }
         }
@@ -59,8 +53,8 @@ namespace SystemDevice.Tests
                     + "<DeviceCompatibilityData>RD100</DeviceCompatibilityData></Device></Device></n1:SystemConfigurationFile>";
 
                 Assert.Equal("<ImportRet success=\"False\" />", host.Execute("Import", "<ImportArg formatId=\"Loader\">" + file + "</ImportArg>")[0]);
-                Assert.Empty(Brick(host).SubDevices);
-                Assert.Equal("", Brick(host).ParametersManager.GetAttribute("MDL#Topology|CFG#System_Temp|CFG#1_Temp|PRM#DeviceType|ATB#value").AsString());
+                Assert.Empty(host.Brick.SubDevices);
+                Assert.Equal("", host.Brick.ParametersManager.GetAttribute("MDL#Topology|CFG#System_Temp|CFG#1_Temp|PRM#DeviceType|ATB#value").AsString());
             }
         }
 
@@ -86,7 +80,7 @@ namespace SystemDevice.Tests
                 Assert.Equal("<ImportRet success=\"True\" />", host.Execute("Import", "<ImportArg formatId=\"PS2Import\"><PS2Configuration>"
                     + "<Drive slot=\"1\" type=\"RD100\" name=\"Pump\"><Parameter id=\"ACC\" value=\"7\"/></Drive>"
                     + "<Drive slot=\"3\" type=\"RD100S\" name=\"Fan\"/></PS2Configuration></ImportArg>")[0]);
-                imported = Topology(Brick(host));
+                imported = Topology(host.Brick);
                 saved = host.Kernel.SaveProject().DocumentElement.OuterXml;
             }
             Assert.Equal("1 DEV#1 RD100 7 3 50 | 3 DEV#3 RD100S 3 3 50", imported);
@@ -95,16 +89,11 @@ namespace SystemDevice.Tests
             {
                 Assert.Equal("<ImportRet success=\"True\" />", host.Execute("Import", "<ImportArg formatId=\"Conversion\"><DeviceConversion>"
                     + "<SourceDTMInformation>" + saved + "</SourceDTMInformation></DeviceConversion></ImportArg>")[0]);
-                Assert.Equal(imported, Topology(Brick(host)));
-                Assert.Equal("Fan", Brick(host).ParametersManager.GetAttribute("MDL#Topology|CFG#System_Current|CFG#3_Current|PRM#DeviceName|ATB#value").AsString());
+                Assert.Equal(imported, Topology(host.Brick));
+                Assert.Equal("Fan", host.Brick.ParametersManager.GetAttribute("MDL#Topology|CFG#System_Current|CFG#3_Current|PRM#DeviceName|ATB#value").AsString());
                 Assert.Null(host.Kernel.ElementsProvider.GetElement(host.Kernel.DomainId + "#DeviceConversionModule"));
                 Assert.DoesNotContain("ERROR", host.Output);
             }
-        }
-
-        private static SystemDeviceBrick Brick(BrickHost host)
-        {
-            return host.Kernel.ElementsProvider.GetElement<SystemDeviceBrick>(host.Kernel.DomainId + "#SystemDeviceModule#SystemDevice");
         }
 
         /// <summary>Each loaded drive: slot, id, type (current topology) and settings, ordered by slot.</summary>

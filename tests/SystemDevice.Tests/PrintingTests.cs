@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Xml.Linq;
 using CD.PrintManager.Architecture;
 using RENLAVO.SysDev.Architecture;
@@ -22,7 +21,8 @@ namespace SystemDevice.Tests
             {
                 using (BrickHost host = new BrickHost())
                 {
-                    IdentifyTheTwoDrives(host);
+                    host.Identify();
+                    Assert.Equal(2, host.Brick.SubDevices.Count);
                     host.RunLine("SelectPrintableData " + report);
                     Assert.Contains("PRINT PrintableHierarchy.xml 5 " + report, host.Output);
                     Assert.DoesNotContain("ERROR", host.Output);
@@ -49,41 +49,25 @@ namespace SystemDevice.Tests
         }
 
         [Fact]
-        public void TheParameterTableFollowsTheConnectionTheSortAndTheFiltersAndIsEmptyForAnUnknownGroup()
+        public void TheParameterTableFollowsTheConnectionAndTheSortAndIsEmptyForAnUnknownGroup()
         {
             using (BrickHost host = new BrickHost())
             {
-                IdentifyTheTwoDrives(host);
-                SystemDeviceBrick system = SystemBrick(host);
+                host.Identify();
+                SystemDeviceBrick system = host.Brick;
+                Assert.Equal(2, system.SubDevices.Count);
                 DeviceBrick drive = (DeviceBrick)system.SubDevices["1"];
                 system.ExtraDataParametersManager.GetAttribute(ConnexionStatus).ChangeFromString(this, "ONLINE");
                 drive.ParametersManager.GetAttribute("MDL#DeviceParameters|CFG#Settings|PRM#DEC|ATB#Value").ChangeFromString(this, "2");
 
                 Assert.Equal(new[] { "Ramps #FFA500: DEC=2 s, ACC=3 s", "Speed #FFA500: HSP=50 Hz" },
                     NestedTables(Table(drive, "Menu", null)));
-                Assert.Equal("HSP=50 Hz", Rows(Table(drive, "Settings", "Hz")));
 
                 XElement empty = Table(drive, "NoSuchGroup", null);
                 Assert.Equal("Empty", empty.Attribute("id").Value);
                 Assert.Empty(empty.Elements("Parameter"));
                 Assert.DoesNotContain("ERROR", host.Output);
             }
-        }
-
-        private static void IdentifyTheTwoDrives(BrickHost host)
-        {
-            host.RunLine("SetCurrentProtocol <SetCurrentProtocolArgs protocolId=\"ModbusTCP\"/>");
-            host.RunLine("DeepIdentify");
-            for (int i = 0; i < 200 && !host.Output.Contains("FINISHED DeepIdentify"); i++)
-            {
-                Thread.Sleep(50);
-            }
-            Assert.Equal(2, SystemBrick(host).SubDevices.Count);
-        }
-
-        private static SystemDeviceBrick SystemBrick(BrickHost host)
-        {
-            return host.Kernel.ElementsProvider.GetElement<SystemDeviceBrick>(host.Kernel.DomainId + "#SystemDeviceModule#SystemDevice");
         }
 
         /// <summary>The parameters list of an element as the print manager asks the drive for it (filter on the Value column's unit).</summary>

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using System.Diagnostics;
-using System.Threading;
-using ProtocolsManager.Protocols;
 using RENLAVO.SysDev.Architecture;
 using Xunit;
 
@@ -19,7 +16,7 @@ namespace SystemDevice.Tests
         {
             using (BrickHost host = new BrickHost())
             {
-                SystemDeviceBrick brick = Brick(host);
+                SystemDeviceBrick brick = host.Brick;
                 Assert.Null(host.Execute("ModbusScan"));
 
                 Assert.Equal("<?xml version=\"1.0\"?><SetCurrentProtocolRet accepted=\"true\" />", SetProtocol(host, "ModbusTCP"));
@@ -49,7 +46,7 @@ namespace SystemDevice.Tests
                 Assert.Equal("True", WaitReady(host));
 
                 Assert.Equal("<?xml version=\"1.0\"?><ReleaseCurrentProtocolRet released=\"True\" />", Text(host.Execute("ReleaseCurrentProtocol")));
-                Assert.Null(Manager(host).GetWorkingPhysicalProtocol());
+                Assert.Null(host.Protocols.GetWorkingPhysicalProtocol());
                 Assert.Null(host.Execute("CANopenScan"));
                 Assert.DoesNotContain("ERROR", host.Output);
             }
@@ -60,20 +57,20 @@ namespace SystemDevice.Tests
         {
             using (BrickHost host = new BrickHost())
             {
-                SystemDeviceBrick brick = Brick(host);
+                SystemDeviceBrick brick = host.Brick;
                 SetProtocol(host, "modbustcp");
 
                 Assert.Contains("accepted=\"false\"", SetProtocol(host, "Profibus"));
                 Assert.Contains("accepted=\"false\"", Text(host.Execute("SetCurrentProtocol", "<SetCurrentProtocolArgs/>")));
-                Assert.Equal("modbustcp", Manager(host).GetWorkingPhysicalProtocol());
+                Assert.Equal("modbustcp", host.Protocols.GetWorkingPhysicalProtocol());
                 Assert.Equal("modbustcp", Value(brick, ActiveProtocolId));
                 Assert.Contains("<ModbusScanRet protocol=\"modbustcp\">", Text(host.Execute("ModbusScan")));
 
-                Assert.True(Manager(host).LockProtocol());
+                Assert.True(host.Protocols.LockProtocol());
                 Assert.Contains("ready=\"True\"", Text(host.Execute("PrepareToReleaseCurrentProtocol")));
                 Assert.Equal("False", WaitReady(host));
-                Assert.Equal("modbustcp", Manager(host).GetWorkingPhysicalProtocol());
-                Manager(host).ReleaseProtocolLock();
+                Assert.Equal("modbustcp", host.Protocols.GetWorkingPhysicalProtocol());
+                host.Protocols.ReleaseProtocolLock();
             }
         }
 
@@ -88,16 +85,6 @@ namespace SystemDevice.Tests
             return (string)Assert.Single(result);
         }
 
-        private static SystemDeviceBrick Brick(BrickHost host)
-        {
-            return host.Kernel.ElementsProvider.GetElement<SystemDeviceBrick>(host.Kernel.DomainId + "#SystemDeviceModule#SystemDevice");
-        }
-
-        private static ProtocolsManagerBrick Manager(BrickHost host)
-        {
-            return host.Kernel.ElementsProvider.GetElement<ProtocolsManagerBrick>(host.Kernel.DomainId + "#Host#ProtocolsManager");
-        }
-
         private static string Value(SystemDeviceBrick brick, string path)
         {
             return brick.extraDataParametersManager.GetAttribute(path).AsString();
@@ -106,13 +93,8 @@ namespace SystemDevice.Tests
         /// <summary>The success of the OnReadyToReleaseProtocol event, waited for at most 10 s.</summary>
         private static string WaitReady(BrickHost host)
         {
-            Stopwatch watch = Stopwatch.StartNew();
-            int start;
-            while ((start = host.Output.IndexOf(ReadyEvent)) < 0 && watch.ElapsedMilliseconds < 10000)
-            {
-                Thread.Sleep(20);
-            }
-            Assert.True(start >= 0, "no OnReadyToReleaseProtocol event");
+            int start = -1;
+            Assert.True(BrickHost.WaitUntil(() => (start = host.Output.IndexOf(ReadyEvent)) >= 0, 10000), "no OnReadyToReleaseProtocol event");
             string rest = host.Output.Substring(start + ReadyEvent.Length + 1);
             return rest.Substring(0, rest.IndexOf('"'));
         }

@@ -1,13 +1,8 @@
-using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using System.Threading;
-using System.Threading.Tasks;
 using ParametersManager.Architecture;
 using ParametersManager.Valorizations.Attributes;
-using ProtocolsManager.Protocols;
-using RENLAVO.SysDev.Architecture;
 using Xunit;
 
 namespace SystemDevice.Tests
@@ -28,7 +23,7 @@ namespace SystemDevice.Tests
         {
             using (BrickHost host = Connected(Slow + "PRM#Sampling|ATB#SelectedRate", "50"))
             {
-                IParametersManagerPort environment = Brick(host).ExtraDataParametersManager;
+                IParametersManagerPort environment = host.Brick.ExtraDataParametersManager;
                 Ask(environment, "SystemConfigureScope");
                 WaitForState(environment, "STOPPED");
                 Ask(environment, "SystemStartAcquisition");
@@ -36,7 +31,7 @@ namespace SystemDevice.Tests
                 Drive(host, 1).SetCommandValue(12.5);
 
                 CircularQueueOfPairDoubleAttribute trace = (CircularQueueOfPairDoubleAttribute)environment.GetAttribute(Trace1);
-                Assert.True(WaitUntil(() => trace.ToArray().Any(pair => pair.Value == 12.5)), trace.AsString());
+                Assert.True(BrickHost.WaitUntil(() => trace.ToArray().Any(pair => pair.Value == 12.5), 10000), trace.AsString());
                 KeyValuePair<double, double>[] pairs = trace.ToArray();
                 Assert.Equal(0.0, pairs[0].Value);
                 Assert.True(pairs.Last().Key > pairs[0].Key);
@@ -49,7 +44,7 @@ namespace SystemDevice.Tests
                 Assert.Equal(kept, trace.Count);
 
                 host.RunLine("Disconnect");
-                Assert.True(WaitUntil(() => host.Output.Contains("FINISHED Disconnect") && !host.Kernel.ServicesManager.IsRunning("ScopeSynchroService")));
+                Assert.True(BrickHost.WaitUntil(() => host.Output.Contains("FINISHED Disconnect") && !host.Kernel.ServicesManager.IsRunning("ScopeSynchroService"), 10000));
                 Assert.DoesNotContain("ERROR", host.Output);
             }
         }
@@ -60,7 +55,7 @@ namespace SystemDevice.Tests
             using (BrickHost host = Connected(Triggers + "ATB#SelectedMode", "Single", StartCondition1 + "ParameterDeviceName", "DEV#1",
                 StartCondition1 + "ParameterPath", CommandValue, StartCondition1 + "Value1", "10", StartCondition1 + "Selected", "true"))
             {
-                IParametersManagerPort environment = Brick(host).ExtraDataParametersManager;
+                IParametersManagerPort environment = host.Brick.ExtraDataParametersManager;
                 Ask(environment, "SystemConfigureScope");
                 Ask(environment, "SystemStartAcquisition");
                 WaitForState(environment, "TRIGGERING");
@@ -82,9 +77,10 @@ namespace SystemDevice.Tests
         [Fact]
         public void TheSystemServicesAnswerWhatTheDrivesAnswerAndAFastScopeIsNotSupported()
         {
-            using (BrickHost host = Identified())
+            using (BrickHost host = new BrickHost())
             {
-                IParametersManagerPort environment = Brick(host).ExtraDataParametersManager;
+                Assert.True(host.Identify());
+                IParametersManagerPort environment = host.Brick.ExtraDataParametersManager;
                 Assert.Equal(new object[] { false, "SystemStartAcquisition: the scope is not configured" }, host.Execute("SystemStartAcquisition"));
                 Assert.Equal(new object[] { true, "" }, host.Execute("SystemConfigureScope"));
 
@@ -94,28 +90,18 @@ namespace SystemDevice.Tests
             }
         }
 
-        private static BrickHost Identified()
-        {
-            BrickHost host = new BrickHost();
-            host.RunLine("SetCurrentProtocol <SetCurrentProtocolArgs protocolId=\"ModbusTCP\"/>");
-            host.RunLine("DeepIdentify");
-            Assert.True(WaitUntil(() => host.Output.Contains("FINISHED DeepIdentify")));
-            return host;
-        }
-
         /// <summary>Channel 1 on drive 1's command value, the given scope settings (path, value pairs), then connected.</summary>
         private static BrickHost Connected(params string[] settings)
         {
-            BrickHost host = Identified();
-            IParametersManagerPort environment = Brick(host).ExtraDataParametersManager;
+            BrickHost host = new BrickHost();
+            Assert.True(host.Identify());
+            IParametersManagerPort environment = host.Brick.ExtraDataParametersManager;
             string[] all = new[] { Channel1 + "ParameterDeviceName", "1,DEV#1", Channel1 + "ParameterPath", CommandValue }.Concat(settings).ToArray();
             for (int i = 0; i < all.Length; i += 2)
             {
                 environment.GetAttribute(all[i]).ChangeFromString(host, all[i + 1]);
             }
-            Task<object[]> connect = Task.Run(() => host.Execute("GoOnlineService"));
-            Assert.True(connect.Wait(TimeSpan.FromSeconds(40)));
-            Assert.Equal(new object[] { true }, connect.Result);
+            Assert.Equal(new object[] { true }, host.Run("GoOnlineService"));
             Assert.True(host.Kernel.ServicesManager.IsRunning("ScopeSynchroService"));
             return host;
         }
@@ -125,25 +111,15 @@ namespace SystemDevice.Tests
         {
             IAttribute request = environment.GetAttribute("MDL#ExtraDataPM|CFG#ScopeServices|ATB#" + serviceId);
             request.ChangeFromString(environment, "ExecuteServiceAsked");
-            WaitUntil(() => request.AsString() == "ExecutionSucceeded");
+            BrickHost.WaitUntil(() => request.AsString() == "ExecutionSucceeded", 10000);
             Assert.Equal("ExecutionSucceeded", request.AsString());
         }
 
         private static void WaitForState(IParametersManagerPort environment, string state)
         {
             IAttribute current = environment.GetAttribute(Acquisition + "ScopeStateCurrent");
-            WaitUntil(() => current.AsString() == state);
+            BrickHost.WaitUntil(() => current.AsString() == state, 10000);
             Assert.Equal(state, current.AsString());
-        }
-
-        private static bool WaitUntil(Func<bool> condition)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!condition() && watch.ElapsedMilliseconds < 10000)
-            {
-                Thread.Sleep(20);
-            }
-            return condition();
         }
 
         private static string Authorize(BrickHost host, string serviceId)
@@ -153,12 +129,7 @@ namespace SystemDevice.Tests
 
         private static Devices.Simulation.SimulatedDrive Drive(BrickHost host, int slot)
         {
-            return host.Kernel.ElementsProvider.GetElement<ProtocolsManagerBrick>(host.Kernel.DomainId + "#Host#ProtocolsManager").Drives.FindBySlot(slot);
-        }
-
-        private static SystemDeviceBrick Brick(BrickHost host)
-        {
-            return host.Kernel.ElementsProvider.GetElement<SystemDeviceBrick>(host.Kernel.DomainId + "#SystemDeviceModule#SystemDevice");
+            return host.Protocols.Drives.FindBySlot(slot);
         }
     }
 }

@@ -7,7 +7,6 @@ using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
 using ArchitectureLayer.SecureCommunication;
-using DD.FM;
 using Devices.Simulation;
 using GUILibraryInterfaces.DialogBox;
 using Microsoft.Win32;
@@ -145,7 +144,7 @@ namespace SystemDevice.Tests
         /// <summary>Puts a secured drive alone behind the protocols manager, with a working protocol.</summary>
         private static DriveSecurity SecuredDrive(BrickHost host)
         {
-            ProtocolsManagerBrick protocols = host.Kernel.ElementsProvider.GetElement<ProtocolsManagerBrick>(host.Kernel.DomainId + "#Host#ProtocolsManager");
+            ProtocolsManagerBrick protocols = host.Protocols;
             XmlDocument document = new XmlDocument();
             document.LoadXml("<Drives><Drive slot='0' address='1' type='ATV340' name='Secured'><Security supported='true' locked='true' login='Admin' "
                 + "password='Factory1' defaultPasswordUsed='true' loginRequired='true'><Channel id='17' slot='1' locked='true'/>"
@@ -218,7 +217,7 @@ namespace SystemDevice.Tests
 
             public void Answer(string dialogId, DialogBoxResult answer)
             {
-                host.Kernel.ElementsProvider.GetElement<FunctionsManagerBrick>(host.Kernel.DomainId + "#Host#FunctionsManager").SetDialogAnswer(dialogId, answer);
+                host.Functions.SetDialogAnswer(dialogId, answer);
             }
 
             public void Type(string loginId, string password, string newPassword)

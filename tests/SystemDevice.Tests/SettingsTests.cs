@@ -3,7 +3,6 @@ using System.IO;
 using System.Xml.Schema;
 using ArchitectureLayer.Architecture;
 using ArchitectureLayer.Languages;
-using DD.FM;
 using KernelInterfaces.Architecture;
 using ParametersManager.Architecture;
 using RENLAVO.SysDev.Architecture;
@@ -39,7 +38,7 @@ namespace SystemDevice.Tests
                 Assert.True(environment.GetAttribute(UserInformation + "IsAdministrator").AsBoolean());
                 Assert.Equal("Lyon", environment.GetAttribute(ProjectInformation + "LoginLocation").AsString());
                 Assert.Equal(UserLevel.APPLICATIVE_OBSERVER_ON_ACCESIT, host.Kernel.UserLevel);
-                Assert.Equal(false, FunctionsManager(host.Kernel).GetFunctionState("SystemFunctions", "EditTopologyDialog", "Status.enabled"));
+                Assert.Equal(false, host.Functions.GetFunctionState("SystemFunctions", "EditTopologyDialog", "Status.enabled"));
 
                 Assert.Equal(new object[] { "System" }, host.Execute("GetDtmTag"));
                 host.RunLine("SetDtmTag Tank A");
@@ -114,7 +113,7 @@ namespace SystemDevice.Tests
                     host.Execute("SetUserInfo", "<SetUserInfoArgs projectName=\"P\" userName=\"U\" userLevel=\"" + levels[i] + "\"/>");
                     Assert.Equal(expected[i], host.Kernel.UserLevel);
                 }
-                Assert.Equal(true, FunctionsManager(host.Kernel).GetFunctionState("SystemFunctions", "EditTopologyDialog", "Status.enabled"));
+                Assert.Equal(true, host.Functions.GetFunctionState("SystemFunctions", "EditTopologyDialog", "Status.enabled"));
             }
         }
 
@@ -124,7 +123,7 @@ namespace SystemDevice.Tests
             string root = Path.Combine(Path.GetTempPath(), "SettingsTests." + Guid.NewGuid().ToString("N"));
             try
             {
-                CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"), Path.Combine(root, "data"));
+                BrickHost.CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"), Path.Combine(root, "data"));
                 File.WriteAllText(Path.Combine(root, "data", "Informations.xml"),
                     "<Informations><Domain id=\"FDT\"><Information id=\"IsPS3Fdt\" value=\"true\"/>" +
                     "<Information id=\"Show/Hide identification area\" value=\"false\"/></Domain></Informations>");
@@ -150,24 +149,6 @@ namespace SystemDevice.Tests
         private static IParametersManagerPort EnvironmentPM(Kernel kernel)
         {
             return kernel.ElementsProvider.GetElement<SystemDeviceBrick>(kernel.DomainId + "#SystemDeviceModule#SystemDevice").ExtraDataParametersManager;
-        }
-
-        private static FunctionsManagerBrick FunctionsManager(Kernel kernel)
-        {
-            return kernel.ElementsProvider.GetElement<FunctionsManagerBrick>(kernel.DomainId + "#Host#FunctionsManager");
-        }
-
-        private static void CopyFolder(string source, string target)
-        {
-            Directory.CreateDirectory(target);
-            foreach (string file in Directory.GetFiles(source))
-            {
-                File.Copy(file, Path.Combine(target, Path.GetFileName(file)));
-            }
-            foreach (string folder in Directory.GetDirectories(source))
-            {
-                CopyFolder(folder, Path.Combine(target, Path.GetFileName(folder)));
-            }
         }
     }
 }

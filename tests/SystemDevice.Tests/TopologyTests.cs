@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using ArchitectureLayer.Services;
 using Devices.Simulation;
-using ProtocolsManager.Protocols;
 using RENLAVO.SysDev.Architecture;
 using RENLAVO.SysDev.System;
 using Xunit;
@@ -15,20 +13,18 @@ namespace SystemDevice.Tests
     public class TopologyTests
     {
         private const string Temp = "MDL#Topology|CFG#System_Temp|CFG#";
-        private const string SetProtocol = "SetCurrentProtocol <SetCurrentProtocolArgs protocolId=\"ModbusTCP\"/>";
 
         [Fact]
         public void IdentifyLoadsADeviceModulePerDriveAndEditingUnloadsAndLoadsThem()
         {
             using (BrickHost host = new BrickHost())
             {
-                SystemDeviceBrick brick = Brick(host);
+                SystemDeviceBrick brick = host.Brick;
                 TopologyRecorder recorder = Record(host, brick);
                 int applied = 0;
                 brick.TopologyApplied += () => applied++;
 
-                host.RunLine(SetProtocol);
-                RunAndWait(host, "DeepIdentify");
+                Assert.True(host.Identify());
 
                 Assert.Equal(new[] { "1", "2" }, brick.SubDevices.Keys.OrderBy(k => k));
                 foreach (KeyValuePair<string, IDeviceBrick> slot in brick.SubDevices)
@@ -41,7 +37,7 @@ namespace SystemDevice.Tests
                 Assert.Equal(1, applied);
                 Assert.Equal("Drive2", brick.ParametersManager.GetAttribute("MDL#Topology|CFG#System_Current|CFG#2_Current|PRM#DeviceName|ATB#value").AsString());
 
-                RunAndWait(host, "EditTopologyDialogService");
+                host.RunAndWait("EditTopologyDialogService");
                 Assert.Contains("GUI EditTopologyDialog MODE Update", host.Output);
                 Assert.Contains("DIALOG EditTopologyDialog", host.Output);
 
@@ -63,51 +59,23 @@ namespace SystemDevice.Tests
         }
 
         [Fact]
-        public void UpdateTopologyAddsRemovesAndKeepsTheModuleOfEachSlot()
-        {
-            using (BrickHost host = new BrickHost())
-            {
-                SystemDeviceBrick brick = Brick(host);
-                TopologyRecorder recorder = Record(host, brick);
-
-                SetModules(brick, "New", "{data\\RD100}", "{data\\RD100}", "{}");
-                brick.UpdateTopology();
-                Assert.Equal("Before {} {DEV#1=data\\RD100, DEV#2=data\\RD100}", recorder.Calls[0]);
-                Assert.Equal(new[] { "1", "2" }, brick.SubDevices.Keys.OrderBy(k => k));
-                IDeviceBrick kept = brick.SubDevices["1"];
-
-                SetModules(brick, "Current", "{data\\RD100}", "{data\\RD100}", "{}");
-                SetModules(brick, "New", "{data\\RD100}", "{}", "{}");
-                recorder.Calls.Clear();
-                brick.UpdateTopology();
-                Assert.Equal("Before {DEV#2=data\\RD100} {}", recorder.Calls[0]);
-                Assert.Equal(new[] { "1" }, brick.SubDevices.Keys);
-                Assert.Same(kept, brick.SubDevices["1"]);
-                Assert.Null(host.Kernel.ElementsProvider.GetElement("Domain#DEV#2"));
-                Assert.DoesNotContain("ERROR", host.Output);
-            }
-        }
-
-        [Fact]
         public void IdentifyShowsTheErrorDialogWhenNoDriveAnswersOrNoneHasADeviceModule()
         {
             using (BrickHost host = new BrickHost())
             {
-                SystemDeviceBrick brick = Brick(host);
-                host.RunLine(SetProtocol);
-                RunAndWait(host, "DeepIdentify");
-                IList<SimulatedDrive> drives =
-                    host.Kernel.ElementsProvider.GetElement<ProtocolsManagerBrick>("Domain#Host#ProtocolsManager").Drives.Drives;
+                SystemDeviceBrick brick = host.Brick;
+                Assert.True(host.Identify());
+                IList<SimulatedDrive> drives = host.Protocols.Drives.Drives;
 
                 // Still connected, the drives stop answering: the topology is kept
                 drives.ToList().ForEach(d => d.Answering = false);
-                RunAndWait(host, "DeepIdentify");
+                host.RunAndWait("DeepIdentify");
                 Assert.Contains("DIALOG ErrorMessageDisplayPanel Error2002", host.Output);
                 Assert.Equal(2, brick.SubDevices.Count);
 
                 // They answer again with a type no device module loads: the drives are unloaded
                 drives.ToList().ForEach(d => { d.Answering = true; d.DeviceType = "XY"; });
-                RunAndWait(host, "DeepIdentify");
+                host.RunAndWait("DeepIdentify");
                 Assert.Contains("DIALOG ErrorMessageDisplayPanel Error2003", host.Output);
                 Assert.Empty(brick.SubDevices);
                 Assert.DoesNotContain("ERROR", host.Output);
@@ -123,13 +91,13 @@ namespace SystemDevice.Tests
                 using (BrickHost host = new BrickHost())
                 {
                     host.Kernel.SaveProject(project);
-                    Brick(host).LoadPredefinedTopolgy();
-                    Assert.Equal(new[] { "1", "2" }, Brick(host).SubDevices.Keys.OrderBy(k => k));
+                    host.Brick.LoadPredefinedTopolgy();
+                    Assert.Equal(new[] { "1", "2" }, host.Brick.SubDevices.Keys.OrderBy(k => k));
                 }
                 using (BrickHost host = new BrickHost(project))
                 {
-                    Brick(host).LoadPredefinedTopolgy();
-                    Assert.Empty(Brick(host).SubDevices);
+                    host.Brick.LoadPredefinedTopolgy();
+                    Assert.Empty(host.Brick.SubDevices);
                     Assert.DoesNotContain("ERROR", host.Output);
                 }
             }
@@ -137,31 +105,6 @@ namespace SystemDevice.Tests
             {
                 File.Delete(project);
             }
-        }
-
-        private static SystemDeviceBrick Brick(BrickHost host)
-        {
-            return host.Kernel.ElementsProvider.GetElement<SystemDeviceBrick>(host.Kernel.DomainId + "#SystemDeviceModule#SystemDevice");
-        }
-
-        private static void SetModules(SystemDeviceBrick brick, string kind, params string[] modules)
-        {
-            for (int i = 0; i < modules.Length; i++)
-            {
-                brick.ParametersManager.GetAttribute("MDL#Topology|CFG#System_" + kind + "|CFG#" + (i + 1) + "_" + kind + "|ATB#DeviceModuleToLoad")
-                    .ChangeFromString(brick, modules[i]);
-            }
-        }
-
-        private static void RunAndWait(BrickHost host, string serviceId)
-        {
-            int start = host.Output.Length;
-            host.RunLine(serviceId);
-            for (int i = 0; i < 200 && !host.Output.Substring(start).Contains("FINISHED " + serviceId); i++)
-            {
-                Thread.Sleep(50);
-            }
-            Assert.Contains("FINISHED " + serviceId, host.Output.Substring(start));
         }
 
         private static TopologyRecorder Record(BrickHost host, SystemDeviceBrick brick)

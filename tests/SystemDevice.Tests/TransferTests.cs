@@ -20,11 +20,13 @@ namespace SystemDevice.Tests
         {
             using (BrickHost host = new BrickHost())
             {
-                SystemDeviceBrick brick = Identify(host);
-                ProtocolsManagerBrick protocols = Protocols(host);
+                Assert.True(host.Identify(), "DeepIdentify");
+                SystemDeviceBrick brick = host.Brick;
+                Assert.Equal(2, brick.SubDevices.Count);
+                ProtocolsManagerBrick protocols = host.Protocols;
                 SetSettings(brick, 7.5);
 
-                Assert.Contains("success=\"True\"", RunAndWait(host, "Download <DownloadArgs invokeId=\"8\"/>", "OnDownloadFinished"));
+                Assert.Contains("success=\"True\"", host.RunAndWait("Download <DownloadArgs invokeId=\"8\"/>", "OnDownloadFinished"));
                 foreach (SimulatedDrive drive in protocols.Drives.Drives)
                 {
                     foreach (string id in Settings)
@@ -37,7 +39,7 @@ namespace SystemDevice.Tests
 
                 SetSettings(brick, 0.25);
                 Assert.Contains("<UploadFinished invokeId=\"7\" success=\"True\" />",
-                    RunAndWait(host, "Upload <UploadArgs invokeId=\"7\"/>", "OnUploadFinished"));
+                    host.RunAndWait("Upload <UploadArgs invokeId=\"7\"/>", "OnUploadFinished"));
                 foreach (string slot in new[] { "1", "2" })
                 {
                     foreach (string id in Settings)
@@ -45,7 +47,7 @@ namespace SystemDevice.Tests
                         Assert.Equal(Expected(int.Parse(slot), id, 7.5), Value(brick, slot, id));
                     }
                 }
-                Assert.True(WaitFor(() => protocols.LockCount == 0));
+                Assert.True(BrickHost.WaitUntil(() => protocols.LockCount == 0, 10000));
                 Assert.DoesNotContain("ERROR", host.Output);
             }
         }
@@ -55,30 +57,32 @@ namespace SystemDevice.Tests
         {
             using (BrickHost host = new BrickHost())
             {
-                SystemDeviceBrick brick = Identify(host);
-                ProtocolsManagerBrick protocols = Protocols(host);
+                Assert.True(host.Identify(), "DeepIdentify");
+                SystemDeviceBrick brick = host.Brick;
+                Assert.Equal(2, brick.SubDevices.Count);
+                ProtocolsManagerBrick protocols = host.Protocols;
 
                 // Offline, refresh only reports that it needs the connection
-                Assert.Contains("ERROR Warning " + Resources.SUPPORTED_ONLY_IN_SYNCHRONIZED, RunAndWait(host, "RefreshConfiguration", "FINISHED"));
+                Assert.Contains("ERROR Warning " + Resources.SUPPORTED_ONLY_IN_SYNCHRONIZED, host.RunAndWait("RefreshConfiguration", "FINISHED"));
 
-                RunAndWait(host, "Connect", "FINISHED Connect");
+                host.RunAndWait("Connect", "FINISHED Connect");
                 Assert.Equal(1, protocols.LockCount);
-                string refused = RunAndWait(host, "Download <DownloadArgs invokeId=\"8\"/>", "OnDownloadFinished")
-                    + RunAndWait(host, "Upload <UploadArgs invokeId=\"7\"/>", "OnUploadFinished");
+                string refused = host.RunAndWait("Download <DownloadArgs invokeId=\"8\"/>", "OnDownloadFinished")
+                    + host.RunAndWait("Upload <UploadArgs invokeId=\"7\"/>", "OnUploadFinished");
                 Assert.Contains("ERROR NOTIFY_USER_INFORMATION " + Resources.NOT_SUPPORTED_IN_SYNCHRONIZED, refused);
                 Assert.Contains("ERROR Fatal " + Resources.NOT_SUPPORTED_IN_SYNCHRONIZED, refused);
                 Assert.Contains("<DownloadFinished invokeId=\"8\" success=\"False\" />", refused);
                 Assert.Contains("<UploadFinished invokeId=\"7\" success=\"False\" />", refused);
                 // A refused transfer leaves the connection's protocol lock and the user actions as they were
-                Assert.True(WaitFor(() => !host.Kernel.ServicesManager.IsRunning("DownloadServiceAsync")));
+                Assert.True(BrickHost.WaitUntil(() => !host.Kernel.ServicesManager.IsRunning("DownloadServiceAsync"), 10000));
                 Thread.Sleep(200);
                 Assert.Equal(1, protocols.LockCount);
                 Assert.DoesNotContain("DeviceViewPanel ENABLED", refused);
 
                 SimulatedDrive second = protocols.Drives.Drives[1];
                 second.WriteParameter("HSP", "42.5");
-                RunAndWait(host, "RefreshConfiguration", "FINISHED");
-                Assert.True(WaitFor(() => Value(brick, second.Slot.ToString(CultureInfo.InvariantCulture), "HSP") == 42.5));
+                host.RunAndWait("RefreshConfiguration", "FINISHED");
+                Assert.True(BrickHost.WaitUntil(() => Value(brick, second.Slot.ToString(CultureInfo.InvariantCulture), "HSP") == 42.5, 10000));
             }
         }
 
@@ -107,38 +111,6 @@ namespace SystemDevice.Tests
         private static double Value(SystemDeviceBrick brick, string slot, string id)
         {
             return double.Parse(Setting(brick, slot, id).AsString(), CultureInfo.InvariantCulture);
-        }
-
-        private static SystemDeviceBrick Identify(BrickHost host)
-        {
-            host.RunLine("SetCurrentProtocol <SetCurrentProtocolArgs protocolId=\"ModbusTCP\"/>");
-            RunAndWait(host, "DeepIdentify", "FINISHED DeepIdentify");
-            SystemDeviceBrick brick = host.Kernel.ElementsProvider.GetElement<SystemDeviceBrick>(host.Kernel.DomainId + "#SystemDeviceModule#SystemDevice");
-            Assert.Equal(2, brick.SubDevices.Count);
-            return brick;
-        }
-
-        private static ProtocolsManagerBrick Protocols(BrickHost host)
-        {
-            return host.Kernel.ElementsProvider.GetElement<ProtocolsManagerBrick>(host.Kernel.DomainId + "#Host#ProtocolsManager");
-        }
-
-        /// <summary>Runs the line and waits (10 s at most) for the text on the output; answers the output since the line.</summary>
-        private static string RunAndWait(BrickHost host, string line, string text)
-        {
-            int start = host.Output.Length;
-            host.RunLine(line);
-            Assert.True(WaitFor(() => host.Output.IndexOf(text, start, StringComparison.Ordinal) >= 0), line);
-            return host.Output.Substring(start);
-        }
-
-        private static bool WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 200 && !condition(); i++)
-            {
-                Thread.Sleep(50);
-            }
-            return condition();
         }
     }
 }
