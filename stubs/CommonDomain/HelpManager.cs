@@ -38,32 +38,6 @@ namespace CommonDomain.HelpManager.Architecture
 
         /// <summary>Help provider data (XML text).</summary>
         public string HelpProviderData { get; private set; }
-
-        /// <summary>Id of the root's "id" attribute of the help model (or its root name); null when the text is not XML.</summary>
-        public string HelpModelId
-        {
-            get { return RootId(HelpModel); }
-        }
-
-        private static string RootId(string xml)
-        {
-            if (string.IsNullOrEmpty(xml))
-            {
-                return null;
-            }
-            try
-            {
-                XmlDocument document = new XmlDocument();
-                document.XmlResolver = null;
-                document.LoadXml(xml);
-                string id = document.DocumentElement.GetAttribute("id");
-                return id.Length > 0 ? id : document.DocumentElement.Name;
-            }
-            catch (XmlException)
-            {
-                return null;
-            }
-        }
     }
 
     /// <summary>
@@ -94,37 +68,6 @@ namespace CommonDomain.HelpManager.Architecture
             lock (registrationsLock)
             {
                 registrations[owner.FullId] = new HelpRegistration(owner.FullId, helpModel, helpProviderData);
-            }
-        }
-
-        /// <summary>Forgets the help of an owner; true when there was one.</summary>
-        public bool UnregisterHelp(string ownerFullId)
-        {
-            lock (registrationsLock)
-            {
-                return registrations.Remove(ownerFullId);
-            }
-        }
-
-        /// <summary>The help of an owner, or null.</summary>
-        public HelpRegistration GetHelp(string ownerFullId)
-        {
-            lock (registrationsLock)
-            {
-                HelpRegistration registration;
-                return registrations.TryGetValue(ownerFullId, out registration) ? registration : null;
-            }
-        }
-
-        /// <summary>FullIds of the owners with help.</summary>
-        public IList<string> RegisteredOwners
-        {
-            get
-            {
-                lock (registrationsLock)
-                {
-                    return new List<string>(registrations.Keys);
-                }
             }
         }
     }

@@ -42,18 +42,6 @@ namespace CommonDomain.WizardManager.Architecture
             port = this;
         }
 
-        /// <summary>FullIds of the registered owners, in registration order.</summary>
-        public IList<string> RegisteredOwners
-        {
-            get
-            {
-                lock (ownersLock)
-                {
-                    return owners.ConvertAll(o => o.FullId);
-                }
-            }
-        }
-
         /// <summary>Registers an owner once.</summary>
         public void RegisterWizardOwner(IArchitectureElement owner)
         {
@@ -108,12 +96,6 @@ namespace CommonDomain.WizardManager.Services
         public WizardRegistrationService(IServiceOwner owner)
             : base(ServiceId, owner)
         {
-        }
-
-        /// <summary>The wizard manager given to Initialize (may be null).</summary>
-        public IWizardManager WizardManager
-        {
-            get { return wizardManager; }
         }
 
         /// <summary>Registers the owner with the wizard manager (nothing when the manager is null).</summary>

@@ -65,12 +65,6 @@ namespace Consistency
             get { return errors.Count > 0; }
         }
 
-        /// <summary>The entries found, in the order of the check.</summary>
-        public IList<ConsistencyError> Errors
-        {
-            get { return errors.AsReadOnly(); }
-        }
-
         /// <summary>Adds an entry.</summary>
         public void Add(int code, params string[] arguments)
         {

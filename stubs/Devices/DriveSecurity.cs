@@ -82,15 +82,6 @@ namespace Devices.Simulation
             get { return channels; }
         }
 
-        /// <summary>Sets the password directly (configuration or tests).</summary>
-        public void SetPassword(string newPassword)
-        {
-            lock (syncRoot)
-            {
-                password = newPassword ?? string.Empty;
-            }
-        }
-
         /// <summary>Whether the channel with that id (or the connection channel when the id is unknown) is locked.</summary>
         public bool IsChannelLocked(uint? channelId)
         {

@@ -66,12 +66,6 @@ namespace Devices.Simulation
             set { lock (syncRoot) { answering = value; } }
         }
 
-        /// <summary>Physical protocols the drive can be reached with; empty means every protocol.</summary>
-        public IList<string> Protocols
-        {
-            get { return protocols; }
-        }
-
         /// <summary>Whether the drive can be reached with the given physical protocol.</summary>
         public bool IsReachableWith(string protocolId)
         {

@@ -48,14 +48,7 @@ namespace DD.FM
         private bool prohibited;
         private DialogBoxResult dialogAnswer = DialogBoxResult.Ok;
 
-        /// <summary>Answer every dialog box gives unless one is set for its id (default OK).</summary>
-        public DialogBoxResult DialogAnswer
-        {
-            get { lock (syncRoot) { return dialogAnswer; } }
-            set { lock (syncRoot) { dialogAnswer = value; } }
-        }
-
-        /// <summary>Sets the answer of the dialog box with that id; null goes back to <see cref="DialogAnswer"/>.</summary>
+        /// <summary>Sets the answer of the dialog box with that id; null goes back to the default answer (OK).</summary>
         public void SetDialogAnswer(string dialogId, DialogBoxResult? answer)
         {
             lock (syncRoot)

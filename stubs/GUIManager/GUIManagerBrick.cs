@@ -18,7 +18,7 @@ namespace GUIManager.Architecture
     /// <summary>
     /// GUI manager brick. Provided port: "GUIManagerPort". Output lines: <c>GUI &lt;guiId&gt; &lt;propId&gt; &lt;value&gt;</c>
     /// (guiId "*" for the properties of the manager itself), <c>GUI &lt;panelId&gt; ENABLED &lt;bool&gt;</c>,
-    /// <c>GUI VIEWS …</c>, <c>UIMESSAGE &lt;id&gt; &lt;content&gt;</c>.
+    /// <c>GUI VIEWS …</c>.
     /// Views file: <c>&lt;Views&gt;&lt;Panel id="…"&gt;configuration XML&lt;/Panel&gt;…&lt;/Views&gt;</c>.
     /// </summary>
     public class GUIManagerBrick : Brick, IGUIManagerPort
@@ -44,33 +44,6 @@ namespace GUIManager.Architecture
         {
             port = this;
             messenger = new BusinessUiMessenger(Write);
-        }
-
-        /// <summary>The last value set for a property of a view (any owner; guiId "*" for the manager's own properties,
-        /// including HELP_MANAGER and EXTRADATA_PM); null when never set.</summary>
-        public object GetFunctionalProperty(string guiId, string propertyId)
-        {
-            lock (syncRoot)
-            {
-                object value;
-                return properties.TryGetValue(Key(guiId, propertyId), out value) ? value : null;
-            }
-        }
-
-        /// <summary>Whether a panel is enabled; null when its state was never set.</summary>
-        public bool? IsPanelEnabled(string panelId)
-        {
-            lock (syncRoot)
-            {
-                bool enabled;
-                return panelStates.TryGetValue(panelId, out enabled) ? enabled : (bool?)null;
-            }
-        }
-
-        /// <summary>Ids of the devices registered as clients of the device view (REGISTER_CLIENT#id).</summary>
-        public IList<string> RegisteredClients
-        {
-            get { lock (syncRoot) { return new List<string>(clients.Keys); } }
         }
 
         /// <inheritdoc/>

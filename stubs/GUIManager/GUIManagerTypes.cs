@@ -89,8 +89,7 @@ namespace GUIManager.Common
     }
 
     /// <summary>
-    /// Messenger from the business side to the user interface: every message posted is written to the kernel output
-    /// (<c>UIMESSAGE &lt;id&gt; &lt;content&gt;</c>) and raised to the subscribers.
+    /// Messenger from the business side to the user interface, as the GUI manager gives it (GetBusinessUiMessaging).
     /// </summary>
     public class BusinessUiMessenger
     {
@@ -99,20 +98,6 @@ namespace GUIManager.Common
         internal BusinessUiMessenger(Action<string> write)
         {
             this.write = write;
-        }
-
-        /// <summary>Raised for each posted message (id, content).</summary>
-        public event Action<string, string> MessagePosted;
-
-        /// <summary>Posts a message to the user interface.</summary>
-        public void Post(string messageId, string content)
-        {
-            write("UIMESSAGE " + messageId + " " + (content ?? string.Empty).Replace("\r", " ").Replace("\n", " "));
-            Action<string, string> handlers = MessagePosted;
-            if (handlers != null)
-            {
-                handlers(messageId, content);
-            }
         }
     }
 }

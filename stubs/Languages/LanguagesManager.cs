@@ -56,24 +56,6 @@ namespace ArchitectureLayer.Languages
             }
         }
 
-        /// <summary>Whether Activate has been called.</summary>
-        public bool IsActivated
-        {
-            get { return ActivationCount > 0; }
-        }
-
-        /// <summary>Number of Activate calls.</summary>
-        public int ActivationCount
-        {
-            get
-            {
-                lock (stateLock)
-                {
-                    return activationCount;
-                }
-            }
-        }
-
         /// <summary>Sets the provided port.</summary>
         protected override void Loading(XmlDocument architectureElementConfiguration)
         {

@@ -37,12 +37,6 @@ namespace CD.PrintManager.Tools
             }
         }
 
-        /// <summary>Whether a function is registered for the provider id.</summary>
-        public bool IsProviderRegistered(string providerId)
-        {
-            return providerId != null && functions.ContainsKey(providerId);
-        }
-
         /// <summary>
         /// For each entry (key: printable data id; value: its description, may be null), calls the function of
         /// value.ProviderId (or of the key when there is none) with the title, source, representation and filters,

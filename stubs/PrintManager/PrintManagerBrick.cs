@@ -65,52 +65,6 @@ namespace CD.PrintManager.Architecture
             port = this;
         }
 
-        /// <summary>Ids of the registered models, in registration order.</summary>
-        public IList<string> RegisteredModelIds
-        {
-            get
-            {
-                lock (registrationLock)
-                {
-                    List<string> ids = new List<string>();
-                    foreach (RegisteredFile file in files)
-                    {
-                        if (!ids.Contains(file.ModelId))
-                        {
-                            ids.Add(file.ModelId);
-                        }
-                    }
-                    return ids;
-                }
-            }
-        }
-
-        /// <summary>Path of the loaded hierarchy file (empty when none).</summary>
-        public string PrintableDataHierarchyFilePath
-        {
-            get { return hierarchyFilePath; }
-        }
-
-        /// <summary>Copies of the printable data registered for a model, in registration order.</summary>
-        public IList<PrintableData> GetPrintableData(string modelId)
-        {
-            List<PrintableData> result = new List<PrintableData>();
-            lock (registrationLock)
-            {
-                foreach (RegisteredFile file in files)
-                {
-                    if (file.ModelId == modelId)
-                    {
-                        foreach (PrintableData data in file.Data)
-                        {
-                            result.Add(data.Clone());
-                        }
-                    }
-                }
-            }
-            return result;
-        }
-
         /// <summary>Reads the model file and keeps its printable data for the model id.</summary>
         public void RegisterPrintableDataModelFromBuffer(string modelId, string ownerId, IDataToPrintProvider provider, string filePath, string context)
         {
@@ -180,25 +134,6 @@ namespace CD.PrintManager.Architecture
                 hierarchy = document.DocumentElement;
                 hierarchyFilePath = filePath;
             }
-        }
-
-        /// <summary>Prints every printable data of a model into the report file; returns the number of data printed.</summary>
-        public int Print(string modelId, string outputPath)
-        {
-            return Print(modelId, null, outputPath);
-        }
-
-        /// <summary>Prints the given printable data of a model (all when dataIds is null); returns the number of data printed.</summary>
-        public int Print(string modelId, IEnumerable<string> dataIds, string outputPath)
-        {
-            List<string> wanted = dataIds == null ? null : new List<string>(dataIds);
-            int count;
-            using (PrintReportWriter report = new PrintReportWriter(outputPath))
-            {
-                count = PrintSelection(report, modelId, null, wanted);
-            }
-            WriteOutput("PRINT " + modelId + " " + count + " " + outputPath);
-            return count;
         }
 
         /// <summary>Prints along the loaded hierarchy; returns the number of data printed.</summary>

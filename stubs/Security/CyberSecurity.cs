@@ -7,11 +7,6 @@ namespace Tools.CyberSecurity
     /// </summary>
     public class CredentialRules
     {
-        /// <summary>Creates a policy with no request.</summary>
-        public CredentialRules()
-        {
-        }
-
         /// <summary>Creates a policy with the given flags.</summary>
         public CredentialRules(bool passwordResetRequested, bool defaultPasswordUsed)
         {
@@ -24,17 +19,5 @@ namespace Tools.CyberSecurity
 
         /// <summary>The user still logs in with the default (factory) password.</summary>
         public bool DefaultPasswordUsed { get; set; }
-
-        /// <summary>Whether the user must be asked to change the password.</summary>
-        public bool PasswordChangeNeeded
-        {
-            get { return PasswordResetRequested || DefaultPasswordUsed; }
-        }
-
-        /// <summary>Returns a copy of the policy.</summary>
-        public CredentialRules Clone()
-        {
-            return new CredentialRules(PasswordResetRequested, DefaultPasswordUsed);
-        }
     }
 }

@@ -141,18 +141,6 @@ namespace ArchitectureLayer.SecureCommunication
         private readonly Dictionary<SlotId, LoginCredentialInfo> credentials = new Dictionary<SlotId, LoginCredentialInfo>();
         private readonly object credentialsLock = new object();
 
-        /// <summary>Number of slots with credentials.</summary>
-        public int Count
-        {
-            get
-            {
-                lock (credentialsLock)
-                {
-                    return credentials.Count;
-                }
-            }
-        }
-
         /// <summary>Returns the credentials of the slot, creating empty ones on first use.</summary>
         public LoginCredentialInfo GetLoginCredentialInfo(SlotId slotId)
         {
@@ -165,15 +153,6 @@ namespace ArchitectureLayer.SecureCommunication
                     credentials.Add(slotId, info);
                 }
                 return info;
-            }
-        }
-
-        /// <summary>Whether credentials exist for the slot.</summary>
-        public bool Contains(SlotId slotId)
-        {
-            lock (credentialsLock)
-            {
-                return credentials.ContainsKey(slotId);
             }
         }
 

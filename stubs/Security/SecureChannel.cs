@@ -10,11 +10,6 @@ namespace ArchitectureLayer.SecureCommunication
     /// </summary>
     public class ChannelDetails
     {
-        /// <summary>Creates empty channel details.</summary>
-        public ChannelDetails()
-        {
-        }
-
         /// <summary>Creates the details of a channel in a slot.</summary>
         public ChannelDetails(string slotId, uint channelUid)
         {
@@ -34,11 +29,6 @@ namespace ArchitectureLayer.SecureCommunication
     /// </summary>
     public class SecurityCETPolicyResult
     {
-        /// <summary>Creates an unknown policy.</summary>
-        public SecurityCETPolicyResult()
-        {
-        }
-
         /// <summary>Creates a policy with the given answers.</summary>
         public SecurityCETPolicyResult(bool? connectionAllowed, bool? loginRequired)
         {

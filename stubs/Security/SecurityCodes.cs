@@ -1,6 +1,5 @@
 // Stand-in for the host security library's result codes (ZallanexSecurity.ModbusSecurityManager): the code a secured
-// device answers to a handshake, a login or a password change. The brick imports ZallanexSecurity itself without using
-// a type from it, hence its marker.
+// device answers to a handshake, a login or a password change.
 namespace ZallanexSecurity.ModbusSecurityManager
 {
     /// <summary>
@@ -13,12 +12,5 @@ namespace ZallanexSecurity.ModbusSecurityManager
         MODBUS_CODE_DRIVE_CONNECTION_ERROR = 2,
         MODBUS_CODE_SECURITY_PASSWORD_ERROR = 3,
         CHALLENGE_CONNECTION_BAD_BCERT = 4
-    }
-}
-
-namespace ZallanexSecurity
-{
-    internal static class NamespaceMarker
-    {
     }
 }

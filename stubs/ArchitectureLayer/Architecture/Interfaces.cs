@@ -19,9 +19,6 @@ namespace ArchitectureLayer.Architecture
     /// </summary>
     public interface IArchitectureElement
     {
-        /// <summary>Id of the element within its owner.</summary>
-        string Id { get; }
-
         /// <summary>Id of the element in the kernel: DomainId#ModuleId[#BrickId].</summary>
         string FullId { get; }
     }

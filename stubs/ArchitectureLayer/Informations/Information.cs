@@ -18,14 +18,8 @@ namespace ArchitectureLayer.Informations
     /// </summary>
     public interface IInformationSubscriber
     {
-        /// <summary>The subscribing element.</summary>
-        IArchitectureElement Owner { get; }
-
         /// <summary>A domain appeared, with the ids of its informations.</summary>
         void NotifyDomainAdded(string addedRemoteDomainId, List<string> addedRemoteDomainInformationsList);
-
-        /// <summary>An information of a domain changed.</summary>
-        void NotifyDomainInformationChanged(string domainId, string informationId, string value);
     }
 
     /// <summary>
@@ -57,12 +51,6 @@ namespace ArchitectureLayer.Informations
         public IArchitectureElement Owner
         {
             get { return owner; }
-        }
-
-        /// <summary>Who may see the information.</summary>
-        internal InformationVisibility Visibility
-        {
-            get { return visibility; }
         }
 
         /// <summary>Last value published.</summary>

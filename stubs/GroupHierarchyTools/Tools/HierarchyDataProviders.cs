@@ -15,17 +15,11 @@ namespace GroupHierarchyTools.Tools
     /// </summary>
     public interface IHierarchyDeviceDataProvider
     {
-        /// <summary>Id of the device.</summary>
-        string DeviceId { get; }
-
         /// <summary>Text of a label (a label id is a parameters manager path); null when unknown.</summary>
         string GetLabel(string labelId);
 
         /// <summary>Calls <paramref name="labelValueChangedDelegate"/> each time the label changes.</summary>
         void SubscribeToLabelValueChanged(string labelId, HierarchyLabelValueChangedDelegate labelValueChangedDelegate);
-
-        /// <summary>Stops the calls subscribed with <see cref="SubscribeToLabelValueChanged"/>.</summary>
-        void UnSubscribeToLabelValueChanged(string labelId, HierarchyLabelValueChangedDelegate labelValueChangedDelegate);
 
         /// <summary>Drops every subscription.</summary>
         void Release();
@@ -36,7 +30,5 @@ namespace GroupHierarchyTools.Tools
     /// </summary>
     public interface IHierarchyDeviceDataProvidersProvider
     {
-        /// <summary>The data provider of the device, or null when the device is unknown.</summary>
-        IHierarchyDeviceDataProvider GetDeviceDataProvider(string deviceId);
     }
 }

@@ -118,20 +118,6 @@ namespace ParametersManager.Valorizations.Attributes
             }
         }
 
-        /// <summary>Resets the value to the default value declared in the model.</summary>
-        public void ResetToDefault(object sender)
-        {
-            bool changed;
-            lock (valueLock)
-            {
-                changed = SetDefault();
-            }
-            if (changed)
-            {
-                RaiseValueChanged(sender);
-            }
-        }
-
         /// <summary>Copy of the attribute (type, default, value and properties) under another id, with no subscriber.</summary>
         public AttributeBase Clone(string newId)
         {
@@ -183,9 +169,6 @@ namespace ParametersManager.Valorizations.Attributes
         {
             return SetFromString(Convert.ToString(value, CultureInfo.InvariantCulture));
         }
-
-        /// <summary>Restores the default value; returns true when the value changed.</summary>
-        protected abstract bool SetDefault();
 
         /// <summary>Creates an attribute of the same type, with no value.</summary>
         protected abstract AttributeBase CreateEmpty(string newId);

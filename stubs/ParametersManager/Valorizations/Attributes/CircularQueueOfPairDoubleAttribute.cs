@@ -125,12 +125,6 @@ namespace ParametersManager.Valorizations.Attributes
         }
 
         /// <inheritdoc />
-        protected override bool SetDefault()
-        {
-            return SetFromString(string.Empty);
-        }
-
-        /// <inheritdoc />
         protected override AttributeBase CreateEmpty(string newId)
         {
             return new CircularQueueOfPairDoubleAttribute(newId);

@@ -85,21 +85,6 @@ namespace ParametersManager.Valorizations.Attributes
             RaiseValueChanged(null);
         }
 
-        /// <summary>Removes an item (ValueChanged raised with a null sender when it was there).</summary>
-        public bool Remove(T item)
-        {
-            bool changed;
-            lock (valueLock)
-            {
-                changed = items.Remove(item);
-            }
-            if (changed)
-            {
-                RaiseValueChanged(null);
-            }
-            return changed;
-        }
-
         /// <inheritdoc />
         public override string AsString()
         {
@@ -157,12 +142,6 @@ namespace ParametersManager.Valorizations.Attributes
                 return Store(new List<T> { (T)value });
             }
             return base.SetFromObject(value);
-        }
-
-        /// <inheritdoc />
-        protected override bool SetDefault()
-        {
-            return Store(defaultItems);
         }
 
         /// <inheritdoc />

@@ -32,26 +32,6 @@ namespace ParametersManager.Valorizations.Attributes
             }
         }
 
-        /// <summary>Default value declared in the model.</summary>
-        public T DefaultValue
-        {
-            get { return defaultValue; }
-        }
-
-        /// <summary>Changes the value and raises ValueChanged when it differs.</summary>
-        public void ChangeValue(object sender, T newValue)
-        {
-            bool changed;
-            lock (valueLock)
-            {
-                changed = Store(newValue);
-            }
-            if (changed)
-            {
-                RaiseValueChanged(sender);
-            }
-        }
-
         /// <inheritdoc />
         public override string AsString()
         {
@@ -111,12 +91,6 @@ namespace ParametersManager.Valorizations.Attributes
                 return Store((T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture));
             }
             return base.SetFromObject(value);
-        }
-
-        /// <inheritdoc />
-        protected override bool SetDefault()
-        {
-            return Store(defaultValue);
         }
 
         /// <inheritdoc />

@@ -159,15 +159,6 @@ namespace ParametersManager.Valorizations.Configurations
             }
         }
 
-        /// <summary>Removes a sub-configuration; returns whether it was there.</summary>
-        public bool RemoveSubConfiguration(string id)
-        {
-            lock (subConfigurations)
-            {
-                return subConfigurations.RemoveAll(c => c.Id == id) > 0;
-            }
-        }
-
         /// <summary>Depth-first search of a configuration of that id below this one.</summary>
         public Configuration FindDescendant(string id)
         {

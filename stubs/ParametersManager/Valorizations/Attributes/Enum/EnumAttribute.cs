@@ -35,15 +35,6 @@ namespace ParametersManager.Valorizations.Attributes.Enum
             }
         }
 
-        /// <summary>Names of the declared values, in declaration order.</summary>
-        public IList<string> GetItemNames()
-        {
-            lock (items)
-            {
-                return items.ConvertAll(i => i.Name);
-            }
-        }
-
         /// <summary>Changes the label of a named value; subscribers are told with IsDisplayedValueChanged set.</summary>
         public void ChangeItemLabel(object sender, string name, string label)
         {
