@@ -16,7 +16,7 @@ namespace SystemDevice.Tests
         public void ErrorsAreShownInTheDialogWhichClosesAndAllFunctionsAreProhibited()
         {
             Outcome outcome = CheckWith("<Key name=\"ComponentsDatas\"><Components>" +
-                "<Component id=\"Drive1\" type=\"ATV340\" address=\"1\"/><Component id=\"Drive1\" address=\"1\"/></Components></Key>");
+                "<Component id=\"Drive1\" type=\"RD100\" address=\"1\"/><Component id=\"Drive1\" address=\"1\"/></Components></Key>");
 
             Assert.False(outcome.Result);
             Assert.Contains("Error 003 : \nThe component Drive1 has no type.", outcome.DialogText);

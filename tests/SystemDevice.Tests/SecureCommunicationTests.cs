@@ -146,7 +146,7 @@ namespace SystemDevice.Tests
         {
             ProtocolsManagerBrick protocols = host.Protocols;
             XmlDocument document = new XmlDocument();
-            document.LoadXml("<Drives><Drive slot='0' address='1' type='ATV340' name='Secured'><Security supported='true' locked='true' login='Admin' "
+            document.LoadXml("<Drives><Drive slot='0' address='1' type='RD100' name='Secured'><Security supported='true' locked='true' login='Admin' "
                 + "password='Factory1' defaultPasswordUsed='true' loginRequired='true'><Channel id='17' slot='1' locked='true'/>"
                 + "<Channel id='18' slot='2' locked='false'/></Security></Drive></Drives>");
             protocols.Drives.Clear();
