@@ -4,7 +4,6 @@
 // drives (DeviceStates DeviceControledByPS3 true), their states are read once (see StatesSynchroService) and the
 // connection status (ApplicativeStates ConnexionStatus, read by CheckIsServiceAuthorized and the prints) becomes ONLINE.
 using System.Collections.Generic;
-using ArchitectureLayer.Services;
 using Devices.Simulation;
 using RENLAVO.SysDev.Architecture;
 
@@ -13,21 +12,18 @@ namespace Devices.Services
     /// <summary>
     /// Service "BeforeConnectedMode": takes the drives of the topology for the connected mode.
     /// </summary>
-    public class BeforeConnectedModeService : SynchronousService
+    public class BeforeConnectedModeService : DeviceServiceBase
     {
-        private readonly IDeviceBrick device;
-
         /// <summary>Creates the service for the owning device.</summary>
         public BeforeConnectedModeService(IDeviceBrick device)
             : base("BeforeConnectedMode", device)
         {
-            this.device = device;
         }
 
         /// <summary>Takes the drives; answers {bool}.</summary>
         protected override object[] DoExecute(params object[] arguments)
         {
-            IDeviceBrick subject = TopologyDrives.Subject(arguments, device);
+            IDeviceBrick subject = TopologyDrives.Subject(arguments, Device);
             Dictionary<int, SimulatedDrive> answering = TopologyDrives.Answering(subject);
             List<SimulatedDrive> drives = new List<SimulatedDrive>();
             bool ready = answering.Count > 0;
@@ -42,9 +38,9 @@ namespace Devices.Services
             }
             if (ready)
             {
-                StatesSynchroService.Write(device, "DeviceControledByPS3", true, this);
-                StatesSynchroService.WriteStates(device, drives, this);
-                AfterConnectedModeService.SetConnexionStatus(device, "ONLINE", this);
+                StatesSynchroService.Write(Device, "DeviceControledByPS3", true, this);
+                StatesSynchroService.WriteStates(Device, drives, this);
+                AfterConnectedModeService.SetConnexionStatus(Device, "ONLINE", this);
             }
             return new object[] { ready };
         }

@@ -1,8 +1,5 @@
 // Stand-in for the device library's bus scan services: the drives that answer on the working protocol.
-using System.Collections.Generic;
 using System.Globalization;
-using System.Text;
-using System.Xml;
 using Devices.Simulation;
 using RENLAVO.SysDev.Architecture;
 
@@ -14,28 +11,20 @@ namespace Devices.Services
     /// </summary>
     public abstract class BusScanService : DeviceServiceBase
     {
-        private readonly int firstAddress;
-        private readonly int lastAddress;
-
         /// <summary>Creates the scan of the addresses [firstAddress, lastAddress].</summary>
         protected BusScanService(string serviceId, IDeviceBrick device, int firstAddress, int lastAddress)
-            : base(serviceId, device)
+            : base(serviceId, device, firstAddress, lastAddress)
         {
-            this.firstAddress = firstAddress;
-            this.lastAddress = lastAddress;
         }
 
         /// <summary>Scans the bus; the arguments are ignored.</summary>
         protected override object[] DoExecute(params object[] arguments)
         {
-            StringBuilder buffer = new StringBuilder();
-            XmlWriterSettings settings = new XmlWriterSettings();
-            settings.OmitXmlDeclaration = true;
-            using (XmlWriter writer = XmlWriter.Create(buffer, settings))
+            return new object[] { WriteXml(writer =>
             {
                 writer.WriteStartElement(Id + "Ret");
                 writer.WriteAttributeString("protocol", WorkingProtocol);
-                foreach (SimulatedDrive drive in AnsweringDrives(firstAddress, lastAddress))
+                foreach (SimulatedDrive drive in AnsweringDrives())
                 {
                     writer.WriteStartElement("Device");
                     writer.WriteAttributeString("address", drive.Address.ToString(CultureInfo.InvariantCulture));
@@ -46,8 +35,7 @@ namespace Devices.Services
                     writer.WriteEndElement();
                 }
                 writer.WriteEndElement();
-            }
-            return new object[] { buffer.ToString() };
+            }) };
         }
     }
 }

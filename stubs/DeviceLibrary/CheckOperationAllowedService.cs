@@ -6,7 +6,6 @@
 // the operation and the reason. The owner (the system device) gives the topology.
 using System.Collections.Generic;
 using System.Globalization;
-using ArchitectureLayer.Services;
 using Devices.Simulation;
 using RENLAVO.SysDev.Architecture;
 
@@ -15,24 +14,21 @@ namespace Devices.Services
     /// <summary>
     /// Service "CheckOperationAllowed": whether the drives allow the operation named by the argument now.
     /// </summary>
-    public class CheckOperationAllowedService : SynchronousService
+    public class CheckOperationAllowedService : DeviceServiceBase
     {
-        private readonly IDeviceBrick device;
-
         /// <summary>Creates the service for the owning device.</summary>
         public CheckOperationAllowedService(IDeviceBrick device)
             : base("CheckOperationAllowed", device)
         {
-            this.device = device;
         }
 
         /// <summary>Checks the drives for the operation; answers {bool}.</summary>
         protected override object[] DoExecute(params object[] arguments)
         {
             string operation = arguments != null && arguments.Length > 0 ? arguments[0] as string ?? string.Empty : string.Empty;
-            Dictionary<int, SimulatedDrive> answering = TopologyDrives.Answering(device);
+            Dictionary<int, SimulatedDrive> answering = TopologyDrives.Answering(Device);
             string refusal = answering.Count == 0 ? "no drive answers" : null;
-            foreach (KeyValuePair<int, IDeviceBrick> slot in TopologyDrives.Devices(device))
+            foreach (KeyValuePair<int, IDeviceBrick> slot in TopologyDrives.Devices(Device))
             {
                 if (refusal == null && !answering.ContainsKey(slot.Key))
                 {
@@ -48,7 +44,7 @@ namespace Devices.Services
             }
             if (refusal != null)
             {
-                TopologyDrives.Warn(device, operation + " is not allowed: " + refusal + ".");
+                TopologyDrives.Warn(Device, operation + " is not allowed: " + refusal + ".");
             }
             return new object[] { refusal == null };
         }

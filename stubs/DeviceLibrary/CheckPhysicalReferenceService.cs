@@ -7,7 +7,6 @@
 // warning naming the slot and both types.
 using System.Collections.Generic;
 using System.Globalization;
-using ArchitectureLayer.Services;
 using Devices.Simulation;
 using RENLAVO.SysDev.Architecture;
 
@@ -16,21 +15,18 @@ namespace Devices.Services
     /// <summary>
     /// Service "CheckPhysicalReference": whether the answering drives are of the device types the project expects.
     /// </summary>
-    public class CheckPhysicalReferenceService : SynchronousService
+    public class CheckPhysicalReferenceService : DeviceServiceBase
     {
-        private readonly IDeviceBrick device;
-
         /// <summary>Creates the service for the owning device.</summary>
         public CheckPhysicalReferenceService(IDeviceBrick device)
             : base("CheckPhysicalReference", device)
         {
-            this.device = device;
         }
 
         /// <summary>Compares the device types; answers {bool}.</summary>
         protected override object[] DoExecute(params object[] arguments)
         {
-            IDeviceBrick subject = TopologyDrives.Subject(arguments, device);
+            IDeviceBrick subject = TopologyDrives.Subject(arguments, Device);
             Dictionary<int, SimulatedDrive> answering = TopologyDrives.Answering(subject);
             bool matches = answering.Count > 0;
             foreach (KeyValuePair<int, IDeviceBrick> slot in TopologyDrives.Devices(subject))
@@ -40,7 +36,7 @@ namespace Devices.Services
                 if (answering.TryGetValue(slot.Key, out drive) && drive.DeviceType != expected)
                 {
                     matches = false;
-                    TopologyDrives.Warn(device, string.Format(CultureInfo.InvariantCulture,
+                    TopologyDrives.Warn(Device, string.Format(CultureInfo.InvariantCulture,
                         "The drive in slot {0} is a {1}, the project expects a {2}.", slot.Key, drive.DeviceType, expected));
                 }
             }

@@ -6,7 +6,6 @@
 // the physical one when match is false). A difference is sent as a warning naming the first slot that differs.
 using System.Collections.Generic;
 using System.Globalization;
-using ArchitectureLayer.Services;
 using Devices.Simulation;
 using RENLAVO.SysDev.Architecture;
 
@@ -15,21 +14,18 @@ namespace Devices.Services
     /// <summary>
     /// Service "CheckPhysicalTopology": whether the drives on the bus are the project's topology.
     /// </summary>
-    public class CheckPhysicalTopologyService : SynchronousService
+    public class CheckPhysicalTopologyService : DeviceServiceBase
     {
-        private readonly IDeviceBrick device;
-
         /// <summary>Creates the service for the owning device.</summary>
         public CheckPhysicalTopologyService(IDeviceBrick device)
             : base("CheckPhysicalTopology", device)
         {
-            this.device = device;
         }
 
         /// <summary>Compares the slots and types; answers {bool read, bool match}.</summary>
         protected override object[] DoExecute(params object[] arguments)
         {
-            IDeviceBrick subject = TopologyDrives.Subject(arguments, device);
+            IDeviceBrick subject = TopologyDrives.Subject(arguments, Device);
             Dictionary<int, SimulatedDrive> answering = TopologyDrives.Answering(subject);
             SortedDictionary<int, IDeviceBrick> devices = TopologyDrives.Devices(subject);
             string difference = null;
@@ -57,7 +53,7 @@ namespace Devices.Services
             }
             if (difference != null && answering.Count > 0)
             {
-                TopologyDrives.Warn(device, "The physical topology differs from the project: " + difference + ".");
+                TopologyDrives.Warn(Device, "The physical topology differs from the project: " + difference + ".");
             }
             return new object[] { answering.Count > 0, answering.Count > 0 && difference == null };
         }

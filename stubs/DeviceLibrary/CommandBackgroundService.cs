@@ -3,7 +3,6 @@
 // the tool's connected mode and the drives' local states in the components and answers {bool}: false when a drive of
 // the owner's topology does not answer (the loop then stops the motors).
 using System.Collections.Generic;
-using ArchitectureLayer.Services;
 using DeviceView.CommandPanel.Commands.Generic.Component;
 using Devices.Simulation;
 using ParametersManager.Valorizations.Attributes;
@@ -18,18 +17,16 @@ namespace Devices.Services
     /// true when a drive that ran under a run command (RunCommandComponent true, StopCommandComponent false) stopped
     /// by itself (stopped on the drive, or tripped in fault).
     /// </summary>
-    public class CommandBackgroundService : SynchronousService
+    public class CommandBackgroundService : DeviceServiceBase
     {
         private const string SynchronizedPath = "MDL#Environment|CFG#States|CFG#ApplicativeStates|PRM#Synchronized|ATB#value";
 
-        private readonly IDeviceBrick device;
         private bool ranBefore;
 
         /// <summary>Creates the service for the owning device.</summary>
         public CommandBackgroundService(IDeviceBrick device)
             : base("CommandBackgroundService", device)
         {
-            this.device = device;
         }
 
         /// <summary>Updates the components from the device and the drives; answers {bool}.</summary>
@@ -37,14 +34,14 @@ namespace Devices.Services
         {
             IDictionary<string, object> commandData = arguments != null && arguments.Length > 0
                 ? arguments[0] as IDictionary<string, object> : null;
-            IAttribute synchronized = DriveCommandService.RootAttribute(device, SynchronizedPath);
+            IAttribute synchronized = DriveCommandService.RootAttribute(Device, SynchronizedPath);
             Set(commandData, CommandService._SoMoveConnectedModeComponentId, synchronized != null && synchronized.AsString() == "YES");
 
-            Dictionary<int, SimulatedDrive> answering = TopologyDrives.Answering(device);
+            Dictionary<int, SimulatedDrive> answering = TopologyDrives.Answering(Device);
             bool allAnswer = true;
             bool forced = false;
             bool allRun = true;
-            foreach (int slot in TopologyDrives.Devices(device).Keys)
+            foreach (int slot in TopologyDrives.Devices(Device).Keys)
             {
                 SimulatedDrive drive;
                 if (!answering.TryGetValue(slot, out drive))

@@ -40,7 +40,7 @@ namespace Devices.Services
     {
         /// <summary>Creates the service for the owning device.</summary>
         public DisconnectCommandService(IDeviceBrick device)
-            : base("DisconnectCommandService", device)
+            : base("DisconnectCommandService", device, drive => true)
         {
         }
 
@@ -49,12 +49,6 @@ namespace Devices.Services
         {
             SetCommandActive(false);
             return base.DoExecute(arguments);
-        }
-
-        /// <inheritdoc />
-        protected override string Apply(SimulatedDrive drive, IDictionary<string, object> commandData)
-        {
-            return null;
         }
     }
 
@@ -102,14 +96,8 @@ namespace Devices.Services
     {
         /// <summary>Creates the service for the owning device.</summary>
         public StopCommandService(IDeviceBrick device)
-            : base("StopCommandService", device)
+            : base("StopCommandService", device, drive => drive.Stop())
         {
-        }
-
-        /// <inheritdoc />
-        protected override string Apply(SimulatedDrive drive, IDictionary<string, object> commandData)
-        {
-            return drive.Stop() ? null : "does not answer";
         }
     }
 
@@ -118,14 +106,8 @@ namespace Devices.Services
     {
         /// <summary>Creates the service for the owning device.</summary>
         public ForwardCommandService(IDeviceBrick device)
-            : base("ForwardCommandService", device)
+            : base("ForwardCommandService", device, drive => drive.SetDirection(DriveDirection.Forward))
         {
-        }
-
-        /// <inheritdoc />
-        protected override string Apply(SimulatedDrive drive, IDictionary<string, object> commandData)
-        {
-            return drive.SetDirection(DriveDirection.Forward) ? null : "does not answer";
         }
     }
 
@@ -134,14 +116,8 @@ namespace Devices.Services
     {
         /// <summary>Creates the service for the owning device.</summary>
         public ReverseCommandService(IDeviceBrick device)
-            : base("ReverseCommandService", device)
+            : base("ReverseCommandService", device, drive => drive.SetDirection(DriveDirection.Reverse))
         {
-        }
-
-        /// <inheritdoc />
-        protected override string Apply(SimulatedDrive drive, IDictionary<string, object> commandData)
-        {
-            return drive.SetDirection(DriveDirection.Reverse) ? null : "does not answer";
         }
     }
 
@@ -150,14 +126,8 @@ namespace Devices.Services
     {
         /// <summary>Creates the service for the owning device.</summary>
         public ResetCommandService(IDeviceBrick device)
-            : base("ResetCommandService", device)
+            : base("ResetCommandService", device, drive => drive.Reset())
         {
-        }
-
-        /// <inheritdoc />
-        protected override string Apply(SimulatedDrive drive, IDictionary<string, object> commandData)
-        {
-            return drive.Reset() ? null : "does not answer";
         }
     }
 

@@ -1,6 +1,5 @@
 // Stand-in for the device library's part of the loader configuration import: the brick's generic ImportDeviceLoaderData
 // with the drive's own configuring of a configuration slot (registered for a drive in place of the brick's one).
-using System;
 using System.Collections.Generic;
 using System.Xml;
 using ParametersManager.Valorizations.Parameters;
@@ -46,23 +45,11 @@ namespace Devices.Services
                 {
                     int index = LoaderConfiguration.Index(fileId);
                     string data = slot.ReadElementContentAsString().Trim();
-                    configured = index >= 0 && index < parameters.Count && Configure(parameters[index], data) && configured;
+                    string value = index >= 0 && index < parameters.Count ? LoaderConfiguration.Decode(data) : null;
+                    configured = value != null && LoaderConfiguration.SetValue(parameters[index], device, value) && configured;
                 }
             }
             return configured;
-        }
-
-        private bool Configure(IParameter parameter, string data)
-        {
-            try
-            {
-                parameter.GetAttribute("Value").ChangeFromString(device, LoaderConfiguration.Decode(data));
-                return true;
-            }
-            catch (FormatException)
-            {
-                return false;
-            }
         }
     }
 }

@@ -1,11 +1,14 @@
 // Stand-in for the device library that a drive's maker ships with its device modules: the device-side services that
 // the System Device brick runs by id (loaded by DeviceServicesManager from the assemblies that a module context's
 // <DeviceServices> names). They act on the simulated drives behind the stand-in protocols manager.
+using System;
 using System.Collections.Generic;
+using System.Text;
 using System.Xml;
 using ArchitectureLayer.Services;
 using Devices.Simulation;
-using ProtocolsManager.Protocols;
+using ParametersManager.Architecture;
+using ParametersManager.Valorizations.Attributes;
 using RENLAVO.SysDev.Architecture;
 
 namespace Devices.Services
@@ -17,12 +20,22 @@ namespace Devices.Services
     public abstract class DeviceServiceBase : SynchronousService
     {
         private readonly IDeviceBrick device;
+        private readonly int firstAddress;
+        private readonly int lastAddress;
 
         /// <summary>Creates the service for the owning device.</summary>
         protected DeviceServiceBase(string serviceId, IDeviceBrick device)
+            : this(serviceId, device, int.MinValue, int.MaxValue)
+        {
+        }
+
+        /// <summary>Creates the service for the owning device, reaching the drives at the bus addresses [firstAddress, lastAddress].</summary>
+        protected DeviceServiceBase(string serviceId, IDeviceBrick device, int firstAddress, int lastAddress)
             : base(serviceId, device)
         {
             this.device = device;
+            this.firstAddress = firstAddress;
+            this.lastAddress = lastAddress;
         }
 
         /// <summary>The device owning the service.</summary>
@@ -42,19 +55,14 @@ namespace Devices.Services
         }
 
         /// <summary>
-        /// The drives that answer on the working protocol with a bus address in [first, last], ordered by slot.
+        /// The drives that answer on the working protocol at the bus addresses the service reaches, ordered by slot.
         /// </summary>
-        protected IList<SimulatedDrive> AnsweringDrives(int first, int last)
+        protected IList<SimulatedDrive> AnsweringDrives()
         {
             List<SimulatedDrive> result = new List<SimulatedDrive>();
-            ProtocolsManagerBrick manager = device.ProtocolsManager as ProtocolsManagerBrick;
-            if (manager == null || WorkingProtocol.Length == 0)
+            foreach (SimulatedDrive drive in TopologyDrives.AnsweringDrives(device))
             {
-                return result;
-            }
-            foreach (SimulatedDrive drive in manager.Drives.AnsweringWith(WorkingProtocol))
-            {
-                if (drive.Address >= first && drive.Address <= last)
+                if (drive.Address >= firstAddress && drive.Address <= lastAddress)
                 {
                     result.Add(drive);
                 }
@@ -66,21 +74,43 @@ namespace Devices.Services
         protected static XmlElement ReadArguments(object[] arguments, string rootName)
         {
             string text = arguments != null && arguments.Length > 0 ? arguments[0] as string : null;
-            if (string.IsNullOrEmpty(text))
-            {
-                return null;
-            }
+            return string.IsNullOrEmpty(text) ? null : ReadXml(text, rootName);
+        }
+
+        /// <summary>The root element of the XML text when it is named <paramref name="rootName"/>; else null.</summary>
+        internal static XmlElement ReadXml(string text, string rootName)
+        {
             XmlDocument document = new XmlDocument();
             document.XmlResolver = null;
             try
             {
-                document.LoadXml(text);
+                document.LoadXml(text ?? string.Empty);
             }
             catch (XmlException)
             {
                 return null;
             }
             return document.DocumentElement.Name == rootName ? document.DocumentElement : null;
+        }
+
+        /// <summary>The XML text (no declaration) that <paramref name="write"/> writes.</summary>
+        internal static string WriteXml(Action<XmlWriter> write)
+        {
+            StringBuilder buffer = new StringBuilder();
+            XmlWriterSettings settings = new XmlWriterSettings();
+            settings.OmitXmlDeclaration = true;
+            using (XmlWriter writer = XmlWriter.Create(buffer, settings))
+            {
+                write(writer);
+            }
+            return buffer.ToString();
+        }
+
+        /// <summary>An attribute of the device's environment (its extra-data parameters manager); null when none.</summary>
+        internal static IAttribute EnvironmentAttribute(IDeviceBrick device, string path)
+        {
+            IParametersManagerPort environment = device.ExtraDataParametersManager;
+            return environment != null ? environment.GetAttribute(path) : null;
         }
     }
 }

@@ -4,10 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using ArchitectureLayer.Services;
 using Devices.Simulation;
-using ParametersManager.Architecture;
 using ParametersManager.Valorizations.Attributes;
-using ParametersManager.Valorizations.Configurations;
-using ParametersManager.Valorizations.Model;
 using ParametersManager.Valorizations.Parameters;
 using ProtocolsManager.Protocols;
 using RENLAVO.SysDev.Architecture;
@@ -82,11 +79,11 @@ namespace Devices.Services
             return new object[] { success && !interupted };
         }
 
-        /// <summary>Transfers one parameter between its value attribute and the drive; false when the drive failed.</summary>
-        protected abstract bool Transfer(SimulatedDrive drive, string parameterId, IAttribute value);
-
-        /// <summary>Reads the parameter from the drive into the value attribute; false when the drive failed.</summary>
-        protected bool Read(SimulatedDrive drive, string parameterId, IAttribute value)
+        /// <summary>
+        /// Transfers one parameter between its value attribute and the drive; false when the drive failed. By default reads
+        /// the parameter from the drive into the value attribute.
+        /// </summary>
+        protected virtual bool Transfer(SimulatedDrive drive, string parameterId, IAttribute value)
         {
             string read;
             if (!drive.TryReadParameter(parameterId, out read))
@@ -102,34 +99,15 @@ namespace Devices.Services
         {
             List<KeyValuePair<string, IAttribute>> values = new List<KeyValuePair<string, IAttribute>>();
             ICollection<string> held = drive.ParameterIds;
-            IParametersManagerPort parameters = device.ParametersManager;
-            if (parameters != null)
+            foreach (KeyValuePair<string, IParameter> parameter in InstanceData.PersistedParameters(device))
             {
-                foreach (IModel model in parameters.GetModels())
+                IAttribute value = InstanceData.ValueOf(parameter.Value);
+                if (value != null && held.Contains(parameter.Value.Id))
                 {
-                    foreach (IConfiguration configuration in model.GetRootConfigurations())
-                    {
-                        Add(configuration, held, values);
-                    }
+                    values.Add(new KeyValuePair<string, IAttribute>(parameter.Value.Id, value));
                 }
             }
             return values;
-        }
-
-        private static void Add(IConfiguration configuration, ICollection<string> held, List<KeyValuePair<string, IAttribute>> values)
-        {
-            foreach (IParameter parameter in configuration.GetParameters())
-            {
-                IAttribute value = InstanceData.ValueOf(parameter);
-                if (parameter.Persisted && value != null && held.Contains(parameter.Id))
-                {
-                    values.Add(new KeyValuePair<string, IAttribute>(parameter.Id, value));
-                }
-            }
-            foreach (IConfiguration subConfiguration in configuration.GetSubConfigurations())
-            {
-                Add(subConfiguration, held, values);
-            }
         }
     }
 }

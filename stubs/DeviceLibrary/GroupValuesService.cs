@@ -32,7 +32,7 @@ namespace Devices.Services
         /// <summary>Applies the selected groups of the hierarchy to the device given as first argument.</summary>
         protected override object[] DoExecute(params object[] arguments)
         {
-            IDeviceBrick target = (arguments.Length > 0 ? arguments[0] as IDeviceBrick : null) ?? Device;
+            IDeviceBrick target = TopologyDrives.Subject(arguments, Device);
             bool isOnline = arguments.Length > 1 && arguments[1] is bool && (bool)arguments[1];
             XmlElement groupElement = ReadArguments(arguments.Length > 2 ? new[] { arguments[2] } : null, "Group");
             IGroup group = groupElement != null ? FindRootGroup(target, groupElement.GetAttribute("groupId")) : null;
@@ -41,7 +41,7 @@ namespace Devices.Services
                 return new object[] { false };
             }
 
-            SimulatedDrive drive = isOnline ? FindDrive(target) : null;
+            SimulatedDrive drive = isOnline ? TopologyDrives.DriveOf(target, TopologyDrives.Answering(Device)) : null;
             return new object[] { Apply(target, groupElement, group, isOnline, drive) };
         }
 
@@ -100,19 +100,6 @@ namespace Devices.Services
                 if (subgroup.Id == groupId)
                 {
                     return subgroup;
-                }
-            }
-            return null;
-        }
-
-        /// <summary>The drive in the device's slot answering on the working protocol; null when none.</summary>
-        private SimulatedDrive FindDrive(IDeviceBrick target)
-        {
-            foreach (SimulatedDrive drive in AnsweringDrives(int.MinValue, int.MaxValue))
-            {
-                if (drive.Slot.ToString(System.Globalization.CultureInfo.InvariantCulture) == target.SlotId)
-                {
-                    return drive;
                 }
             }
             return null;

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.Text;
 using System.Xml;
 using ParametersManager.Architecture;
 using ParametersManager.Valorizations.Attributes;
@@ -32,10 +31,7 @@ namespace Devices.Services
         /// <summary>The XML form of instance data.</summary>
         public static string Write(IDictionary<string, string> values)
         {
-            StringBuilder buffer = new StringBuilder();
-            XmlWriterSettings settings = new XmlWriterSettings();
-            settings.OmitXmlDeclaration = true;
-            using (XmlWriter writer = XmlWriter.Create(buffer, settings))
+            return DeviceServiceBase.WriteXml(writer =>
             {
                 writer.WriteStartElement("InstanceData");
                 foreach (KeyValuePair<string, string> value in values)
@@ -46,29 +42,19 @@ namespace Devices.Services
                     writer.WriteEndElement();
                 }
                 writer.WriteEndElement();
-            }
-            return buffer.ToString();
+            });
         }
 
         /// <summary>Instance data read from its XML form; null when the text is not instance data.</summary>
         public static SortedDictionary<string, string> Parse(string text)
         {
-            XmlDocument document = new XmlDocument();
-            document.XmlResolver = null;
-            try
-            {
-                document.LoadXml(text ?? string.Empty);
-            }
-            catch (XmlException)
-            {
-                return null;
-            }
-            if (document.DocumentElement.Name != "InstanceData")
+            XmlElement data = DeviceServiceBase.ReadXml(text, "InstanceData");
+            if (data == null)
             {
                 return null;
             }
             SortedDictionary<string, string> values = new SortedDictionary<string, string>(StringComparer.Ordinal);
-            foreach (XmlElement value in document.DocumentElement.SelectNodes("Value[@path]"))
+            foreach (XmlElement value in data.SelectNodes("Value[@path]"))
             {
                 values[value.GetAttribute("path")] = value.GetAttribute("value");
             }
@@ -95,8 +81,13 @@ namespace Devices.Services
             return (IAttribute)parameter.GetAttribute("Value") ?? parameter.GetAttribute("value");
         }
 
-        private static void Add(IDeviceBrick device, IDictionary<string, string> values)
+        /// <summary>
+        /// The persisted parameters of the device's parameters manager (not of its sub-devices), each with the path of its
+        /// configuration (<c>MDL#model|CFG#…</c>), in model order.
+        /// </summary>
+        public static List<KeyValuePair<string, IParameter>> PersistedParameters(IDeviceBrick device)
         {
+            List<KeyValuePair<string, IParameter>> parameters = new List<KeyValuePair<string, IParameter>>();
             IParametersManagerPort manager = device.ParametersManager;
             if (manager != null)
             {
@@ -104,8 +95,20 @@ namespace Devices.Services
                 {
                     foreach (IConfiguration configuration in model.GetRootConfigurations())
                     {
-                        Add(configuration, device.DeviceId + "|MDL#" + model.Id + "|CFG#" + configuration.Id, values);
+                        Add(configuration, "MDL#" + model.Id + "|CFG#" + configuration.Id, parameters);
                     }
+                }
+            }
+            return parameters;
+        }
+
+        private static void Add(IDeviceBrick device, IDictionary<string, string> values)
+        {
+            foreach (KeyValuePair<string, IParameter> parameter in PersistedParameters(device))
+            {
+                foreach (KeyValuePair<string, IExtendedAttribute> attribute in parameter.Value.GetAttributes())
+                {
+                    values[device.DeviceId + "|" + parameter.Key + "|PRM#" + parameter.Value.Id + "|ATB#" + attribute.Key] = attribute.Value.AsString();
                 }
             }
             if (device.SubDevices != null)
@@ -117,21 +120,18 @@ namespace Devices.Services
             }
         }
 
-        private static void Add(IConfiguration configuration, string path, IDictionary<string, string> values)
+        private static void Add(IConfiguration configuration, string path, List<KeyValuePair<string, IParameter>> parameters)
         {
             foreach (IParameter parameter in configuration.GetParameters())
             {
                 if (parameter.Persisted)
                 {
-                    foreach (KeyValuePair<string, IExtendedAttribute> attribute in parameter.GetAttributes())
-                    {
-                        values[path + "|PRM#" + parameter.Id + "|ATB#" + attribute.Key] = attribute.Value.AsString();
-                    }
+                    parameters.Add(new KeyValuePair<string, IParameter>(path, parameter));
                 }
             }
             foreach (IConfiguration subConfiguration in configuration.GetSubConfigurations())
             {
-                Add(subConfiguration, path + "|CFG#" + subConfiguration.Id, values);
+                Add(subConfiguration, path + "|CFG#" + subConfiguration.Id, parameters);
             }
         }
     }

@@ -1,10 +1,9 @@
 // Stand-in for the device library's loader configuration of a drive: which parameters a drive's loader configuration
 // file holds and how their values are coded (shared by the export and import of the loader configuration file).
+using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
-using ParametersManager.Valorizations.Configurations;
-using ParametersManager.Valorizations.Model;
 using ParametersManager.Valorizations.Parameters;
 using RENLAVO.SysDev.Architecture;
 using RENLAVO.SysDev.System;
@@ -24,17 +23,28 @@ namespace Devices.Services
         public static List<IParameter> Parameters(IDeviceBrick device)
         {
             List<IParameter> parameters = new List<IParameter>();
-            if (device.ParametersManager != null)
+            foreach (KeyValuePair<string, IParameter> parameter in InstanceData.PersistedParameters(device))
             {
-                foreach (IModel model in device.ParametersManager.GetModels())
+                if (parameter.Value.GetAttribute("Value") != null)
                 {
-                    foreach (IConfiguration configuration in model.GetRootConfigurations())
-                    {
-                        Collect(configuration, parameters);
-                    }
+                    parameters.Add(parameter.Value);
                 }
             }
             return parameters;
+        }
+
+        /// <summary>Sets the parameter's Value attribute from text; false when it does not take the text.</summary>
+        public static bool SetValue(IParameter parameter, object sender, string value)
+        {
+            try
+            {
+                parameter.GetAttribute("Value").ChangeFromString(sender, value);
+                return true;
+            }
+            catch (FormatException)
+            {
+                return false;
+            }
         }
 
         /// <summary>The file id of the parameter at that index (0-based).</summary>
@@ -64,24 +74,16 @@ namespace Devices.Services
             return HexaTool.ByteArrayToHexaString(Encoding.UTF8.GetBytes(value));
         }
 
-        /// <summary>Decodes file data into a value.</summary>
+        /// <summary>Decodes file data into a value; null when the data is not hexadecimal text.</summary>
         public static string Decode(string data)
         {
-            return Encoding.UTF8.GetString(HexaTool.HexaStringToByteArray(data));
-        }
-
-        private static void Collect(IConfiguration configuration, List<IParameter> parameters)
-        {
-            foreach (IParameter parameter in configuration.GetParameters())
+            try
             {
-                if (parameter.Persisted && parameter.GetAttribute("Value") != null)
-                {
-                    parameters.Add(parameter);
-                }
+                return Encoding.UTF8.GetString(HexaTool.HexaStringToByteArray(data));
             }
-            foreach (IConfiguration sub in configuration.GetSubConfigurations())
+            catch (FormatException)
             {
-                Collect(sub, parameters);
+                return null;
             }
         }
     }

@@ -2,7 +2,6 @@
 // (run by ImportLoaderData once the topology is applied).
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using System.Xml;
 using RENLAVO.SysDev.Architecture;
 using RENLAVO.SysDev.System;
@@ -30,14 +29,7 @@ namespace Devices.Services
             {
                 return new object[] { false };
             }
-            StringBuilder text = new StringBuilder();
-            XmlWriterSettings settings = new XmlWriterSettings();
-            settings.OmitXmlDeclaration = true;
-            using (XmlWriter writer = XmlWriter.Create(text, settings))
-            {
-                Write(writer, system);
-            }
-            using (XmlReader reader = XmlReader.Create(new StringReader(text.ToString())))
+            using (XmlReader reader = XmlReader.Create(new StringReader(WriteXml(writer => Write(writer, system)))))
             {
                 object[] result = Device.ExecuteSynchronousDeviceService("ImportDeviceLoaderData", reader);
                 return new object[] { result != null && result.Length > 0 && true.Equals(result[0]) };

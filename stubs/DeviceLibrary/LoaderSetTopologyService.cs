@@ -28,20 +28,13 @@ namespace Devices.Services
             {
                 return new object[] { false };
             }
-            IList<string> slots = TopologyData.Slots(Device);
-            Dictionary<string, KeyValuePair<string, string>> topology = new Dictionary<string, KeyValuePair<string, string>>();
-            bool success = true;
+            List<KeyValuePair<string, KeyValuePair<string, string>>> drives = new List<KeyValuePair<string, KeyValuePair<string, string>>>();
             foreach (DeviceStructure device in system.SubDevices)
             {
-                success = success && slots.Contains(device.Slot) && !topology.ContainsKey(device.Slot)
-                    && TopologyData.IsSupported(Device, device.CompatibilityData);
-                topology[device.Slot] = new KeyValuePair<string, string>(device.CompatibilityData, string.Empty);
+                drives.Add(new KeyValuePair<string, KeyValuePair<string, string>>(device.Slot,
+                    new KeyValuePair<string, string>(device.CompatibilityData, string.Empty)));
             }
-            if (success)
-            {
-                TopologyData.SetTemporary(Device, topology);
-            }
-            return new object[] { success };
+            return new object[] { TopologyData.SetImported(Device, drives) };
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the device library's service configuring the drives from a configuration of the previous software
 // generation (PS2 import; run by ImportPS2Data once the topology is applied).
-using System;
 using System.Collections.Generic;
 using System.Xml;
 using ParametersManager.Valorizations.Parameters;
@@ -39,23 +38,10 @@ namespace Devices.Services
                 foreach (XmlElement value in drive.SelectNodes("Parameter"))
                 {
                     IParameter parameter = parameters.Find(p => p.Id == value.GetAttribute("id"));
-                    success = parameter != null && Set(parameter, value.GetAttribute("value")) && success;
+                    success = parameter != null && LoaderConfiguration.SetValue(parameter, Device, value.GetAttribute("value")) && success;
                 }
             }
             return new object[] { success };
-        }
-
-        private bool Set(IParameter parameter, string value)
-        {
-            try
-            {
-                parameter.GetAttribute("Value").ChangeFromString(Device, value);
-                return true;
-            }
-            catch (FormatException)
-            {
-                return false;
-            }
         }
     }
 }

@@ -28,20 +28,13 @@ namespace Devices.Services
             {
                 return new object[] { false };
             }
-            IList<string> slots = TopologyData.Slots(Device);
-            Dictionary<string, KeyValuePair<string, string>> topology = new Dictionary<string, KeyValuePair<string, string>>();
-            bool success = true;
+            List<KeyValuePair<string, KeyValuePair<string, string>>> drives = new List<KeyValuePair<string, KeyValuePair<string, string>>>();
             foreach (XmlElement drive in configuration.SelectNodes("Drive"))
             {
-                string slot = drive.GetAttribute("slot");
-                success = success && slots.Contains(slot) && !topology.ContainsKey(slot) && TopologyData.IsSupported(Device, drive.GetAttribute("type"));
-                topology[slot] = new KeyValuePair<string, string>(drive.GetAttribute("type"), drive.GetAttribute("name"));
+                drives.Add(new KeyValuePair<string, KeyValuePair<string, string>>(drive.GetAttribute("slot"),
+                    new KeyValuePair<string, string>(drive.GetAttribute("type"), drive.GetAttribute("name"))));
             }
-            if (success)
-            {
-                TopologyData.SetTemporary(Device, topology);
-            }
-            return new object[] { success };
+            return new object[] { TopologyData.SetImported(Device, drives) };
         }
     }
 }

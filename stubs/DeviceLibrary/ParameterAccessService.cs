@@ -1,7 +1,6 @@
 // Stand-in for the device library's parameter access services: read and write parameters of one drive on the bus.
 using System.Collections.Generic;
 using System.Globalization;
-using System.Text;
 using System.Xml;
 using Devices.Simulation;
 using RENLAVO.SysDev.Architecture;
@@ -16,15 +15,10 @@ namespace Devices.Services
     /// </summary>
     public abstract class ParameterAccessService : DeviceServiceBase
     {
-        private readonly int firstAddress;
-        private readonly int lastAddress;
-
         /// <summary>Creates the access to the drives at the addresses [firstAddress, lastAddress].</summary>
         protected ParameterAccessService(string serviceId, IDeviceBrick device, int firstAddress, int lastAddress)
-            : base(serviceId, device)
+            : base(serviceId, device, firstAddress, lastAddress)
         {
-            this.firstAddress = firstAddress;
-            this.lastAddress = lastAddress;
         }
 
         /// <summary>Reads and writes the parameters the argument lists.</summary>
@@ -35,7 +29,7 @@ namespace Devices.Services
             SimulatedDrive drive = null;
             if (args != null && int.TryParse(args.GetAttribute("address"), NumberStyles.Integer, CultureInfo.InvariantCulture, out address))
             {
-                foreach (SimulatedDrive candidate in AnsweringDrives(firstAddress, lastAddress))
+                foreach (SimulatedDrive candidate in AnsweringDrives())
                 {
                     if (candidate.Address == address)
                     {
@@ -60,10 +54,7 @@ namespace Devices.Services
                 }
             }
 
-            StringBuilder buffer = new StringBuilder();
-            XmlWriterSettings settings = new XmlWriterSettings();
-            settings.OmitXmlDeclaration = true;
-            using (XmlWriter writer = XmlWriter.Create(buffer, settings))
+            return new object[] { WriteXml(writer =>
             {
                 writer.WriteStartElement(Id + "Ret");
                 writer.WriteAttributeString("address", args != null ? args.GetAttribute("address") : string.Empty);
@@ -76,8 +67,7 @@ namespace Devices.Services
                     writer.WriteEndElement();
                 }
                 writer.WriteEndElement();
-            }
-            return new object[] { buffer.ToString() };
+            }) };
         }
     }
 }

@@ -1,7 +1,5 @@
 // Stand-in for the device library's refresh of the configuration: service "RefreshConfigurationSystem", started by
 // the RefreshConfiguration function while connected. Answers {bool success} to its launcher.
-using Devices.Simulation;
-using ParametersManager.Valorizations.Attributes;
 using RENLAVO.SysDev.Architecture;
 
 namespace Devices.Services
@@ -16,12 +14,6 @@ namespace Devices.Services
         public RefreshConfigurationSystemService(IDeviceBrick device)
             : base("RefreshConfigurationSystem", device)
         {
-        }
-
-        /// <summary>Reads the parameter from the drive into the value attribute.</summary>
-        protected override bool Transfer(SimulatedDrive drive, string parameterId, IAttribute value)
-        {
-            return Read(drive, parameterId, value);
         }
     }
 }

@@ -23,8 +23,8 @@ namespace Devices.Services
         /// <summary>Clears the compare mode; the arguments are ignored.</summary>
         protected override object[] DoExecute(params object[] arguments)
         {
-            IAttribute mode = Device.ExtraDataParametersManager != null ? Device.ExtraDataParametersManager.GetAttribute(States + "CompareMode") : null;
-            IAttribute project = Device.ExtraDataParametersManager != null ? Device.ExtraDataParametersManager.GetAttribute(States + "ProjectCompareName") : null;
+            IAttribute mode = EnvironmentAttribute(Device, States + "CompareMode");
+            IAttribute project = EnvironmentAttribute(Device, States + "ProjectCompareName");
             if (mode == null || mode.AsString() != "PROJECT_COMPARE")
             {
                 return new object[] { false };

@@ -3,7 +3,6 @@
 // ConnectService with {int frequency}; BeforeConnectedMode and AfterConnectedMode use WriteStates too.
 using System.Collections.Generic;
 using Devices.Simulation;
-using ParametersManager.Architecture;
 using ParametersManager.Valorizations.Attributes;
 using RENLAVO.SysDev.Architecture;
 
@@ -55,8 +54,7 @@ namespace Devices.Services
         /// <summary>Writes one boolean state of the system device.</summary>
         public static void Write(IDeviceBrick system, string state, bool value, object sender)
         {
-            IParametersManagerPort environment = system.ExtraDataParametersManager;
-            IAttribute attribute = environment != null ? environment.GetAttribute(string.Format(StatesPath, state)) : null;
+            IAttribute attribute = DeviceServiceBase.EnvironmentAttribute(system, string.Format(StatesPath, state));
             if (attribute != null)
             {
                 attribute.ChangeFrom(sender, value);

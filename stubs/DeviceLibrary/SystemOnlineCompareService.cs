@@ -4,8 +4,6 @@ using System.Globalization;
 using System.Xml;
 using Devices.Simulation;
 using ParametersManager.Valorizations.Attributes;
-using ParametersManager.Valorizations.Configurations;
-using ParametersManager.Valorizations.Model;
 using ParametersManager.Valorizations.Parameters;
 using RENLAVO.SysDev.Architecture;
 
@@ -29,35 +27,26 @@ namespace Devices.Services
         /// <summary>Compares the project with the drives; the arguments are ignored.</summary>
         protected override object[] DoExecute(params object[] arguments)
         {
-            Dictionary<string, SimulatedDrive> drives = new Dictionary<string, SimulatedDrive>();
-            foreach (SimulatedDrive drive in AnsweringDrives(int.MinValue, int.MaxValue))
-            {
-                drives[drive.Slot.ToString(CultureInfo.InvariantCulture)] = drive;
-            }
-
+            Dictionary<int, SimulatedDrive> answering = TopologyDrives.Answering(Device);
             XmlDocument document = new XmlDocument();
             XmlElement root = document.CreateElement("SystemOnlineCompareRet");
             document.AppendChild(root);
             foreach (KeyValuePair<string, IDeviceBrick> subDevice in Device.SubDevices)
             {
-                SimulatedDrive drive;
-                if (!drives.TryGetValue(subDevice.Key, out drive))
+                SimulatedDrive drive = TopologyDrives.DriveOf(subDevice.Value, answering);
+                if (drive == null)
                 {
                     AddMissing(root, subDevice.Key, "bus");
+                    continue;
                 }
-                else if (subDevice.Value.ParametersManager != null)
+                foreach (KeyValuePair<string, IParameter> parameter in InstanceData.PersistedParameters(subDevice.Value))
                 {
-                    foreach (IModel model in subDevice.Value.ParametersManager.GetModels())
-                    {
-                        foreach (IConfiguration configuration in model.GetRootConfigurations())
-                        {
-                            Compare(root, configuration, subDevice.Value.DeviceId + "|MDL#" + model.Id + "|CFG#" + configuration.Id, drive);
-                        }
-                    }
+                    Compare(root, subDevice.Value.DeviceId + "|" + parameter.Key, parameter.Value, drive);
                 }
             }
-            foreach (string slot in drives.Keys)
+            foreach (SimulatedDrive drive in answering.Values)
             {
+                string slot = drive.Slot.ToString(CultureInfo.InvariantCulture);
                 if (!Device.SubDevices.ContainsKey(slot))
                 {
                     AddMissing(root, slot, "project");
@@ -68,24 +57,16 @@ namespace Devices.Services
             return new object[] { identical, root.OuterXml };
         }
 
-        private static void Compare(XmlElement root, IConfiguration configuration, string path, SimulatedDrive drive)
+        private static void Compare(XmlElement root, string path, IParameter parameter, SimulatedDrive drive)
         {
-            foreach (IParameter parameter in configuration.GetParameters())
+            IAttribute value = InstanceData.ValueOf(parameter);
+            string driveValue;
+            if (value != null && drive.TryReadParameter(parameter.Id, out driveValue) && !InstanceData.SameValue(value.AsString(), driveValue))
             {
-                IAttribute value = InstanceData.ValueOf(parameter);
-                string driveValue;
-                if (parameter.Persisted && value != null && drive.TryReadParameter(parameter.Id, out driveValue)
-                    && !InstanceData.SameValue(value.AsString(), driveValue))
-                {
-                    XmlElement difference = (XmlElement)root.AppendChild(root.OwnerDocument.CreateElement("Difference"));
-                    difference.SetAttribute("path", path + "|PRM#" + parameter.Id + "|ATB#" + value.Id);
-                    difference.SetAttribute("project", value.AsString());
-                    difference.SetAttribute("drive", driveValue);
-                }
-            }
-            foreach (IConfiguration subConfiguration in configuration.GetSubConfigurations())
-            {
-                Compare(root, subConfiguration, path + "|CFG#" + subConfiguration.Id, drive);
+                XmlElement difference = (XmlElement)root.AppendChild(root.OwnerDocument.CreateElement("Difference"));
+                difference.SetAttribute("path", path + "|PRM#" + parameter.Id + "|ATB#" + value.Id);
+                difference.SetAttribute("project", value.AsString());
+                difference.SetAttribute("drive", driveValue);
             }
         }
 

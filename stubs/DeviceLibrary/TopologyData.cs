@@ -50,6 +50,27 @@ namespace Devices.Services
             }
         }
 
+        /// <summary>
+        /// Sets the temporary topology from the drives of an imported configuration (slot, then drive type and name) when
+        /// each names a slot of the topology, no slot twice, and a type a device module loads; else sets nothing. Whether it set.
+        /// </summary>
+        public static bool SetImported(IDeviceBrick system, IEnumerable<KeyValuePair<string, KeyValuePair<string, string>>> drives)
+        {
+            IList<string> slots = Slots(system);
+            Dictionary<string, KeyValuePair<string, string>> topology = new Dictionary<string, KeyValuePair<string, string>>();
+            bool success = true;
+            foreach (KeyValuePair<string, KeyValuePair<string, string>> drive in drives)
+            {
+                success = success && slots.Contains(drive.Key) && !topology.ContainsKey(drive.Key) && IsSupported(system, drive.Value.Key);
+                topology[drive.Key] = drive.Value;
+            }
+            if (success)
+            {
+                SetTemporary(system, topology);
+            }
+            return success;
+        }
+
         /// <summary>Whether a device module of the topology (configuration DeviceModules) loads drives of that type.</summary>
         public static bool IsSupported(IDeviceBrick system, string deviceType)
         {

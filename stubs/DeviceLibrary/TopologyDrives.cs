@@ -48,30 +48,47 @@ namespace Devices.Services
         /// <summary>The device type the project expects in the slot of the device; empty when unknown.</summary>
         public static string ExpectedType(IDeviceBrick device)
         {
+            IParametersManagerPort topology = Root(device).ParametersManager;
+            IAttribute type = topology != null ? topology.GetAttribute(string.Format(CultureInfo.InvariantCulture, DeviceTypePath, device.SlotId)) : null;
+            return type != null ? type.AsString() : string.Empty;
+        }
+
+        /// <summary>The device at the root of the device's tree (the system device).</summary>
+        public static IDeviceBrick Root(IDeviceBrick device)
+        {
             IDeviceBrick root = device;
             while (root.ParentDevice != null)
             {
                 root = root.ParentDevice;
             }
-            IParametersManagerPort topology = root.ParametersManager;
-            IAttribute type = topology != null ? topology.GetAttribute(string.Format(CultureInfo.InvariantCulture, DeviceTypePath, device.SlotId)) : null;
-            return type != null ? type.AsString() : string.Empty;
+            return root;
+        }
+
+        /// <summary>The drives that answer on the working protocol of the device's protocols manager, ordered by slot.</summary>
+        public static IList<SimulatedDrive> AnsweringDrives(IDeviceBrick device)
+        {
+            ProtocolsManagerBrick manager = device.ProtocolsManager as ProtocolsManagerBrick;
+            string protocol = manager != null ? manager.GetWorkingPhysicalProtocol() : null;
+            return protocol != null ? manager.Drives.AnsweringWith(protocol) : new List<SimulatedDrive>();
         }
 
         /// <summary>The drives that answer on the working protocol of the device's protocols manager, keyed by slot.</summary>
         public static Dictionary<int, SimulatedDrive> Answering(IDeviceBrick device)
         {
             Dictionary<int, SimulatedDrive> answering = new Dictionary<int, SimulatedDrive>();
-            ProtocolsManagerBrick manager = device.ProtocolsManager as ProtocolsManagerBrick;
-            string protocol = manager != null ? manager.GetWorkingPhysicalProtocol() : null;
-            if (protocol != null)
+            foreach (SimulatedDrive drive in AnsweringDrives(device))
             {
-                foreach (SimulatedDrive drive in manager.Drives.AnsweringWith(protocol))
-                {
-                    answering[drive.Slot] = drive;
-                }
+                answering[drive.Slot] = drive;
             }
             return answering;
+        }
+
+        /// <summary>The drive answering in the device's slot, of the answering drives keyed by slot; null when none.</summary>
+        public static SimulatedDrive DriveOf(IDeviceBrick device, Dictionary<int, SimulatedDrive> answering)
+        {
+            int slot;
+            SimulatedDrive drive;
+            return TryGetSlot(device, out slot) && answering.TryGetValue(slot, out drive) ? drive : null;
         }
 
         /// <summary>Sends a warning to the user through the services manager of the owner's kernel.</summary>
@@ -86,10 +103,15 @@ namespace Devices.Services
         private static void AddBySlot(SortedDictionary<int, IDeviceBrick> devices, IDeviceBrick device)
         {
             int slot;
-            if (device != null && int.TryParse(device.SlotId, NumberStyles.Integer, CultureInfo.InvariantCulture, out slot))
+            if (device != null && TryGetSlot(device, out slot))
             {
                 devices[slot] = device;
             }
+        }
+
+        private static bool TryGetSlot(IDeviceBrick device, out int slot)
+        {
+            return int.TryParse(device.SlotId, NumberStyles.Integer, CultureInfo.InvariantCulture, out slot);
         }
     }
 }

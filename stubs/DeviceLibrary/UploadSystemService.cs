@@ -1,7 +1,5 @@
 // Stand-in for the device library's upload: service "UploadSystem", started by UploadServiceAsync once the checks
 // passed (and by no one else; DeviceBrick asks whether it runs). Answers {bool success} to its launcher.
-using Devices.Simulation;
-using ParametersManager.Valorizations.Attributes;
 using RENLAVO.SysDev.Architecture;
 
 namespace Devices.Services
@@ -15,12 +13,6 @@ namespace Devices.Services
         public UploadSystemService(IDeviceBrick device)
             : base("UploadSystem", device)
         {
-        }
-
-        /// <summary>Reads the parameter from the drive into the value attribute.</summary>
-        protected override bool Transfer(SimulatedDrive drive, string parameterId, IAttribute value)
-        {
-            return Read(drive, parameterId, value);
         }
     }
 }
