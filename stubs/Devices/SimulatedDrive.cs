@@ -233,7 +233,7 @@ namespace Devices.Simulation
 
         /// <summary>
         /// Reads a drive from its configuration element:
-        /// <c>&lt;Drive slot="0" address="1" type="…" name="…" version="…" protocols="ModbusTCP ModbusSL" answering="true" fault=""&gt;</c>
+        /// <c>&lt;Drive slot="0" address="1" type="…" name="…" version="…" protocols="…" answering="true" fault=""&gt;</c>
         /// with <c>&lt;Parameter id="…" value="…"/&gt;</c> children and an optional <c>&lt;Security …/&gt;</c> child (see <see cref="DriveSecurity"/>).
         /// </summary>
         public static SimulatedDrive FromXml(XmlElement element)

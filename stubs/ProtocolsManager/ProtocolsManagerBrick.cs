@@ -21,7 +21,7 @@ namespace ProtocolsManager.Protocols
 {
     /// <summary>
     /// Protocols manager brick. Provided port: "ProtocolsManager". Configuration, in the brick's context element:
-    /// <c>&lt;Protocol id="ModbusTCP"/&gt;</c> elements (the known physical protocols) and <c>&lt;Drives&gt;</c> elements holding
+    /// <c>&lt;Protocol id="…"/&gt;</c> elements (the known physical protocols) and <c>&lt;Drives&gt;</c> elements holding
     /// <c>&lt;Drive&gt;</c> elements (see <see cref="SimulatedDrive.FromXml"/>), inline or in a file of the brick's data folder
     /// named by <c>&lt;Drives file="…"/&gt;</c> (root element <c>Drives</c>). The communication services address the drive with the
     /// lowest slot reachable with the working protocol (GetDevicesIdentification: every drive answering). Output lines: <c>PROTOCOL &lt;event&gt; …</c>.

@@ -101,7 +101,7 @@ namespace SystemDevice.Tests
         /// <summary>Chooses ModbusTCP and identifies the drives (DeepIdentify); true when that finished in the time given.</summary>
         public bool Identify(int milliseconds = 10000)
         {
-            RunLine("SetCurrentProtocol <SetCurrentProtocolArgs protocolId=\"ModbusTCP\"/>");
+            RunLine("SetCurrentProtocol <SetCurrentProtocolArgs protocolId=\"59629a41-285f-11db-a98b-0800200c9a66\"/>");
             int start = Output.Length;
             RunLine("DeepIdentify");
             return WaitUntil(() => Output.IndexOf("FINISHED DeepIdentify", start, StringComparison.Ordinal) >= 0, milliseconds);

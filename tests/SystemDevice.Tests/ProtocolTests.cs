@@ -9,6 +9,9 @@ namespace SystemDevice.Tests
     {
         private const string ActiveProtocolId = "MDL#Environment|CFG#Communication|PRM#ActiveProtocol|ATB#ActiveProtocolId";
         private const string CommunicationSet = "MDL#Environment|CFG#States|CFG#ApplicativeStates|PRM#CommunicationSet|ATB#value";
+        private const string ModbusSL = "59629a40-285f-11db-a98b-0800200c9a66";
+        private const string ModbusTcp = "59629a41-285f-11db-a98b-0800200c9a66";
+        private const string CanOpen = "5acf9421-8950-4d76-845d-0dba019a4944";
         private const string ReadyEvent = "EVENT OnReadyToReleaseProtocol <PrepareToReleaseCurrentProtocolFinished success=";
 
         [Fact]
@@ -19,8 +22,8 @@ namespace SystemDevice.Tests
                 SystemDeviceBrick brick = host.Brick;
                 Assert.Null(host.Execute("ModbusScan"));
 
-                Assert.Equal("<?xml version=\"1.0\"?><SetCurrentProtocolRet accepted=\"true\" />", SetProtocol(host, "ModbusTCP"));
-                Assert.Equal("modbustcp", Value(brick, ActiveProtocolId));
+                Assert.Equal("<?xml version=\"1.0\"?><SetCurrentProtocolRet accepted=\"true\" />", SetProtocol(host, ModbusTcp.ToUpperInvariant()));
+                Assert.Equal(ModbusTcp, Value(brick, ActiveProtocolId));
                 Assert.Equal("true", Value(brick, CommunicationSet));
                 Assert.Contains("<Device address=\"2\" slot=\"2\" type=\"RD100S\"", Text(host.Execute("ModbusScan")));
                 Assert.Equal("<ModbusParametersRet address=\"2\" success=\"true\"><Parameter id=\"DEC\" value=\"2.5\" /></ModbusParametersRet>",
@@ -28,16 +31,16 @@ namespace SystemDevice.Tests
 
                 // The frame writes the active protocol item (project opening): it lands where SetWorkingProtocol writes it.
                 object[] written = host.Execute("ManageItemListService", "Write",
-                    "<FDT xmlns:fdt=\"x-schema:FDTDataTypesSchema.xml\"><DtmItem fdt:id=\"activeProtocolId\"><fdt:StringData string=\"ModbusSL\"/></DtmItem></FDT>");
+                    "<FDT xmlns:fdt=\"x-schema:FDTDataTypesSchema.xml\"><DtmItem fdt:id=\"activeProtocolId\"><fdt:StringData string=\"" + ModbusSL.ToUpperInvariant() + "\"/></DtmItem></FDT>");
                 Assert.Equal(new List<string> { "activeProtocolId" }, written[0]);
-                Assert.Equal("modbussl", Value(brick, ActiveProtocolId));
+                Assert.Equal(ModbusSL, Value(brick, ActiveProtocolId));
                 Assert.Contains("<DtmItemInfo fdt:id=\"activeProtocolId\" fdt:name=\"activeProtocol\"", Text(host.Execute("ManageItemListService", "Read",
                     "<FDT xmlns:fdt=\"x-schema:FDTDataTypesSchema.xml\"><DtmItemSelection fdt:id=\"activeProtocolId\"/></FDT>")));
 
                 // CANopen: its own services replace the Modbus ones; no drive answers on it, so the communication is not set.
-                Assert.Contains("accepted=\"true\"", SetProtocol(host, "CANopen"));
+                Assert.Contains("accepted=\"true\"", SetProtocol(host, CanOpen));
                 Assert.Null(host.Execute("ModbusScan"));
-                Assert.Equal("<CANopenScanRet protocol=\"canopen\" />", Text(host.Execute("CANopenScan")));
+                Assert.Equal("<CANopenScanRet protocol=\"" + CanOpen + "\" />", Text(host.Execute("CANopenScan")));
                 Assert.Equal("", Value(brick, ActiveProtocolId));
                 Assert.Equal("false", Value(brick, CommunicationSet));
 
@@ -58,18 +61,18 @@ namespace SystemDevice.Tests
             using (BrickHost host = new BrickHost())
             {
                 SystemDeviceBrick brick = host.Brick;
-                SetProtocol(host, "modbustcp");
+                SetProtocol(host, ModbusTcp);
 
                 Assert.Contains("accepted=\"false\"", SetProtocol(host, "Profibus"));
                 Assert.Contains("accepted=\"false\"", Text(host.Execute("SetCurrentProtocol", "<SetCurrentProtocolArgs/>")));
-                Assert.Equal("modbustcp", host.Protocols.GetWorkingPhysicalProtocol());
-                Assert.Equal("modbustcp", Value(brick, ActiveProtocolId));
-                Assert.Contains("<ModbusScanRet protocol=\"modbustcp\">", Text(host.Execute("ModbusScan")));
+                Assert.Equal(ModbusTcp, host.Protocols.GetWorkingPhysicalProtocol());
+                Assert.Equal(ModbusTcp, Value(brick, ActiveProtocolId));
+                Assert.Contains("<ModbusScanRet protocol=\"" + ModbusTcp + "\">", Text(host.Execute("ModbusScan")));
 
                 Assert.True(host.Protocols.LockProtocol());
                 Assert.Contains("ready=\"True\"", Text(host.Execute("PrepareToReleaseCurrentProtocol")));
                 Assert.Equal("False", WaitReady(host));
-                Assert.Equal("modbustcp", host.Protocols.GetWorkingPhysicalProtocol());
+                Assert.Equal(ModbusTcp, host.Protocols.GetWorkingPhysicalProtocol());
                 host.Protocols.ReleaseProtocolLock();
             }
         }
