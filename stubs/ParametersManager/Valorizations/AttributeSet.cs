@@ -1,4 +1,6 @@
-// Stand-in helper of the host parameters manager (ParametersManager.Valorizations): the ordered attributes of an element.
+// Stand-in helper of the host parameters manager (ParametersManager.Valorizations): the ordered attributes of an element,
+// and the adding of a child element to its parent's list.
+using System;
 using System.Collections.Generic;
 using ParametersManager.Valorizations.Attributes;
 
@@ -59,6 +61,28 @@ namespace ParametersManager.Valorizations
                     attributes.Add(attribute);
                 }
                 return attribute;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Child elements of a model, configuration or group, added once per id.
+    /// </summary>
+    internal static class ElementList
+    {
+        /// <summary>Adds the element (after <paramref name="adopt"/> has attached it), or returns the existing one of that id.</summary>
+        public static T AddOrGet<T>(List<T> elements, T element, Action<T> adopt) where T : class, IElement
+        {
+            lock (elements)
+            {
+                T existing = elements.Find(e => e.Id == element.Id);
+                if (existing != null)
+                {
+                    return existing;
+                }
+                adopt(element);
+                elements.Add(element);
+                return element;
             }
         }
     }

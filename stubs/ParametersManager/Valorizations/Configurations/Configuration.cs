@@ -130,33 +130,13 @@ namespace ParametersManager.Valorizations.Configurations
         /// <summary>Adds a sub-configuration, or returns the existing one of that id.</summary>
         public Configuration AddSubConfiguration(Configuration configuration)
         {
-            lock (subConfigurations)
-            {
-                Configuration existing = subConfigurations.Find(c => c.Id == configuration.Id);
-                if (existing != null)
-                {
-                    return existing;
-                }
-                configuration.Parent = this;
-                subConfigurations.Add(configuration);
-                return configuration;
-            }
+            return ElementList.AddOrGet(subConfigurations, configuration, c => c.Parent = this);
         }
 
         /// <summary>Adds a parameter, or returns the existing one of that id.</summary>
         public Parameter AddParameter(Parameter parameter)
         {
-            lock (parameters)
-            {
-                Parameter existing = parameters.Find(p => p.Id == parameter.Id);
-                if (existing != null)
-                {
-                    return existing;
-                }
-                parameter.Parent = this;
-                parameters.Add(parameter);
-                return parameter;
-            }
+            return ElementList.AddOrGet(parameters, parameter, p => p.Parent = this);
         }
 
         /// <summary>Depth-first search of a configuration of that id below this one.</summary>

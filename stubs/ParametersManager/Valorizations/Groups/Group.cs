@@ -130,18 +130,7 @@ namespace ParametersManager.Valorizations.Groups
         /// <summary>Adds a subgroup, or returns the existing one of that id.</summary>
         public Group AddSubgroup(Group group)
         {
-            lock (subgroups)
-            {
-                Group existing = subgroups.Find(g => g.Id == group.Id);
-                if (existing != null)
-                {
-                    return existing;
-                }
-                group.Parent = this;
-                group.ParameterResolver = ParameterResolver;
-                subgroups.Add(group);
-                return group;
-            }
+            return ElementList.AddOrGet(subgroups, group, g => { g.Parent = this; g.ParameterResolver = ParameterResolver; });
         }
 
         /// <summary>Adds a reference to a parameter (model-relative path).</summary>

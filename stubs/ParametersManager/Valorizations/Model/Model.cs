@@ -120,34 +120,13 @@ namespace ParametersManager.Valorizations.Model
         /// <summary>Adds a root configuration, or returns the existing one of that id.</summary>
         public Configuration AddConfiguration(Configuration configuration)
         {
-            lock (configurations)
-            {
-                Configuration existing = configurations.Find(c => c.Id == configuration.Id);
-                if (existing != null)
-                {
-                    return existing;
-                }
-                configuration.Parent = this;
-                configurations.Add(configuration);
-                return configuration;
-            }
+            return ElementList.AddOrGet(configurations, configuration, c => c.Parent = this);
         }
 
         /// <summary>Adds a root group, or returns the existing one of that id.</summary>
         public Group AddGroup(Group group)
         {
-            lock (groups)
-            {
-                Group existing = groups.Find(g => g.Id == group.Id);
-                if (existing != null)
-                {
-                    return existing;
-                }
-                group.Parent = this;
-                group.ParameterResolver = path => ResolvePath(path) as IParameter;
-                groups.Add(group);
-                return group;
-            }
+            return ElementList.AddOrGet(groups, group, g => { g.Parent = this; g.ParameterResolver = path => ResolvePath(path) as IParameter; });
         }
 
         /// <summary>
