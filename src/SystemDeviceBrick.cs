@@ -1476,8 +1476,6 @@ namespace RENLAVO.SysDev.Architecture
 					}
 					break;
 			}
-			if (UserLevelValue != UserLevel.APPLICATIVE_OBSERVER_ON_ACCESIT)
-				this.functionManager.EnableFunctions(new string[] { "EditTopologyDialog" });
 			kernel.UserLevel = UserLevelValue;
 		}
 

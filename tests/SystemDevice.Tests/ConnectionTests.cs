@@ -3,6 +3,7 @@ using System.Threading;
 using Devices.Simulation;
 using ParametersManager.Architecture;
 using RENLAVO.SysDev.Architecture;
+using RENLAVO.SysDev.Properties;
 using Xunit;
 
 namespace SystemDevice.Tests
@@ -16,6 +17,7 @@ namespace SystemDevice.Tests
         private const string Acc = "MDL#DeviceParameters|CFG#Settings|PRM#ACC|ATB#";
         private const string ConnexionStatus = States + "ApplicativeStates|PRM#ConnexionStatus|ATB#value";
         private const string ControlledByTool = States + "DeviceStates|PRM#DeviceControledByPS3|ATB#value";
+        private const string ControlPanel = "MDL#Environment|CFG#ATVCommandState|PRM#State_IsConnected|ATB#command.state";
         private const string CommandValue = "MDL#DeviceParameters|CFG#Monitoring|PRM#CommandValue|ATB#Value";
         private static readonly string[] Loops = { "StatesSynchro", "Monitoring", "CheckForDrivePresence" };
 
@@ -39,6 +41,11 @@ namespace SystemDevice.Tests
                 drive.Run();
                 Assert.True(BrickHost.WaitUntil(() => brick.SubDevices["1"].ParametersManager.GetAttribute(CommandValue).AsString() == "12.5", 15000));
                 Assert.True(BrickHost.WaitUntil(() => environment.GetAttribute(MotorRunning).AsString() == "true", 15000));
+                // With the control panel connected, closing the window is refused while the motor runs
+                environment.GetAttribute(ControlPanel).ChangeFrom(this, true);
+                Assert.Equal("False", host.Execute("CloseDTMWindowService")[0]);
+                Assert.Contains("DIALOG MessageBox Warning OkOnly Close window: " + Resources.Message_MotorRunning, host.Output);
+                environment.GetAttribute(ControlPanel).ChangeFrom(this, false);
 
                 // A parameter edited while connected is written to its drive
                 IParametersManagerPort drivePM = brick.SubDevices["1"].ParametersManager;
@@ -69,6 +76,14 @@ namespace SystemDevice.Tests
                 host.RunLine("Disconnect");
                 Assert.True(BrickHost.WaitUntil(() => host.Output.Contains("FINISHED Disconnect"), 15000));
                 Assert.Contains("FINISHED Disconnect" + Environment.NewLine + "False", host.Output);
+
+                // A second connection ends once, when all its loops (the scope's too) have ended: another lock holder keeps its lock
+                Assert.True(host.Protocols.LockProtocol());
+                Assert.Equal(new object[] { true }, host.Run("GoOnlineService"));
+                host.RunAndWait("Disconnect");
+                Assert.True(BrickHost.WaitUntil(() => !host.Kernel.ServicesManager.IsRunning("ScopeSynchroService"), 15000));
+                Thread.Sleep(500);
+                Assert.Equal(1, host.Protocols.LockCount);
                 Assert.DoesNotContain("ERROR", host.Output);
             }
         }

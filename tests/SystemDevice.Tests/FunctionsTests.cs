@@ -94,17 +94,15 @@ namespace SystemDevice.Tests
         {
             using (BrickHost host = new BrickHost())
             {
-                host.RunLine("SetUserInfo <SetUserInfoArgs projectName=\"P\" userName=\"U\" userLevel=\"observer\"/>");
-                Assert.Contains("reason=\"disabled\"", InvokeEditTopology(host));
-                host.RunLine("SetUserInfo <SetUserInfoArgs projectName=\"P\" userName=\"U\" userLevel=\"maintenance\"/>");
-                Assert.Contains("started=\"true\"", InvokeEditTopology(host));
-
                 host.Brick.ChangeUserActionsStateDuringTransfer(true);
                 Assert.Contains("reason=\"suspended\"", InvokeEditTopology(host));
                 Assert.Contains("GUI DeviceViewPanel ENABLED False", host.Output);
                 host.Brick.ChangeUserActionsStateDuringTransfer(false);
                 Assert.Contains("suspended=\"false\"", (string)host.Execute("GetFunctions", "<GetFunctionsArgs operationPhase=\"\"/>")[0]);
                 Assert.Contains("GUI DeviceViewPanel ENABLED True", host.Output);
+
+                host.RunLine("SetUserInfo <SetUserInfoArgs projectName=\"P\" userName=\"U\" userLevel=\"observer\"/>");
+                Assert.Contains("reason=\"disabled\"", InvokeEditTopology(host));
             }
         }
 

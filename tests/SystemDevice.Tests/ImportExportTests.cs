@@ -37,6 +37,9 @@ namespace SystemDevice.Tests
             using (BrickHost host = new BrickHost())
             {
                 Assert.Equal("<ImportFormat success=\"Loader\" />", host.Execute("GetImportExportFormat", "<ImportArg>" + file + "</ImportArg>")[0]);
+                // A configuration slot the drive does not have fails the import, whatever slots follow it
+                string badSlotFirst = file.Replace("<ConfigurationSlot ", "<ConfigurationSlot ConfigurationSlotID=\"9\"><CfgFile DataSize=\"2\" CfgFileID=\"009.001\"><Data>33</Data></CfgFile></ConfigurationSlot><ConfigurationSlot ");
+                Assert.Equal("<ImportRet success=\"False\" />", host.Execute("Import", "<ImportArg formatId=\"Loader\">" + badSlotFirst + "</ImportArg>")[0]);
                 Assert.Equal("<ImportRet success=\"True\" />", host.Execute("Import", "<ImportArg formatId=\"Loader\">" + file + "</ImportArg>")[0]);
                 Assert.Equal(exported, Topology(host.Brick));
                 Assert.DoesNotContain("ERROR", host.Output);
@@ -73,22 +76,29 @@ namespace SystemDevice.Tests
         [Fact]
         public void PS2AndConversionImportsEndWithTheConvertedTopologyApplied()
         {
-            string saved;
+            string[] saved = new string[2];
             string imported;
             using (BrickHost host = new BrickHost())
             {
                 Assert.Equal("<ImportRet success=\"True\" />", host.Execute("Import", "<ImportArg formatId=\"PS2Import\"><PS2Configuration>"
+                    + "<Drive slot=\"1\" type=\"RD100S\" name=\"Mixer\"><Parameter id=\"ACC\" value=\"9\"/></Drive></PS2Configuration></ImportArg>")[0]);
+                saved[0] = host.Kernel.SaveProject().DocumentElement.OuterXml;
+                Assert.Equal("<ImportRet success=\"True\" />", host.Execute("Import", "<ImportArg formatId=\"PS2Import\"><PS2Configuration>"
                     + "<Drive slot=\"1\" type=\"RD100\" name=\"Pump\"><Parameter id=\"ACC\" value=\"7\"/></Drive>"
                     + "<Drive slot=\"3\" type=\"RD100S\" name=\"Fan\"/></PS2Configuration></ImportArg>")[0]);
                 imported = Topology(host.Brick);
-                saved = host.Kernel.SaveProject().DocumentElement.OuterXml;
+                saved[1] = host.Kernel.SaveProject().DocumentElement.OuterXml;
             }
             Assert.Equal("1 DEV#1 RD100 7 3 50 | 3 DEV#3 RD100S 3 3 50", imported);
 
             using (BrickHost host = new BrickHost())
             {
-                Assert.Equal("<ImportRet success=\"True\" />", host.Execute("Import", "<ImportArg formatId=\"Conversion\"><DeviceConversion>"
-                    + "<SourceDTMInformation>" + saved + "</SourceDTMInformation></DeviceConversion></ImportArg>")[0]);
+                // A second conversion in the session converts its own project only
+                foreach (string project in saved)
+                {
+                    Assert.Equal("<ImportRet success=\"True\" />", host.Execute("Import", "<ImportArg formatId=\"Conversion\"><DeviceConversion>"
+                        + "<SourceDTMInformation>" + project + "</SourceDTMInformation></DeviceConversion></ImportArg>")[0]);
+                }
                 Assert.Equal(imported, Topology(host.Brick));
                 Assert.Equal("Fan", host.Brick.ParametersManager.GetAttribute("MDL#Topology|CFG#System_Current|CFG#3_Current|PRM#DeviceName|ATB#value").AsString());
                 Assert.Null(host.Kernel.ElementsProvider.GetElement(host.Kernel.DomainId + "#DeviceConversionModule"));

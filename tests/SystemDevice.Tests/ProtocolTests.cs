@@ -8,6 +8,7 @@ namespace SystemDevice.Tests
     public class ProtocolTests
     {
         private const string ActiveProtocolId = "MDL#Environment|CFG#Communication|PRM#ActiveProtocol|ATB#ActiveProtocolId";
+        private const string CurrentCommProtocol = "MDL#Environment|CFG#States|CFG#ApplicativeStates|ATB#CurrentCommProtocol";
         private const string CommunicationSet = "MDL#Environment|CFG#States|CFG#ApplicativeStates|PRM#CommunicationSet|ATB#value";
         private const string ModbusSL = "59629a40-285f-11db-a98b-0800200c9a66";
         private const string ModbusTcp = "59629a41-285f-11db-a98b-0800200c9a66";
@@ -29,11 +30,12 @@ namespace SystemDevice.Tests
                 Assert.Equal("<ModbusParametersRet address=\"2\" success=\"true\"><Parameter id=\"DEC\" value=\"2.5\" /></ModbusParametersRet>",
                     Text(host.Execute("ModbusParameters", "<ModbusParametersArgs address=\"2\"><Parameter id=\"DEC\" value=\"2.5\"/></ModbusParametersArgs>")));
 
-                // The frame writes the active protocol item (project opening): it lands where SetWorkingProtocol writes it.
+                // The frame writes the active protocol item (project opening): it lands in CurrentCommProtocol.
                 object[] written = host.Execute("ManageItemListService", "Write",
                     "<FDT xmlns:fdt=\"x-schema:FDTDataTypesSchema.xml\"><DtmItem fdt:id=\"activeProtocolId\"><fdt:StringData string=\"" + ModbusSL.ToUpperInvariant() + "\"/></DtmItem></FDT>");
                 Assert.Equal(new List<string> { "activeProtocolId" }, written[0]);
-                Assert.Equal(ModbusSL, Value(brick, ActiveProtocolId));
+                Assert.Equal(ModbusSL, Value(brick, CurrentCommProtocol));
+                Assert.Equal(ModbusTcp, Value(brick, ActiveProtocolId));
                 Assert.Contains("<DtmItemInfo fdt:id=\"activeProtocolId\" fdt:name=\"activeProtocol\"", Text(host.Execute("ManageItemListService", "Read",
                     "<FDT xmlns:fdt=\"x-schema:FDTDataTypesSchema.xml\"><DtmItemSelection fdt:id=\"activeProtocolId\"/></FDT>")));
 

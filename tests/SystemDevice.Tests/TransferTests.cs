@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Threading;
 using Devices.Simulation;
 using ParametersManager.Valorizations.Attributes;
@@ -48,6 +49,14 @@ namespace SystemDevice.Tests
                     }
                 }
                 Assert.True(BrickHost.WaitUntil(() => protocols.LockCount == 0, 10000));
+
+                // After an upload that found the same topology, a later identification applies the drives' topology again
+                host.Execute("Import", "<ImportArg formatId=\"Loader\"><n1:SystemConfigurationFile xmlns:n1=\"http://schemas.devicevendor.example/ML/configuration/1.0\">"
+                    + "<Device DeviceSlot=\"\" DeviceID=\"System\"><DeviceCompatibilityData>RD100</DeviceCompatibilityData><Device DeviceSlot=\"3\" DeviceID=\"DEV#3\">"
+                    + "<DeviceCompatibilityData>RD100</DeviceCompatibilityData></Device></Device></n1:SystemConfigurationFile></ImportArg>");
+                Assert.Equal(new[] { "3" }, brick.SubDevices.Keys);
+                host.RunAndWait("DeepIdentify");
+                Assert.Equal(new[] { "1", "2" }, brick.SubDevices.Keys.OrderBy(k => k));
                 Assert.DoesNotContain("ERROR", host.Output);
             }
         }

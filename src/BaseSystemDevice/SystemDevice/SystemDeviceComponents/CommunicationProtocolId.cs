@@ -57,7 +57,7 @@ namespace RENLAVO.SysDev.System
 
             try
             {
-                string path = @"MDL#Environment|CFG#Communication|PRM#ActiveProtocol|ATB#ActiveProtocolId";
+                string path = @"MDL#Environment|CFG#States|CFG#ApplicativeStates|ATB#CurrentCommProtocol";
                 string kernelBasePath = @"#SystemDeviceModule#SystemDeviceModule.CD.ExtraData.ParameterModel";
                 if (kernel != null && kernel.DomainId != null)
                 {

@@ -188,6 +188,7 @@ namespace RENLAVO.SysDev.System
                 monitoringFinished = false;
                 commandFinished = false;
                 checkForDrivePresenceFinished = false;
+                scopeSynchroFinished = false;
 
                 if (!systemDevice.ExecuteAsynchronousDeviceService(STATES_SYNCHRO_SERVICE_ID, this, synchroFrequency))
                 {

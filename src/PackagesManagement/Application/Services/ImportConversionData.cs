@@ -109,6 +109,8 @@ namespace RENLAVO.SysDev.System
         /// </summary>
         private void LoadParameterModels()
         {
+            topologyModelList.Clear();
+            deviceModelList.Clear();
             XmlDocument holderXmlDoc = new XmlDocument();
             holderXmlDoc.XmlResolver = null;
             holderXmlDoc.LoadXml(storedData);

@@ -17,7 +17,7 @@ namespace RENLAVO.SysDev.System
     public class CloseDTMWindowService : SynchronousService
     {
         protected const string CONTROL_ACTIVE_STATE = "MDL#Environment|CFG#ATVCommandState|PRM#State_IsConnected|ATB#command.state";
-        protected const string motorRunningAttPath = "MDL#Environment|CFG#DeviceStates|PRM#MotorRunning|ATB#value";
+        protected const string motorRunningAttPath = "MDL#Environment|CFG#States|CFG#DeviceStates|PRM#MotorRunning|ATB#value";
         private const string STATE_RUNNING = "MDL#Environment|CFG#ATVCommandState|PRM#State_Running|ATB#command.state";
         private SystemDeviceBrick systemDevice;
         private const string DIRECT_MODE = "DIRECT_MODE";

@@ -78,7 +78,7 @@ namespace RENLAVO.SysDev.Device
                     }
                     else if (reader.Name == _DeviceConfigurationSlot && !reader.IsEmptyElement)
                     {
-                        importResult = GetDataAndConfigureDevice(reader);
+                        importResult = importResult && GetDataAndConfigureDevice(reader);
                     }
                 }
             }

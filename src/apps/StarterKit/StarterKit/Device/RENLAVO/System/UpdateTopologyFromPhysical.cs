@@ -43,6 +43,7 @@ namespace RENLAVO.SysDev.System
 
         protected override object[] DoExecute(params object[] arguments)
         {
+            topologyMatch = false;
             //Read optional args
             if ((arguments != null) && (arguments.Length >= 1))
             {
