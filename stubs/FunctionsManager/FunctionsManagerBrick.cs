@@ -1,6 +1,6 @@
 // Stand-in for the host framework's functions manager (DD.FM): a brick providing IFunctionsProvider. It reads function
 // models, maps functions to services, runs them through the kernel's services manager, keeps their states and stands in
-// for the dialog boxes (no user here: what a box shows goes to the kernel output, the answer is a settable property).
+// for the dialog boxes (no user here: what a box shows goes to the kernel output, the answers are queued by the host).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -9,6 +9,7 @@ using System.Text;
 using System.Xml;
 using ArchitectureLayer.Architecture;
 using ArchitectureLayer.Architecture.Attributes;
+using ArchitectureLayer.SecureCommunication;
 using ArchitectureLayer.Services;
 using DD.FM.Architecture;
 using GUILibraryInterfaces.DialogBox;
@@ -39,7 +40,7 @@ namespace DD.FM
         private readonly object syncRoot = new object();
         private readonly List<FunctionEntry> functions = new List<FunctionEntry>();
         private readonly Dictionary<string, OwnerUI> dialogOwners = new Dictionary<string, OwnerUI>(StringComparer.Ordinal);
-        private readonly Dictionary<string, DialogBoxResult> dialogAnswers = new Dictionary<string, DialogBoxResult>(StringComparer.Ordinal);
+        private readonly Dictionary<string, Queue<KeyValuePair<DialogBoxResult, string[]>>> dialogAnswers = new Dictionary<string, Queue<KeyValuePair<DialogBoxResult, string[]>>>(StringComparer.Ordinal);
         private readonly List<string> heldKeys = new List<string>();
         private readonly Dictionary<string, bool> heldValues = new Dictionary<string, bool>(StringComparer.Ordinal);
         private readonly Dictionary<string, bool> heldOriginals = new Dictionary<string, bool>(StringComparer.Ordinal);
@@ -48,19 +49,23 @@ namespace DD.FM
         private bool prohibited;
         private DialogBoxResult dialogAnswer = DialogBoxResult.Ok;
 
-        /// <summary>Sets the answer of the dialog box with that id; null goes back to the default answer (OK).</summary>
-        public void SetDialogAnswer(string dialogId, DialogBoxResult? answer)
+        /// <summary>The dialog boxes where the user types the credentials of "CALLoginCredentials".</summary>
+        private static readonly string[] credentialsDialogs = { "CALLoginDialog", "CALModifyPasswordDialog" };
+
+        /// <summary>
+        /// Queues the answer of the next dialog box with that id and, for a credentials dialog, what the user types in it
+        /// (login, password, new password). A credentials dialog with nothing queued is cancelled; another answers OK.
+        /// </summary>
+        public void QueueDialogAnswer(string dialogId, DialogBoxResult answer, params string[] typed)
         {
             lock (syncRoot)
             {
-                if (answer.HasValue)
+                Queue<KeyValuePair<DialogBoxResult, string[]>> queue;
+                if (!dialogAnswers.TryGetValue(dialogId, out queue))
                 {
-                    dialogAnswers[dialogId] = answer.Value;
+                    dialogAnswers[dialogId] = queue = new Queue<KeyValuePair<DialogBoxResult, string[]>>();
                 }
-                else
-                {
-                    dialogAnswers.Remove(dialogId);
-                }
+                queue.Enqueue(new KeyValuePair<DialogBoxResult, string[]>(answer, typed));
             }
         }
 
@@ -445,14 +450,14 @@ namespace DD.FM
         }
 
         /// <summary>
-        /// Runs a service: an asynchronous one is started (the services manager calls the launcher back), a synchronous one
+        /// Runs a service once the frame's authorization check accepts it: an asynchronous one is started (the services manager calls the launcher back), a synchronous one
         /// is executed and the launcher called back with its result; an id no service is registered under is a screen of the
         /// user interface: it is "shown" on the output and counts as a success.
         /// </summary>
         private ServiceResult RunService(string serviceId, IAsynchronousServiceLauncher launcher)
         {
             IServicesManager servicesManager = kernel != null ? kernel.ServicesManager : null;
-            if (servicesManager == null)
+            if (servicesManager == null || (servicesManager is ServicesManager && !((ServicesManager)servicesManager).IsAuthorized(serviceId, new object[0])))
             {
                 CallBack(launcher, serviceId, new object[] { false });
                 return ServiceResult.NOT_STARTED;
@@ -546,17 +551,36 @@ namespace DD.FM
         /// <inheritdoc/>
         public object[] DisplayComplexDialogBoxNoBorder(string dialogId, params object[] arguments)
         {
-            DialogBoxResult answer;
+            bool credentialsDialog = Array.IndexOf(credentialsDialogs, dialogId) >= 0;
+            KeyValuePair<DialogBoxResult, string[]> answer = new KeyValuePair<DialogBoxResult, string[]>(credentialsDialog ? DialogBoxResult.Cancel : dialogAnswer, null);
             lock (syncRoot)
             {
-                if (dialogId == null || !dialogAnswers.TryGetValue(dialogId, out answer))
+                Queue<KeyValuePair<DialogBoxResult, string[]>> queue;
+                if (dialogId != null && dialogAnswers.TryGetValue(dialogId, out queue) && queue.Count > 0)
                 {
-                    answer = dialogAnswer;
+                    answer = queue.Dequeue();
                 }
             }
+            LoginCredentialInfoCollection credentials = credentialsDialog && kernel != null
+                ? kernel.ElementsProvider.GetElement<LoginCredentialInfoCollection>("CALLoginCredentials") : null;
+            LoginCredentialInfo typed = credentials != null ? credentials.GetLoginCredentialInfo(SlotId.Service) : null;
             Write("DIALOG " + dialogId + OwnerSuffix(dialogId) + (arguments != null && arguments.Length > 0 ? " " + FormatValues(arguments) : string.Empty)
-                + " -> " + answer);
-            return new object[] { answer };
+                + (typed != null && typed.ErrorDescription.Length > 0 ? " " + typed.ErrorDescription : string.Empty) + " -> " + answer.Key);
+            if (typed != null && answer.Value != null)
+            {
+                string[] values = answer.Value;
+                typed.LoginId = values.Length > 0 ? values[0] : typed.LoginId;
+                typed.Password = values.Length > 1 ? Secure(values[1]) : typed.Password;
+                typed.NewPassword = values.Length > 2 ? Secure(values[2]) : typed.NewPassword;
+            }
+            return new object[] { answer.Key };
+        }
+
+        private static System.Security.SecureString Secure(string text)
+        {
+            System.Security.SecureString secure = new System.Security.SecureString();
+            Array.ForEach(text.ToCharArray(), secure.AppendChar);
+            return secure;
         }
 
         /// <summary>" (owner X)" when the dialog is a function of a provider whose dialog boxes are attached to a user-interface owner.</summary>

@@ -26,6 +26,7 @@ namespace SystemDevice.Tests
                 host.RunLine("GetFunctions <GetFunctionsArgs operationPhase=\"\"/>");
                 Assert.Contains("<Function id=\"3\" name=\"EditTopologyDialog\" provider=\"SystemFunctions\" serviceId=\"EditTopologyDialogService\"", host.Output);
                 Assert.Contains("<Function id=\"14\" name=\"Oscilloscope\" provider=\"SystemFunctions\" serviceId=\"Oscilloscope\"", host.Output);
+                Assert.Contains("name=\"Disconnect\" provider=\"SystemFunctions\" serviceId=\"Disconnect\" enabled=\"false\" hidden=\"true\"", host.Output);
                 FieldInfo loaded = typeof(DeviceBrick).GetField("functionServices", BindingFlags.Instance | BindingFlags.NonPublic);
                 Assert.Single(((IEnumerable)loaded.GetValue(host.Brick)).OfType<EditTopologyService>());
 
@@ -41,6 +42,11 @@ namespace SystemDevice.Tests
                 host.RunLine("InvokeFunctionRequest <InvokeFunctionArgs functionId=\"14\"/>");
                 Assert.Contains("DIALOG Oscilloscope", host.Output);
                 Assert.DoesNotContain("ERROR", host.Output);
+
+                // A function whose service throws (no file to import) is reported and answers its failure
+                host.RunLine("InvokeFunctionRequest <InvokeFunctionArgs functionId=\"18\"/>");
+                Assert.Contains("ERROR Error ImportLoaderData: IndexOutOfRangeException", host.Output);
+                Assert.Contains("FUNCTION SystemFunctions ImportLoaderData finished False", host.Output);
 
                 Assert.Equal(new object[] { "False" }, host.Execute("GetServiceId", "<GetServiceIdArgs/>"));
                 Assert.Equal(new object[] { "False" }, host.Execute("InvokeFunctionRequest", "<InvokeFunctionArgs operationPhase=\"Online\"/>"));
@@ -71,7 +77,8 @@ namespace SystemDevice.Tests
             using (BrickHost host = new BrickHost())
             {
                 FunctionsManagerBrick functions = host.Functions;
-                functions.SetDialogAnswer(FirstActivation, DialogBoxResult.Cancel);
+                functions.QueueDialogAnswer(FirstActivation, DialogBoxResult.Cancel);
+                functions.QueueDialogAnswer(FirstActivation, DialogBoxResult.Cancel);
                 Assert.Equal("ServiceRejected", Authorize(host, "Connect"));
                 Assert.Equal("ServiceRejected", Authorize(host, "Upload", "task7"));
                 Assert.Contains("EVENT OnUploadFinished", host.Output);
@@ -82,7 +89,6 @@ namespace SystemDevice.Tests
                 Assert.Equal("ServiceAccepted", AuthorizeSilently(host, "Download", "task8"));
                 environment.GetAttribute(CompareMode).ChangeFrom(this, "");
 
-                functions.SetDialogAnswer(FirstActivation, DialogBoxResult.Ok);
                 Assert.Equal("ServiceAccepted", Authorize(host, "Connect"));
                 Assert.Equal("ServiceAccepted", AuthorizeSilently(host, "Download", "task9"));
                 Assert.Equal("ServiceAccepted", Authorize(host, "NoSuchService"));

@@ -59,8 +59,12 @@ namespace SystemDevice.Tests
                 Ask(environment, "SystemConfigureScope");
                 Ask(environment, "SystemStartAcquisition");
                 WaitForState(environment, "TRIGGERING");
-                Assert.Equal("ServiceRejected", Authorize(host, "Disconnect"));
+                // The frame asks first: a Disconnect typed or run as a function is not run
+                host.RunLine("Disconnect");
+                host.RunLine("InvokeFunctionRequest <InvokeFunctionArgs functionId=\"5\"/>");
+                Assert.Equal(2, host.Output.Split('\n').Count(l => l.StartsWith("NOT AUTHORIZED Disconnect ServiceRejected")));
                 Assert.Contains("DIALOG MessageBox Warning", host.Output);
+                Assert.Equal("YES", environment.GetAttribute("MDL#Environment|CFG#States|CFG#ApplicativeStates|PRM#Synchronized|ATB#value").AsString());
 
                 Drive(host, 1).SetCommandValue(20);
                 WaitForState(environment, "READY");

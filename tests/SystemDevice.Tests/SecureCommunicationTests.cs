@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security;
-using System.Text;
 using System.Threading.Tasks;
 using System.Xml;
 using ArchitectureLayer.SecureCommunication;
 using Devices.Simulation;
 using GUILibraryInterfaces.DialogBox;
-using Microsoft.Win32;
 using ProtocolsManager.Protocols;
 using RENLAVO.SysDev.System.SecureCommunication;
 using Tools.CyberSecurity;
@@ -28,15 +25,13 @@ namespace SystemDevice.Tests
             using (BrickHost host = new BrickHost())
             {
                 DriveSecurity security = SecuredDrive(host);
-                User user = new User(host);
-                user.At("CALLoginDialog", () => user.Type("Admin", "Factory1", null));
-                user.At("CALModifyPasswordDialog", () => user.Type(null, null, "N3wSecret"));
-                user.Answer("CALPasswordResetConfirmDialog", DialogBoxResult.Yes);
+                host.Functions.QueueDialogAnswer("CALLoginDialog", DialogBoxResult.Ok, "Admin", "Factory1");
+                host.Functions.QueueDialogAnswer("CALPasswordResetConfirmDialog", DialogBoxResult.Yes);
+                host.Functions.QueueDialogAnswer("CALModifyPasswordDialog", DialogBoxResult.Ok, "Admin", "Factory1", "N3wSecret");
                 string bin = host.Kernel.GetFullAbsoluteBinPath("");
                 string[] files = new[] { Cert.PrivateCertFileName, Cert.PublicCertFileName, Cert.DtmIdentifier + "+.sek", Cert.DtmIdentifier + "-.sek" }
                     .Select(f => Path.Combine(bin, f)).ToArray();
                 CertificatePersistenceManager store = new CertificatePersistenceManager();
-                bool guidAdded = AddMachineGuidIfMissing();
                 try
                 {
                     Assert.Equal(1u, store.Initialize(Cert.DtmIdentifier, bin));
@@ -58,13 +53,6 @@ namespace SystemDevice.Tests
                 {
                     store.RemoveContainer(Cert.DtmIdentifier);
                     Array.ForEach(files, File.Delete);
-                    if (guidAdded)
-                    {
-                        using (RegistryKey key = Registry.LocalMachine.OpenSubKey(CryptographyKey, true))
-                        {
-                            key.DeleteValue("MachineGuid");
-                        }
-                    }
                 }
                 Assert.Equal("Admin", security.LoggedUser);
                 Assert.False(security.DefaultPasswordUsed);
@@ -82,23 +70,20 @@ namespace SystemDevice.Tests
             using (BrickHost host = new BrickHost())
             {
                 DriveSecurity security = SecuredDrive(host);
-                User user = new User(host);
-                user.At("CALLoginDialog", () => { user.Type("Admin", "wrong", null); user.Answer("CALLoginDialog", DialogBoxResult.Cancel); });
-                user.At("CALLoginDialog", user.ReadError);
+                host.Functions.QueueDialogAnswer("CALLoginDialog", DialogBoxResult.Ok, "Admin", "wrong");
 
+                // Asked again with the drive's refusal; nothing typed: cancelled
                 Assert.Equal(new object[] { false }, Run(host, "FullLogin"));
-                Assert.Equal(new[] { "MODBUS_CODE_SECURITY_PASSWORD_VERIFICATION_FAILED" }, user.Errors);
+                Assert.Contains("DIALOG CALLoginDialog MODBUS_CODE_SECURITY_PASSWORD_VERIFICATION_FAILED -> Cancel", host.Output);
                 Assert.Null(security.LoggedUser);
                 Assert.False(security.HandshakeDone);
 
-                user.Answer("CALLoginDialog", DialogBoxResult.Ok);
-                user.At("CALLoginDialog", () => user.Type("Admin", "Factory1", null));
-                user.Answer("CALPasswordResetConfirmDialog", DialogBoxResult.Yes);
-                user.At("CALModifyPasswordDialog", () => { user.Type(null, null, "Factory1"); user.Answer("CALModifyPasswordDialog", DialogBoxResult.Cancel); });
-                user.At("CALModifyPasswordDialog", user.ReadError);
+                host.Functions.QueueDialogAnswer("CALLoginDialog", DialogBoxResult.Ok, "Admin", "Factory1");
+                host.Functions.QueueDialogAnswer("CALPasswordResetConfirmDialog", DialogBoxResult.Yes);
+                host.Functions.QueueDialogAnswer("CALModifyPasswordDialog", DialogBoxResult.Ok, "Admin", "Factory1", "Factory1");
 
                 Assert.Equal(new object[] { true }, Run(host, "FullLogin"));
-                Assert.Equal("MODBUS_CODE_SECURITY_PASSWORD_ERROR", user.Errors.Last());
+                Assert.Contains("DIALOG CALModifyPasswordDialog False MODBUS_CODE_SECURITY_PASSWORD_ERROR -> Cancel", host.Output);
                 Assert.True(security.DefaultPasswordUsed);
                 Assert.Equal(DriveSecurityCode.Success, security.Login("Admin", "Factory1"));
                 Assert.Contains("DIALOG CALPasswordDoItLaterSafetyDialog", host.Output);
@@ -131,8 +116,6 @@ namespace SystemDevice.Tests
             }
         }
 
-        private const string CryptographyKey = @"SOFTWARE\Microsoft\Cryptography";
-
         /// <summary>Runs a command of the secure connect manager; fails instead of hanging when a dialog loop never ends.</summary>
         private static object[] Run(BrickHost host, params object[] arguments)
         {
@@ -162,99 +145,6 @@ namespace SystemDevice.Tests
             new Random(length).NextBytes(bytes);
             bytes[length - 1] = 0x5A;
             return bytes;
-        }
-
-        /// <summary>Gives the machine the GUID Windows always has and Mono's registry may lack; true when it was added.</summary>
-        private static bool AddMachineGuidIfMissing()
-        {
-            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(CryptographyKey))
-            {
-                if (key != null && key.GetValue("MachineGuid") != null)
-                {
-                    return false;
-                }
-            }
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(CryptographyKey))
-            {
-                key.SetValue("MachineGuid", Guid.NewGuid().ToString());
-            }
-            return true;
-        }
-
-        /// <summary>
-        /// The user at the dialog boxes: on each DIALOG line (written before the box answers) does what was queued for that box:
-        /// type credentials, read the error shown, choose the next answer.
-        /// </summary>
-        private sealed class User : TextWriter
-        {
-            private readonly BrickHost host;
-            private readonly TextWriter screen;
-            private readonly Dictionary<string, Queue<Action>> actions = new Dictionary<string, Queue<Action>>();
-
-            public User(BrickHost host)
-            {
-                this.host = host;
-                screen = host.Kernel.Output;
-                host.Kernel.Output = this;
-            }
-
-            public List<string> Errors { get; } = new List<string>();
-
-            public override Encoding Encoding
-            {
-                get { return Encoding.UTF8; }
-            }
-
-            public void At(string dialogId, Action action)
-            {
-                Queue<Action> queue;
-                if (!actions.TryGetValue(dialogId, out queue))
-                {
-                    actions[dialogId] = queue = new Queue<Action>();
-                }
-                queue.Enqueue(action);
-            }
-
-            public void Answer(string dialogId, DialogBoxResult answer)
-            {
-                host.Functions.SetDialogAnswer(dialogId, answer);
-            }
-
-            public void Type(string loginId, string password, string newPassword)
-            {
-                LoginCredentialInfo credentials = Credentials();
-                credentials.LoginId = loginId ?? credentials.LoginId;
-                credentials.Password = password != null ? Secure(password) : credentials.Password;
-                credentials.NewPassword = newPassword != null ? Secure(newPassword) : credentials.NewPassword;
-            }
-
-            public void ReadError()
-            {
-                Errors.Add(Credentials().ErrorDescription);
-            }
-
-            public override void WriteLine(string value)
-            {
-                screen.WriteLine(value);
-                string[] words = (value ?? string.Empty).Split(' ');
-                Queue<Action> queue;
-                if (words[0] == "DIALOG" && words.Length > 1 && actions.TryGetValue(words[1], out queue) && queue.Count > 0)
-                {
-                    queue.Dequeue()();
-                }
-            }
-
-            private LoginCredentialInfo Credentials()
-            {
-                return host.Kernel.ElementsProvider.GetElement<LoginCredentialInfoCollection>("CALLoginCredentials").GetLoginCredentialInfo(SlotId.Service);
-            }
-
-            private static SecureString Secure(string text)
-            {
-                SecureString secure = new SecureString();
-                Array.ForEach(text.ToCharArray(), secure.AppendChar);
-                return secure;
-            }
         }
     }
 }

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using System.Xml.Schema;
+using System.Linq;
 using ArchitectureLayer.Architecture;
 using ArchitectureLayer.Languages;
 using KernelInterfaces.Architecture;
@@ -68,14 +68,16 @@ namespace SystemDevice.Tests
         {
             using (BrickHost host = new BrickHost())
             {
-                Assert.Throws<XmlSchemaValidationException>(() => host.Execute("SetUserInfo",
+                // The services manager reports the schema's refusal and answers no result
+                Assert.Null(host.Execute("SetUserInfo",
                     "<SetUserInfoArgs projectName=\"P\" userName=\"U\" userLevel=\"observer\" loginTime=\"8:00\" administrator=\"maybe\"/>"));
                 Assert.Equal("", EnvironmentPM(host.Kernel).GetAttribute(ProjectInformation + "LoginTime").AsString());
                 Assert.Equal(UserLevel.APPLICATIVE_ENGINEERING, host.Kernel.UserLevel);
 
-                Assert.Throws<XmlSchemaValidationException>(() => host.Execute("SetSystemGuiLabel", "<SetSystemGuiLabelArgs label=\"x\" colour=\"red\"/>"));
-                Assert.Throws<XmlSchemaValidationException>(() => host.Execute("SetDeviceInfo", "<DeviceInfo name=\"x\"/>"));
-                Assert.Throws<XmlSchemaValidationException>(() => host.Execute("EnablePrivateDialog", "<EnablePrivateDialogArgs enabled=\"1\"/>"));
+                Assert.Null(host.Execute("SetSystemGuiLabel", "<SetSystemGuiLabelArgs label=\"x\" colour=\"red\"/>"));
+                Assert.Null(host.Execute("SetDeviceInfo", "<DeviceInfo name=\"x\"/>"));
+                Assert.Null(host.Execute("EnablePrivateDialog", "<EnablePrivateDialogArgs enabled=\"1\"/>"));
+                Assert.Equal(4, host.Output.Split('\n').Count(l => l.StartsWith("ERROR Error") && l.Contains(": XmlSchemaValidationException: ")));
             }
         }
 

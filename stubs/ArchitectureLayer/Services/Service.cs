@@ -76,8 +76,8 @@ namespace ArchitectureLayer.Services
     /// </summary>
     public abstract class SynchronousService : Service
     {
-        /// <summary>Whether the service checks the caller's authorization (carried only).</summary>
-        protected bool checkAuthorization = true;
+        /// <summary>Whether the frame asks the authorization check before it runs the service for the user.</summary>
+        protected internal bool checkAuthorization = true;
 
         /// <summary>Creates the service with its id and owner.</summary>
         protected SynchronousService(string serviceId, IServiceOwner owner)

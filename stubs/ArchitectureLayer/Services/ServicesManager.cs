@@ -1,6 +1,6 @@
 // Stand-in for the host framework's services manager (ArchitectureLayer.Services): keeps the services registered by
-// the bricks (per id and owner), executes the synchronous ones, runs the asynchronous ones on their own threads, and
-// writes the errors and events notified to it on the kernel output.
+// the bricks (per id and owner), executes the synchronous ones, runs the asynchronous ones on their own threads, asks the
+// brick's authorization check as the frame does, and writes the errors and events notified to it on the kernel output.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -105,15 +105,35 @@ namespace ArchitectureLayer.Services
         /// <inheritdoc/>
         public object[] ExecuteInternalService(string serviceId, params object[] arguments)
         {
-            SynchronousService service = Find<SynchronousService>(serviceId);
-            return service == null ? null : service.Execute(arguments);
+            return Execute(Find<SynchronousService>(serviceId), arguments);
         }
 
         /// <inheritdoc/>
         public object[] ExecuteInternalService(string serviceId, IServiceOwner owner, params object[] arguments)
         {
-            SynchronousService service = FindForOwner<SynchronousService>(serviceId, owner, true);
-            return service == null ? null : service.Execute(arguments);
+            return Execute(FindForOwner<SynchronousService>(serviceId, owner, true), arguments);
+        }
+
+        /// <summary>
+        /// As the frame does before it runs a service for the user: unless the service to run turns its authorization check
+        /// off, runs "CheckIsServiceAuthorized" (when registered) with the service id and arguments; false, and the answer
+        /// written on the output, when it does not accept the service.
+        /// </summary>
+        public bool IsAuthorized(string serviceId, object[] arguments)
+        {
+            SynchronousService service = Find<SynchronousService>(serviceId);
+            if ((service != null && !service.checkAuthorization) || !SynchronousServiceRegistered("CheckIsServiceAuthorized"))
+            {
+                return true;
+            }
+            object[] answer = ExecuteInternalService("CheckIsServiceAuthorized", serviceId, arguments);
+            string verdict = answer != null && answer.Length > 1 ? Convert.ToString(answer[1], CultureInfo.InvariantCulture) : "null";
+            if (verdict != "ServiceAccepted")
+            {
+                kernel.WriteOutput("NOT AUTHORIZED " + serviceId + " " + verdict);
+                return false;
+            }
+            return true;
         }
 
         /// <inheritdoc/>
@@ -320,6 +340,20 @@ namespace ArchitectureLayer.Services
                 {
                     asynchronous.WaitStopped(2000);
                 }
+            }
+        }
+
+        /// <summary>Executes a synchronous service; an exception it throws is reported, as the frame does, and gives no result.</summary>
+        private object[] Execute(SynchronousService service, object[] arguments)
+        {
+            try
+            {
+                return service == null ? null : service.Execute(arguments);
+            }
+            catch (Exception e)
+            {
+                NotifyError(ErrorLevel.Error, service.Id + ": " + e.GetType().Name + ": " + e.Message);
+                return null;
             }
         }
 
