@@ -450,14 +450,14 @@ namespace DD.FM
         }
 
         /// <summary>
-        /// Runs a service once the frame's authorization check accepts it: an asynchronous one is started (the services manager calls the launcher back), a synchronous one
-        /// is executed and the launcher called back with its result; an id no service is registered under is a screen of the
-        /// user interface: it is "shown" on the output and counts as a success.
+        /// Runs a service once the frame's authorization check accepts it: an asynchronous one is started (the services
+        /// manager calls the launcher back), a synchronous one is executed and the launcher called back with its result; an
+        /// id no service is registered under is a screen of the user interface: it is "shown" on the output and counts as a success.
         /// </summary>
         private ServiceResult RunService(string serviceId, IAsynchronousServiceLauncher launcher)
         {
-            IServicesManager servicesManager = kernel != null ? kernel.ServicesManager : null;
-            if (servicesManager == null || (servicesManager is ServicesManager && !((ServicesManager)servicesManager).IsAuthorized(serviceId, new object[0])))
+            ServicesManager servicesManager = kernel != null ? kernel.ServicesManager as ServicesManager : null;
+            if (servicesManager == null || !servicesManager.IsAuthorized(serviceId, new object[0]))
             {
                 CallBack(launcher, serviceId, new object[] { false });
                 return ServiceResult.NOT_STARTED;
