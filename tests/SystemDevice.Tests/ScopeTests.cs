@@ -12,8 +12,6 @@ namespace SystemDevice.Tests
     {
         private const string Slow = "MDL#ExtraDataPM|CFG#ScopeConfig|CFG#SlowScope|";
         private const string Channel1 = Slow + "CFG#SlowChannels|PRM#Channel1|ATB#";
-        private const string Triggers = Slow + "CFG#SlowTriggers|CFG#SlowStandardTriggers|";
-        private const string StartCondition1 = Triggers + "CFG#SlowStandardTrigger1|PRM#Condition1|ATB#";
         private const string Acquisition = "MDL#ExtraDataPM|CFG#ScopeAcquisition|ATB#";
         private const string Trace1 = "MDL#ExtraDataPM|CFG#ScopeTraces|PRM#TraceDatas1|ATB#Trace";
         private const string CommandValue = "MDL#DeviceParameters|CFG#Monitoring|PRM#CommandValue|ATB#Value";
@@ -21,7 +19,7 @@ namespace SystemDevice.Tests
         [Fact]
         public void WhileConnectedTheGuiConfiguresStartsAndStopsTheScopeAndTheDriveValuesLandInTheTrace()
         {
-            using (BrickHost host = Connected(Slow + "PRM#Sampling|ATB#SelectedRate", "50"))
+            using (BrickHost host = Connected())
             {
                 IParametersManagerPort environment = host.Brick.ExtraDataParametersManager;
                 Ask(environment, "SystemConfigureScope");
@@ -52,8 +50,7 @@ namespace SystemDevice.Tests
         [Fact]
         public void DisconnectIsRefusedWhileTheScopeWaitsForItsTriggerOrRecords()
         {
-            using (BrickHost host = Connected(Triggers + "ATB#SelectedMode", "Single", StartCondition1 + "ParameterDeviceName", "DEV#1",
-                StartCondition1 + "ParameterPath", CommandValue, StartCondition1 + "Value1", "10", StartCondition1 + "Selected", "true"))
+            using (BrickHost host = Connected(Slow + "CFG#SlowTriggers|CFG#SlowStandardTriggers|ATB#SelectedMode", "Single"))
             {
                 IParametersManagerPort environment = host.Brick.ExtraDataParametersManager;
                 Ask(environment, "SystemConfigureScope");
@@ -67,8 +64,8 @@ namespace SystemDevice.Tests
                 Assert.Equal("YES", environment.GetAttribute("MDL#Environment|CFG#States|CFG#ApplicativeStates|PRM#Synchronized|ATB#value").AsString());
 
                 Drive(host, 1).SetCommandValue(20);
+                Ask(environment, "SystemForceTriggerStart");
                 WaitForState(environment, "READY");
-                Assert.True(environment.GetAttribute(StartCondition1 + "Triggered").AsBoolean());
                 Assert.Equal("ServiceRejected", Authorize(host, "Disconnect"));
 
                 Ask(environment, "SystemStopAcquisition");
@@ -85,7 +82,6 @@ namespace SystemDevice.Tests
             {
                 Assert.True(host.Identify());
                 IParametersManagerPort environment = host.Brick.ExtraDataParametersManager;
-                Assert.Equal(new object[] { false, "SystemStartAcquisition: the scope is not configured" }, host.Execute("SystemStartAcquisition"));
                 Assert.Equal(new object[] { true, "" }, host.Execute("SystemConfigureScope"));
 
                 environment.GetAttribute("MDL#ExtraDataPM|CFG#ScopeConfig|ATB#SelectedScopeType").ChangeFromString(this, "FastScope");

@@ -1,5 +1,4 @@
 using ParametersManager.Architecture;
-using ParametersManager.Valorizations.Configurations;
 
 namespace RENLAVO.SysDev.Scope.ScopeInterface
 {
@@ -72,9 +71,6 @@ namespace RENLAVO.SysDev.Scope.ScopeInterface
             }
         }
 
-        private bool attributesRetrieved;
-        private bool attributesFound;
-
         /// <summary>
         /// Getter property on the sub-configuration of the selected scope type (SlowScope / FastScope), null if unknown
         /// </summary>
@@ -132,31 +128,17 @@ namespace RENLAVO.SysDev.Scope.ScopeInterface
         #region public method
 
         /// <summary>
-        /// Recuperation method to link Generic Attributes and IParametersManagerPort.
-        /// The attributes are retrieved on the first call only (the children can not be filled twice);
-        /// later calls give the first result again.
+        /// Recuperation method to link Generic Attributes and IParametersManagerPort (to be called once: the children can not be filled twice)
         /// </summary>
         /// <returns> True if all is connected </returns>
         public override bool GetAttributes()
         {
-            if (!attributesRetrieved)
-            {
-                attributesRetrieved = true;
-                attributesFound = false;
-
-                if (ScopeModel != null)
-                {
-                    IConfiguration rootConfig = ScopeModel.GetConfiguration(ScopeConstants.CONFIG_NAME_CONFIGURATION);
-
-                    attributesFound = scopeConfig.GetAttributes(rootConfig);
-                    attributesFound &= scopeAcquisition.GetAttributes();
-                    attributesFound &= scopeServices.GetAttributes();
-                    attributesFound &= scopeTraces.GetAttributes();
-                    attributesFound &= scopeTraceChannelLinks.GetAttributes();
-                }
-            }
-
-            return attributesFound;
+            bool found = scopeConfig.GetAttributes(ScopeModel.GetConfiguration(ScopeConstants.CONFIG_NAME_CONFIGURATION));
+            found &= scopeAcquisition.GetAttributes();
+            found &= scopeServices.GetAttributes();
+            found &= scopeTraces.GetAttributes();
+            found &= scopeTraceChannelLinks.GetAttributes();
+            return found;
         }
 
         #endregion

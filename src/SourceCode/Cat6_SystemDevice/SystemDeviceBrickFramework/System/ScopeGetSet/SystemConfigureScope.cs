@@ -1,14 +1,11 @@
-using System;
 using ArchitectureLayer.Architecture.Attributes;
 using RENLAVO.SysDev.Architecture;
-using RENLAVO.SysDev.Scope.ScopeInterface;
 
 namespace RENLAVO.SysDev.Scope.System
 {
     /// <summary>
     /// System service that configures the scope: runs DeviceConfigureScope on each device of the topology with the
-    /// scope interface attributes, then marks the scope configured (ScopeConfigChanged = false, state STOPPED).
-    /// Refused during an acquisition.
+    /// scope interface attributes, then asks the STOPPED state (configured).
     /// </summary>
     [DefaultServiceAttribute(true)]
     public class SystemConfigureScope : SystemScopeService
@@ -16,8 +13,6 @@ namespace RENLAVO.SysDev.Scope.System
         #region Attributes
 
         protected const string SERVICE_ID = ScopeConstants.SERVICE_ID_SYSTEM_CONFIGURE;
-
-        private const string STATUS_CONFIGURED = "Configured";
 
         #endregion
 
@@ -34,37 +29,12 @@ namespace RENLAVO.SysDev.Scope.System
 
         protected override object[] DoExecute(params object[] arguments)
         {
-            ScopeInterfaceAttributes scopeInterfaceAttrs = GetScopeInterface();
-            if (scopeInterfaceAttrs == null)
+            object[] retour = ExecuteOnDevices(ScopeConstants.SERVICE_ID_DEVICE_CONFIGURE);
+            if ((bool)retour[0])
             {
-                return ScopeNotAvailable();
+                SystemScopeTools.AskState(this, GetScopeInterface(), ScopeConstants.STATE_STOPPED);
             }
-
-            lock (scopeInterfaceAttrs)
-            {
-                ScopeAcquisitionAttributes acquisition = scopeInterfaceAttrs.ScopeAcquisition;
-
-                if (SystemScopeTools.IsTrue(acquisition.RunAttr))
-                {
-                    return Failure(scopeInterfaceAttrs, SERVICE_ID + ": not allowed during an acquisition");
-                }
-                if (scopeInterfaceAttrs.SelectedSubConfig == null)
-                {
-                    return Failure(scopeInterfaceAttrs, SERVICE_ID + ": Unknown Scope Type '" +
-                                   SystemScopeTools.GetString(scopeInterfaceAttrs.ScopeConfig.SelectedScopeAttr) + "'");
-                }
-
-                object[] retour = ExecuteOnDevices(ScopeConstants.SERVICE_ID_DEVICE_CONFIGURE, scopeInterfaceAttrs);
-                if (!Succeeded(retour))
-                {
-                    return Failure(scopeInterfaceAttrs, MessageOf(retour));
-                }
-
-                SystemScopeTools.SetBoolean(this, acquisition.ScopeConfigChangedAttr, false);
-                SystemScopeTools.SetString(this, acquisition.StatusAttr, STATUS_CONFIGURED);
-                SystemScopeTools.SetString(this, acquisition.ScopeStateNewAttr, ScopeConstants.STATE_STOPPED);
-                return retour;
-            }
+            return retour;
         }
 
         #endregion

@@ -1,5 +1,6 @@
-using System;
+using System.Globalization;
 using ArchitectureLayer.Architecture.Attributes;
+using ParametersManager.Valorizations.Attributes;
 using RENLAVO.SysDev.Architecture;
 using RENLAVO.SysDev.Scope.ScopeInterface;
 
@@ -7,10 +8,9 @@ namespace RENLAVO.SysDev.Scope.System
 {
     /// <summary>
     /// System service that gets the scope data: runs DeviceGetScopeData on each device of the topology; given the time of
-    /// the sample (arguments[0], double, s since the recording start), it then samples the device parameter of each
-    /// configured channel of the selected scope and lands the (time, value) pair in the channel's active TraceDatasN
-    /// (a channel whose parameter can not be read gets no pair). Answers object[]{ bool ok, string message }.
-    /// Polled by ScopeSynchroService while recording.
+    /// the sample (arguments[0], double, s since the recording start), it then lands the (time, value) pair of the device
+    /// attribute of each channel of the selected scope in the channel's trace (a channel whose attribute can not be read
+    /// as a number gets no pair). Polled by ScopeSynchroService while recording.
     /// </summary>
     [DefaultServiceAttribute(true)]
     public class SystemGetScopeData : SystemScopeService
@@ -35,50 +35,23 @@ namespace RENLAVO.SysDev.Scope.System
 
         protected override object[] DoExecute(params object[] arguments)
         {
-            ScopeInterfaceAttributes scopeInterfaceAttrs = GetScopeInterface();
-            if (scopeInterfaceAttrs == null)
+            object[] retour = ExecuteOnDevices(ScopeConstants.SERVICE_ID_DEVICE_GET_SCOPE_DATA);
+            if ((bool)retour[0] && arguments.Length > 0)
             {
-                return ScopeNotAvailable();
-            }
-
-            lock (scopeInterfaceAttrs)
-            {
-                object[] retour = ExecuteOnDevices(ScopeConstants.SERVICE_ID_DEVICE_GET_SCOPE_DATA, scopeInterfaceAttrs);
-                if (!Succeeded(retour))
+                ScopeInterfaceAttributes scopeInterfaceAttrs = GetScopeInterface();
+                for (int i = 0; i < ScopeConstants.SCOPE_CHANNELS_NUMBER; i++)
                 {
-                    return Failure(scopeInterfaceAttrs, MessageOf(retour));
-                }
-
-                if (arguments != null && arguments.Length > 0 && arguments[0] is double)
-                {
-                    LandChannels(scopeInterfaceAttrs, (double)arguments[0]);
-                }
-                return retour;
-            }
-        }
-
-        #endregion
-
-        #region private methods
-
-        /// <summary>
-        /// Lands the current value of the parameter of each configured channel of the selected scope in its active trace
-        /// </summary>
-        private void LandChannels(ScopeInterfaceAttributes scopeInterfaceAttrs, double time)
-        {
-            ScopeSubConfigAttributes subConfig = scopeInterfaceAttrs.SelectedSubConfig;
-            for (int i = 0; subConfig != null && i < ScopeConstants.SCOPE_CHANNELS_NUMBER; i++)
-            {
-                ChannelAttributes channel = subConfig.ChannelsConfig.ChannelsArray[i];
-                ScopeTraceAttributes trace = SystemScopeTools.GetActiveTrace(scopeInterfaceAttrs, i);
-                double value;
-                if (SystemScopeTools.IsChannelConfigured(channel) && trace != null && trace.TraceAttr != null &&
-                    SystemScopeTools.TryReadDeviceValue(systemDevice, channel.ParameterDeviceName.AsString(),
-                                                        channel.ParameterPath.AsString(), out value))
-                {
-                    trace.TraceAttr.Enqueue(this, time, value);
+                    ChannelAttributes channel = scopeInterfaceAttrs.SelectedSubConfig.ChannelsConfig.ChannelsArray[i];
+                    IDeviceBrick device = SystemScopeTools.FindDevice(systemDevice, channel.ParameterDeviceName.AsString());
+                    IAttribute attribute = (device != null) ? device.ParametersManager.GetAttribute(channel.ParameterPath.AsString()) : null;
+                    double value;
+                    if (attribute != null && double.TryParse(attribute.AsString(), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+                    {
+                        SystemScopeTools.GetActiveTrace(scopeInterfaceAttrs, i).TraceAttr.Enqueue(this, (double)arguments[0], value);
+                    }
                 }
             }
+            return retour;
         }
 
         #endregion

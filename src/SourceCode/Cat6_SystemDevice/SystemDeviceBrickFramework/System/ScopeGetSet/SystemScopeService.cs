@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using ArchitectureLayer.Services;
 using RENLAVO.SysDev.Architecture;
@@ -47,85 +46,35 @@ namespace RENLAVO.SysDev.Scope.System
         }
 
         /// <summary>
-        /// Answer given when the system device has no scope model
-        /// </summary>
-        protected object[] ScopeNotAvailable()
-        {
-            return new object[2] { false, Id + ": scope model not available" };
-        }
-
-        /// <summary>
-        /// Runs a device scope service on each device of the topology that supports the scope and provides it.
+        /// Runs a device scope service on each device of the topology that supports the scope and provides it;
+        /// a failure is reported in the scope model (LastErrorService, LastErrorMessage).
         /// </summary>
         /// <param name="deviceServiceId">The id of the device service (ScopeConstants.SERVICE_ID_DEVICE_*)</param>
-        /// <param name="scopeInterfaceAttrs">The shared scope interface attributes, given as the single argument</param>
         /// <returns>object[]{ true, "" } when every device succeeded; else object[]{ false, "deviceId: message; ..." }</returns>
-        protected object[] ExecuteOnDevices(string deviceServiceId, ScopeInterfaceAttributes scopeInterfaceAttrs)
+        protected object[] ExecuteOnDevices(string deviceServiceId)
         {
+            ScopeInterfaceAttributes scopeInterfaceAttrs = GetScopeInterface();
             List<string> errors = new List<string>();
-            int devicesCount = 0;
 
             foreach (IDeviceBrick device in SystemScopeTools.GetTopologyDevices(systemDevice))
             {
-                if (!device.ScopeSupported || !device.SynchronousServiceExists(deviceServiceId))
+                if (device.ScopeSupported && device.SynchronousServiceExists(deviceServiceId))
                 {
-                    continue;
-                }
-                devicesCount++;
-
-                DeviceBrick deviceBrick = device as DeviceBrick;
-                if (deviceBrick != null)
-                {
-                    deviceBrick.ScopeInterface = scopeInterfaceAttrs;
-                }
-
-                object[] answer = device.ExecuteSynchronousDeviceService(deviceServiceId, new object[] { scopeInterfaceAttrs });
-
-                if (!Succeeded(answer))
-                {
-                    errors.Add(device.DeviceId + ": " + ((answer != null) ? MessageOf(answer) : deviceServiceId + " gave no answer"));
+                    object[] answer = device.ExecuteSynchronousDeviceService(deviceServiceId, new object[] { scopeInterfaceAttrs });
+                    if (!(bool)answer[0])
+                    {
+                        errors.Add(device.DeviceId + ": " + answer[1]);
+                    }
                 }
             }
 
-            object[] retour;
-            if (devicesCount == 0)
+            string message = string.Join("; ", errors.ToArray());
+            if (errors.Count > 0)
             {
-                retour = new object[2] { false, Id + ": no device of the topology supports the scope" };
+                scopeInterfaceAttrs.ScopeAcquisition.LastErrorServiceAttr.ChangeFromString(this, Id);
+                scopeInterfaceAttrs.ScopeAcquisition.LastErrorMessageAttr.ChangeFromString(this, message);
             }
-            else
-            {
-                retour = new object[2] { errors.Count == 0, string.Join("; ", errors.ToArray()) };
-            }
-            return retour;
-        }
-
-        /// <summary>
-        /// Reports a failure of the service in the scope model (LastErrorService, LastErrorMessage)
-        /// </summary>
-        /// <param name="scopeInterfaceAttrs">The shared scope interface attributes</param>
-        /// <param name="message">The failure message</param>
-        /// <returns>object[]{ false, message }</returns>
-        protected object[] Failure(ScopeInterfaceAttributes scopeInterfaceAttrs, string message)
-        {
-            SystemScopeTools.SetString(this, scopeInterfaceAttrs.ScopeAcquisition.LastErrorServiceAttr, Id);
-            SystemScopeTools.SetString(this, scopeInterfaceAttrs.ScopeAcquisition.LastErrorMessageAttr, message);
-            return new object[2] { false, message };
-        }
-
-        /// <summary>
-        /// Tells whether an answer object[]{ bool ok, string message } is a success
-        /// </summary>
-        protected static bool Succeeded(object[] answer)
-        {
-            return answer != null && answer.Length > 0 && answer[0] is bool && (bool)answer[0];
-        }
-
-        /// <summary>
-        /// Gives the message of an answer object[]{ bool ok, string message }
-        /// </summary>
-        protected static string MessageOf(object[] answer)
-        {
-            return (answer != null && answer.Length > 1 && answer[1] != null) ? answer[1].ToString() : string.Empty;
+            return new object[2] { errors.Count == 0, message };
         }
 
         #endregion

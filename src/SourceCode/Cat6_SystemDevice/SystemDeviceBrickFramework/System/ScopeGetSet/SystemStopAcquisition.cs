@@ -1,14 +1,11 @@
-using System;
 using ArchitectureLayer.Architecture.Attributes;
 using RENLAVO.SysDev.Architecture;
-using RENLAVO.SysDev.Scope.ScopeInterface;
 
 namespace RENLAVO.SysDev.Scope.System
 {
     /// <summary>
     /// System service that stops the scope acquisition: runs DeviceStopAcquisition on each device of the topology,
-    /// then ends the acquisition in the scope model (Run = false, state STOPPED) even when a device failed,
-    /// the failure being reported (LastErrorService / LastErrorMessage and the answer).
+    /// then ends the acquisition (Run = false, state STOPPED) even when a device failed.
     /// </summary>
     [DefaultServiceAttribute(true)]
     public class SystemStopAcquisition : SystemScopeService
@@ -16,8 +13,6 @@ namespace RENLAVO.SysDev.Scope.System
         #region Attributes
 
         protected const string SERVICE_ID = ScopeConstants.SERVICE_ID_SYSTEM_STOP_ACQUISITION;
-
-        private const string STATUS_STOPPED = "Stopped";
 
         #endregion
 
@@ -34,31 +29,10 @@ namespace RENLAVO.SysDev.Scope.System
 
         protected override object[] DoExecute(params object[] arguments)
         {
-            ScopeInterfaceAttributes scopeInterfaceAttrs = GetScopeInterface();
-            if (scopeInterfaceAttrs == null)
-            {
-                return ScopeNotAvailable();
-            }
-
-            lock (scopeInterfaceAttrs)
-            {
-                ScopeAcquisitionAttributes acquisition = scopeInterfaceAttrs.ScopeAcquisition;
-
-                object[] retour = ExecuteOnDevices(ScopeConstants.SERVICE_ID_DEVICE_STOP_ACQUISITION, scopeInterfaceAttrs);
-
-                SystemScopeTools.SetBoolean(this, acquisition.RunAttr, false);
-                SystemScopeTools.SetString(this, acquisition.StatusAttr, STATUS_STOPPED);
-                if (SystemScopeTools.GetCurrentState(scopeInterfaceAttrs) != ScopeConstants.STATE_NONE)
-                {
-                    SystemScopeTools.SetString(this, acquisition.ScopeStateNewAttr, ScopeConstants.STATE_STOPPED);
-                }
-
-                if (!Succeeded(retour))
-                {
-                    retour = Failure(scopeInterfaceAttrs, MessageOf(retour));
-                }
-                return retour;
-            }
+            object[] retour = ExecuteOnDevices(ScopeConstants.SERVICE_ID_DEVICE_STOP_ACQUISITION);
+            GetScopeInterface().ScopeAcquisition.RunAttr.ChangeFrom(this, false);
+            SystemScopeTools.AskState(this, GetScopeInterface(), ScopeConstants.STATE_STOPPED);
+            return retour;
         }
 
         #endregion
