@@ -1,7 +1,5 @@
 // Stand-in for the host help manager (CommonDomain.HelpManager.Architecture): the port the bricks register their help
-// with, and a brick keeping what was registered, per owner.
-using System;
-using System.Collections.Generic;
+// with, and a brick providing it.
 using System.Xml;
 using ArchitectureLayer.Architecture;
 using ArchitectureLayer.Architecture.Attributes;
@@ -18,30 +16,7 @@ namespace CommonDomain.HelpManager.Architecture
     }
 
     /// <summary>
-    /// What an owner registered.
-    /// </summary>
-    public class HelpRegistration
-    {
-        /// <summary>Creates the registration.</summary>
-        public HelpRegistration(string ownerId, string helpModel, string helpProviderData)
-        {
-            OwnerId = ownerId;
-            HelpModel = helpModel;
-            HelpProviderData = helpProviderData;
-        }
-
-        /// <summary>FullId of the owner.</summary>
-        public string OwnerId { get; private set; }
-
-        /// <summary>Help model (XML text).</summary>
-        public string HelpModel { get; private set; }
-
-        /// <summary>Help provider data (XML text).</summary>
-        public string HelpProviderData { get; private set; }
-    }
-
-    /// <summary>
-    /// Help manager brick providing the port "HelpManagerPort": keeps the help registered by each owner.
+    /// Help manager brick providing the port "HelpManagerPort".
     /// </summary>
     public class HelpManagerBrick : Brick, IHelpManagerPort
     {
@@ -49,26 +24,15 @@ namespace CommonDomain.HelpManager.Architecture
         [ProvidedPort("HelpManagerPort")]
         public IHelpManagerPort port;
 
-        private readonly object registrationsLock = new object();
-        private readonly Dictionary<string, HelpRegistration> registrations = new Dictionary<string, HelpRegistration>();
-
         /// <summary>Sets the provided port.</summary>
         protected override void Loading(XmlDocument architectureElementConfiguration)
         {
             port = this;
         }
 
-        /// <summary>Registers (or replaces) the help of an owner, keyed by its FullId.</summary>
+        /// <summary>Registers the help of an owner (nothing reads it back, so nothing is kept).</summary>
         public void RegisterHelp(IArchitectureElement owner, string helpModel, string helpProviderData)
         {
-            if (owner == null)
-            {
-                throw new ArgumentNullException("owner");
-            }
-            lock (registrationsLock)
-            {
-                registrations[owner.FullId] = new HelpRegistration(owner.FullId, helpModel, helpProviderData);
-            }
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the host wizard manager (CommonDomain.WizardManager.Architecture / .Services): the wizard manager port,
-// a brick keeping the owners registered with it, and the service a brick provides to register itself.
-using System.Collections.Generic;
+// a brick providing it, and the service a brick provides to register itself.
 using System.Xml;
 using ArchitectureLayer.Architecture;
 using ArchitectureLayer.Architecture.Attributes;
@@ -14,18 +13,10 @@ namespace CommonDomain.WizardManager.Architecture
     /// </summary>
     public interface IWizardManager : IFunctionalPort
     {
-        /// <summary>Registers an element whose wizards the manager may run (again: no change).</summary>
-        void RegisterWizardOwner(IArchitectureElement owner);
-
-        /// <summary>Forgets an owner (by FullId); true when it was registered.</summary>
-        bool UnregisterWizardOwner(string ownerFullId);
-
-        /// <summary>Whether an owner (by FullId) is registered.</summary>
-        bool IsWizardOwnerRegistered(string ownerFullId);
     }
 
     /// <summary>
-    /// Wizard manager brick providing the port "WizardManagerPort": keeps the registered owners.
+    /// Wizard manager brick providing the port "WizardManagerPort".
     /// </summary>
     public class WizardManagerBrick : Brick, IWizardManager
     {
@@ -33,47 +24,10 @@ namespace CommonDomain.WizardManager.Architecture
         [ProvidedPort("WizardManagerPort")]
         public IWizardManager port;
 
-        private readonly object ownersLock = new object();
-        private readonly List<IArchitectureElement> owners = new List<IArchitectureElement>();
-
         /// <summary>Sets the provided port.</summary>
         protected override void Loading(XmlDocument architectureElementConfiguration)
         {
             port = this;
-        }
-
-        /// <summary>Registers an owner once.</summary>
-        public void RegisterWizardOwner(IArchitectureElement owner)
-        {
-            if (owner == null)
-            {
-                return;
-            }
-            lock (ownersLock)
-            {
-                if (!owners.Contains(owner))
-                {
-                    owners.Add(owner);
-                }
-            }
-        }
-
-        /// <summary>Forgets an owner.</summary>
-        public bool UnregisterWizardOwner(string ownerFullId)
-        {
-            lock (ownersLock)
-            {
-                return owners.RemoveAll(o => o.FullId == ownerFullId) > 0;
-            }
-        }
-
-        /// <summary>Whether an owner is registered.</summary>
-        public bool IsWizardOwnerRegistered(string ownerFullId)
-        {
-            lock (ownersLock)
-            {
-                return owners.Exists(o => o.FullId == ownerFullId);
-            }
         }
     }
 }
@@ -82,8 +36,7 @@ namespace CommonDomain.WizardManager.Services
 {
     /// <summary>
     /// Service of a brick registering it with the wizard manager (id "WizardRegistrationService").
-    /// Initialize(manager) registers the owner; running the service returns { bool registered }, and with the argument
-    /// "Unregister" unregisters the owner first.
+    /// Initialize(manager) hands it the manager; running the service returns { bool registered }.
     /// </summary>
     public class WizardRegistrationService : SynchronousService
     {
@@ -98,30 +51,16 @@ namespace CommonDomain.WizardManager.Services
         {
         }
 
-        /// <summary>Registers the owner with the wizard manager (nothing when the manager is null).</summary>
+        /// <summary>Hands the service the wizard manager (may be null).</summary>
         public void Initialize(IWizardManager manager)
         {
             wizardManager = manager;
-            IArchitectureElement element = Owner as IArchitectureElement;
-            if (wizardManager != null && element != null)
-            {
-                wizardManager.RegisterWizardOwner(element);
-            }
         }
 
-        /// <summary>Returns { bool registered }; the argument "Unregister" unregisters the owner first.</summary>
+        /// <summary>Returns { bool registered }: a wizard manager was handed on and the owner is an element.</summary>
         protected override object[] DoExecute(params object[] arguments)
         {
-            IArchitectureElement element = Owner as IArchitectureElement;
-            if (wizardManager == null || element == null)
-            {
-                return new object[] { false };
-            }
-            if (arguments != null && arguments.Length > 0 && (arguments[0] as string) == "Unregister")
-            {
-                wizardManager.UnregisterWizardOwner(element.FullId);
-            }
-            return new object[] { wizardManager.IsWizardOwnerRegistered(element.FullId) };
+            return new object[] { wizardManager != null && Owner is IArchitectureElement };
         }
     }
 }

@@ -48,18 +48,10 @@ namespace ArchitectureLayer.SecureCommunication
     /// </summary>
     public class CipherSuiteInfo
     {
-        /// <summary>Keeps copies of both lists (either may be null).</summary>
+        /// <summary>Creates the suites from both lists (either may be null).</summary>
         public CipherSuiteInfo(byte[] cipherSuitesType1, byte[] cipherSuitesType8)
         {
-            CipherSuitesType1 = Copy(cipherSuitesType1);
-            CipherSuitesType8 = Copy(cipherSuitesType8);
         }
-
-        /// <summary>Cipher suites of data type 1.</summary>
-        public byte[] CipherSuitesType1 { get; private set; }
-
-        /// <summary>Cipher suites of data type 8.</summary>
-        public byte[] CipherSuitesType8 { get; private set; }
 
         internal static byte[] Copy(byte[] bytes)
         {
@@ -72,15 +64,11 @@ namespace ArchitectureLayer.SecureCommunication
     /// </summary>
     public class CalSupportedSecuritySuitesInfo
     {
-        /// <summary>Keeps the suites and the certificate (either may be null).</summary>
+        /// <summary>Keeps the certificate (the suites and the certificate may be null).</summary>
         public CalSupportedSecuritySuitesInfo(CipherSuiteInfo cipherSuites, ICertificateInfo certificateInfo)
         {
-            CipherSuites = cipherSuites;
             CertificateInfo = certificateInfo;
         }
-
-        /// <summary>Cipher suites offered.</summary>
-        public CipherSuiteInfo CipherSuites { get; private set; }
 
         /// <summary>Certificate or client id offered.</summary>
         public ICertificateInfo CertificateInfo { get; private set; }
@@ -161,33 +149,20 @@ namespace ArchitectureLayer.SecureCommunication
     }
 
     /// <summary>
-    /// An X.509 certificate, with the extension of the files it is stored in.
+    /// An X.509 certificate.
     /// </summary>
     public class X509CertificateInfo : CertificateInfoBase
     {
         /// <summary>Creates an empty certificate stored in files with the given extension.</summary>
         public X509CertificateInfo(string fileExtension)
         {
-            FileExtension = fileExtension;
         }
 
         /// <summary>Creates a certificate from its two X.509 parts.</summary>
         public X509CertificateInfo(X509Certificate privateCertificate, X509Certificate publicCertificate, string fileExtension)
             : base(RawData(privateCertificate), RawData(publicCertificate))
         {
-            PrivateCertificate = privateCertificate;
-            PublicCertificate = publicCertificate;
-            FileExtension = fileExtension;
         }
-
-        /// <summary>Extension of the certificate files (e.g. ".crt").</summary>
-        public string FileExtension { get; private set; }
-
-        /// <summary>Private part, when built from certificates.</summary>
-        public X509Certificate PrivateCertificate { get; private set; }
-
-        /// <summary>Public part, when built from certificates.</summary>
-        public X509Certificate PublicCertificate { get; private set; }
 
         private static byte[] RawData(X509Certificate certificate)
         {

@@ -14,7 +14,6 @@ namespace ParametersManager.Valorizations.Attributes.Enum
         where T : struct, IConvertible
     {
         private readonly List<EnumItem> items = new List<EnumItem>();
-        private bool isDisplayedValueChanged;
 
         /// <summary>Creates the attribute with no item.</summary>
         protected EnumAttribute(string id) : base(id) { }
@@ -22,7 +21,7 @@ namespace ParametersManager.Valorizations.Attributes.Enum
         /// <inheritdoc />
         public bool IsDisplayedValueChanged
         {
-            get { return isDisplayedValueChanged; }
+            get { return false; }
         }
 
         /// <summary>Declares a named value (the label defaults to the name).</summary>
@@ -32,34 +31,6 @@ namespace ParametersManager.Valorizations.Attributes.Enum
             {
                 items.RemoveAll(i => i.Name == name);
                 items.Add(new EnumItem(name, value, string.IsNullOrEmpty(label) ? name : label));
-            }
-        }
-
-        /// <summary>Changes the label of a named value; subscribers are told with IsDisplayedValueChanged set.</summary>
-        public void ChangeItemLabel(object sender, string name, string label)
-        {
-            bool current = false;
-            lock (items)
-            {
-                EnumItem item = items.Find(i => i.Name == name);
-                if (item == null || item.Label == label)
-                {
-                    return;
-                }
-                item.Label = label;
-                current = EqualityComparer<T>.Default.Equals(item.Value, Value);
-            }
-            if (current)
-            {
-                isDisplayedValueChanged = true;
-                try
-                {
-                    RaiseValueChanged(sender);
-                }
-                finally
-                {
-                    isDisplayedValueChanged = false;
-                }
             }
         }
 
@@ -142,7 +113,7 @@ namespace ParametersManager.Valorizations.Attributes.Enum
 
             public T Value { get; private set; }
 
-            public string Label { get; set; }
+            public string Label { get; private set; }
         }
     }
 
