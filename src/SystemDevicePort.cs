@@ -35,10 +35,7 @@ namespace RENLAVO.SysDev.Architecture
         /// <param name="newDevice">The device.</param>
         public void RegisterDevice(IDeviceBrick newDevice)
         {
-            if (newDevice != null)
-            {
-                systemDevice.RegisterDevice(newDevice);
-            }
+            systemDevice.RegisterDevice(newDevice);
         }
 
         /// <summary>
@@ -47,10 +44,7 @@ namespace RENLAVO.SysDev.Architecture
         /// <param name="deviceToUnregister">The device.</param>
         public void UnregisterDevice(IDeviceBrick deviceToUnregister)
         {
-            if (deviceToUnregister != null)
-            {
-                systemDevice.UnregisterDevice(deviceToUnregister);
-            }
+            systemDevice.UnregisterDevice(deviceToUnregister);
         }
 
         /// <summary>
@@ -59,10 +53,7 @@ namespace RENLAVO.SysDev.Architecture
         /// <param name="newModule">The additional module.</param>
         public void RegisterAdditionalModule(IAdditionalModule newModule)
         {
-            if (newModule != null)
-            {
-                systemDevice.RegisterAdditionalModule(newModule);
-            }
+            systemDevice.RegisterAdditionalModule(newModule);
         }
 
         /// <summary>
@@ -71,10 +62,7 @@ namespace RENLAVO.SysDev.Architecture
         /// <param name="moduleToUnregister">The additional module.</param>
         public void UnregisterAdditionalModule(IAdditionalModule moduleToUnregister)
         {
-            if (moduleToUnregister != null)
-            {
-                systemDevice.UnregisterAdditionalModule(moduleToUnregister);
-            }
+            systemDevice.UnregisterAdditionalModule(moduleToUnregister);
         }
 
         /// <summary>

@@ -16,10 +16,6 @@ namespace RENLAVO.SysDev.Device
         {
             get
             {
-                if ((m_tableSetting == null) || (m_tableSetting.ColumnSettings == null))
-                {
-                    return null;
-                }
                 bool sortedColumnExists = false;
                 foreach (ColumnSetting columnSetting in m_tableSetting.ColumnSettings)
                 {
@@ -33,12 +29,7 @@ namespace RENLAVO.SysDev.Device
                 {
                     return null;
                 }
-                ServicesManagerExecuteInternalService executeInternalService = null;
-                if ((kernel != null) && (kernel.ServicesManager != null))
-                {
-                    executeInternalService = kernel.ServicesManager.ExecuteInternalService;
-                }
-                return new IParameterComparer(m_tableSetting, executeInternalService);
+                return new IParameterComparer(m_tableSetting, kernel.ServicesManager.ExecuteInternalService);
             }
         }
 

@@ -10,27 +10,7 @@ namespace RENLAVO.SysDev.System.SecureCommunication
         /// <summary>
         /// HKEY_LOCAL_MACHINE.
         /// </summary>
-        HkeyLocalMachine,
-
-        /// <summary>
-        /// HKEY_CURRENT_USER.
-        /// </summary>
-        HkeyCurrentUser,
-
-        /// <summary>
-        /// HKEY_CLASSES_ROOT.
-        /// </summary>
-        HkeyClassesRoot,
-
-        /// <summary>
-        /// HKEY_USERS.
-        /// </summary>
-        HkeyUsers,
-
-        /// <summary>
-        /// HKEY_CURRENT_CONFIG.
-        /// </summary>
-        HkeyCurrentConfig
+        HkeyLocalMachine
     }
 
     /// <summary>
@@ -48,7 +28,7 @@ namespace RENLAVO.SysDev.System.SecureCommunication
         /// <returns>The value as a string, or null when the key or the value does not exist.</returns>
         public static string GetRegKey(RegHive hive, string subKey, string valueName)
         {
-            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(_ToRegistryHive(hive), RegistryView.Registry64))
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
             {
                 using (RegistryKey key = baseKey.OpenSubKey(subKey, false))
                 {
@@ -59,23 +39,6 @@ namespace RENLAVO.SysDev.System.SecureCommunication
                     object value = key.GetValue(valueName);
                     return (value != null) ? value.ToString() : null;
                 }
-            }
-        }
-
-        private static RegistryHive _ToRegistryHive(RegHive hive)
-        {
-            switch (hive)
-            {
-                case RegHive.HkeyCurrentUser:
-                    return RegistryHive.CurrentUser;
-                case RegHive.HkeyClassesRoot:
-                    return RegistryHive.ClassesRoot;
-                case RegHive.HkeyUsers:
-                    return RegistryHive.Users;
-                case RegHive.HkeyCurrentConfig:
-                    return RegistryHive.CurrentConfig;
-                default:
-                    return RegistryHive.LocalMachine;
             }
         }
     }
