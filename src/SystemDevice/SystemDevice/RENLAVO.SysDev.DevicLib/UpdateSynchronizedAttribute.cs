@@ -4,7 +4,6 @@ using System.Globalization;
 
 using ArchitectureLayer.Architecture;
 using ArchitectureLayer.Services;
-using DD.ProtMgr.Architecture;
 using ParametersManager.Valorizations.Attributes;
 using ParametersManager.Valorizations.Configurations;
 using ParametersManager.Valorizations.Model;
@@ -18,8 +17,7 @@ namespace RENLAVO.SysDev.Architecture
     /// (<see cref="ExecuteWriteParam"/> and <see cref="ExecuteReadParam"/> are ThreadStart methods).
     /// </summary>
     /// <remarks>
-    /// The exchange goes through the device service of the same id when the device registered one, otherwise through the
-    /// communication service of the device's protocols manager:
+    /// The exchange goes through the communication service of the device's protocols manager:
     /// "ReadParameter" (parameterId, slotId) gives { bool success, string value };
     /// "WriteParameter" (parameterId, value, slotId) gives { bool success }.
     /// </remarks>
@@ -72,27 +70,21 @@ namespace RENLAVO.SysDev.Architecture
         #region Synchronization
 
         /// <summary>
-        /// Writes the current value of the parameter to the device. When the device refuses it, the error is reported
-        /// and the value of the device is read back into the parameter.
+        /// Writes the current value of the parameter to the device; a refusal is reported.
         /// </summary>
         public void ExecuteWriteParam()
         {
             IAttribute valueAttribute = GetValueAttribute();
-            IDeviceBrick device = FindParameterDevice();
-            if ((valueAttribute == null) || (device == null))
+            if (valueAttribute == null)
             {
                 return;
             }
+            IDeviceBrick device = FindParameterDevice(owner) ?? owner;
             string value = valueAttribute.AsString();
-            object[] results = ExecuteOnDevice(device, _WriteParameterServiceId, parameter.Id, value, device.SlotId);
+            object[] results = device.ProtocolsManager.ExecuteCommunicationService(_WriteParameterServiceId, parameter.Id, value, device.SlotId);
             if (!Succeeded(results))
             {
                 NotifyWarning(string.Format(CultureInfo.InvariantCulture, _ErrorMsgWriteFailed, value, parameter.Id, device.DeviceId));
-                string deviceValue;
-                if (TryRead(device, out deviceValue) && (deviceValue != value))
-                {
-                    valueAttribute.ChangeFromString(owner, deviceValue);
-                }
             }
         }
 
@@ -102,22 +94,21 @@ namespace RENLAVO.SysDev.Architecture
         public void ExecuteReadParam()
         {
             IAttribute valueAttribute = GetValueAttribute();
-            IDeviceBrick device = FindParameterDevice();
-            if ((valueAttribute == null) || (device == null))
+            if (valueAttribute == null)
             {
                 return;
             }
-            string deviceValue;
-            if (TryRead(device, out deviceValue))
-            {
-                if (deviceValue != valueAttribute.AsString())
-                {
-                    valueAttribute.ChangeFromString(owner, deviceValue);
-                }
-            }
-            else
+            IDeviceBrick device = FindParameterDevice(owner) ?? owner;
+            object[] results = device.ProtocolsManager.ExecuteCommunicationService(_ReadParameterServiceId, parameter.Id, device.SlotId);
+            if (!Succeeded(results))
             {
                 NotifyWarning(string.Format(CultureInfo.InvariantCulture, _ErrorMsgReadFailed, parameter.Id, device.DeviceId));
+                return;
+            }
+            string deviceValue = Convert.ToString(results[1], CultureInfo.InvariantCulture);
+            if (deviceValue != valueAttribute.AsString())
+            {
+                valueAttribute.ChangeFromString(owner, deviceValue);
             }
         }
 
@@ -130,62 +121,17 @@ namespace RENLAVO.SysDev.Architecture
             return (parameter != null) ? parameter.GetAttribute(_ValueAttributeId) : null;
         }
 
-        private bool TryRead(IDeviceBrick device, out string value)
-        {
-            value = null;
-            object[] results = ExecuteOnDevice(device, _ReadParameterServiceId, parameter.Id, device.SlotId);
-            if (Succeeded(results) && (results.Length > 1) && (results[1] != null))
-            {
-                value = Convert.ToString(results[1], CultureInfo.InvariantCulture);
-                return true;
-            }
-            return false;
-        }
-
-        private static object[] ExecuteOnDevice(IDeviceBrick device, string serviceId, params object[] arguments)
-        {
-            if (device.SynchronousServiceExists(serviceId))
-            {
-                return device.ExecuteSynchronousDeviceService(serviceId, arguments);
-            }
-            IProtocolsManagerPort protocolsManager = device.ProtocolsManager;
-            if ((protocolsManager == null) && (device.ParentDevice != null))
-            {
-                protocolsManager = device.ParentDevice.ProtocolsManager;
-            }
-            if ((protocolsManager == null) || (protocolsManager.GetActiveProtocol() == null))
-            {
-                return null;
-            }
-            return protocolsManager.ExecuteCommunicationService(serviceId, arguments);
-        }
-
         private static bool Succeeded(object[] results)
         {
             return (results != null) && (results.Length > 0) && (results[0] is bool) && (bool)results[0];
         }
 
         /// <summary>
-        /// Gets the device whose parameters manager holds the parameter: the owner or one of its sub devices (the owner
+        /// Gets the device whose parameters manager holds the parameter: the device or one of its sub devices (null
         /// when none of them holds it).
         /// </summary>
-        private IDeviceBrick FindParameterDevice()
+        private IDeviceBrick FindParameterDevice(IDeviceBrick device)
         {
-            if ((owner == null) || (parameter == null))
-            {
-                return null;
-            }
-            IDeviceBrick device = FindParameterDevice(owner, new List<IDeviceBrick>());
-            return device ?? owner;
-        }
-
-        private IDeviceBrick FindParameterDevice(IDeviceBrick device, List<IDeviceBrick> visitedDevices)
-        {
-            if ((device == null) || visitedDevices.Contains(device))
-            {
-                return null;
-            }
-            visitedDevices.Add(device);
             if ((device.ParametersManager != null) && HoldsParameter(device.ParametersManager.GetModels()))
             {
                 return device;
@@ -194,7 +140,7 @@ namespace RENLAVO.SysDev.Architecture
             {
                 foreach (IDeviceBrick subDevice in device.SubDevices.Values)
                 {
-                    IDeviceBrick found = FindParameterDevice(subDevice, visitedDevices);
+                    IDeviceBrick found = FindParameterDevice(subDevice);
                     if (found != null)
                     {
                         return found;
@@ -244,10 +190,7 @@ namespace RENLAVO.SysDev.Architecture
 
         private void NotifyWarning(string message)
         {
-            if ((kernel != null) && (kernel.ServicesManager != null))
-            {
-                kernel.ServicesManager.NotifyError(ErrorLevel.Warning, message);
-            }
+            kernel.ServicesManager.NotifyError(ErrorLevel.Warning, message);
         }
 
         #endregion
