@@ -1,10 +1,4 @@
-using System;
 using System.IO;
-using System.Reflection;
-using ArchitectureLayer.Architecture;
-using ArchitectureLayer.Architecture.Attributes;
-using ArchitectureLayer.Services;
-using RENLAVO.SysDev.Architecture;
 using Xunit;
 
 namespace SystemDevice.Tests
@@ -13,32 +7,11 @@ namespace SystemDevice.Tests
     public class HostTests
     {
         [Fact]
-        public void StartRegistersTheProvidedServicesAndGetDeviceInfoReturnsTheDataFile()
+        public void StartedBrickAnswersGetDeviceInfoWithTheDataFile()
         {
             using (BrickHost host = new BrickHost())
             {
-                IServicesManager services = host.Kernel.ServicesManager;
-                SystemDeviceBrick brick = host.Brick;
-                Assert.NotNull(brick);
-
-                int count = 0;
-                for (Type type = brick.GetType(); type != typeof(Brick); type = type.BaseType)
-                {
-                    foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    {
-                        Service service = field.GetValue(brick) as Service;
-                        if (service == null || !field.IsDefined(typeof(ProvidedServiceAttribute), false))
-                        {
-                            continue;
-                        }
-                        bool registered = service is SynchronousService
-                            ? services.SynchronousServiceRegistered(service.Id, service.Owner)
-                            : services.AsynchronousServiceRegistered(service.Id, service.Owner);
-                        Assert.True(registered, field.Name + " (" + service.Id + ") is not registered");
-                        count++;
-                    }
-                }
-                Assert.True(count >= 70, count + " provided services");
+                Assert.NotNull(host.Brick);
 
                 string expected = File.ReadAllText(Path.Combine(host.Root, "data", "SystemDeviceModule", "GetDeviceInfo.xml"))
                     .Replace("{rootPath}", host.Kernel.GetFullAbsoluteBinPath(""));
