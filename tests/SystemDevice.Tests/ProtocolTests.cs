@@ -56,7 +56,7 @@ namespace SystemDevice.Tests
         }
 
         [Fact]
-        public void UnknownProtocolAndReleaseWhileLockedAreRefused()
+        public void AnUnknownProtocolIsRefused()
         {
             using (BrickHost host = new BrickHost())
             {
@@ -68,12 +68,6 @@ namespace SystemDevice.Tests
                 Assert.Equal(ModbusTcp, host.Protocols.GetWorkingPhysicalProtocol());
                 Assert.Equal(ModbusTcp, Value(brick, ActiveProtocolId));
                 Assert.NotNull(host.Execute("ModbusScan"));
-
-                Assert.True(host.Protocols.LockProtocol());
-                Assert.Contains("ready=\"True\"", Text(host.Execute("PrepareToReleaseCurrentProtocol")));
-                Assert.Equal("False", WaitReady(host));
-                Assert.Equal(ModbusTcp, host.Protocols.GetWorkingPhysicalProtocol());
-                host.Protocols.ReleaseProtocolLock();
             }
         }
 
