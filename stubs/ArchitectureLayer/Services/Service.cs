@@ -111,6 +111,7 @@ namespace ArchitectureLayer.Services
     {
         private readonly object runLock = new object();
         private Thread thread;
+        private Thread lastThread;
         private volatile bool stopRequested;
         private readonly ManualResetEvent resumed = new ManualResetEvent(true);
         private ManualResetEvent pausedEvent;
@@ -179,6 +180,7 @@ namespace ArchitectureLayer.Services
                 thread.IsBackground = true;
                 thread.Name = "Service " + Id;
                 thread.Start();
+                lastThread = thread;
                 return true;
             }
         }
@@ -275,12 +277,13 @@ namespace ArchitectureLayer.Services
             }
         }
 
-        internal bool WaitStopped(int millisecondsTimeout)
+        /// <summary>Waits for the run's end; with <paramref name="notified"/>, for the launcher's notification too.</summary>
+        internal bool WaitStopped(int millisecondsTimeout, bool notified = false)
         {
             Thread running;
             lock (runLock)
             {
-                running = thread;
+                running = notified ? lastThread : thread;
             }
             if (running == null || running == Thread.CurrentThread)
             {

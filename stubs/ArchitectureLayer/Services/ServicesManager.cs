@@ -338,7 +338,7 @@ namespace ArchitectureLayer.Services
                 AsynchronousService asynchronous = service as AsynchronousService;
                 if (asynchronous != null)
                 {
-                    asynchronous.WaitStopped(2000);
+                    asynchronous.WaitStopped(2000, true);
                 }
             }
         }
