@@ -47,7 +47,6 @@ namespace DD.FM
         private bool notificationsEnabled = true;
         private bool suspended;
         private bool prohibited;
-        private DialogBoxResult dialogAnswer = DialogBoxResult.Ok;
 
         /// <summary>The dialog boxes where the user types the credentials of "CALLoginCredentials".</summary>
         private static readonly string[] credentialsDialogs = { "CALLoginDialog", "CALModifyPasswordDialog" };
@@ -552,7 +551,7 @@ namespace DD.FM
         public object[] DisplayComplexDialogBoxNoBorder(string dialogId, params object[] arguments)
         {
             bool credentialsDialog = Array.IndexOf(credentialsDialogs, dialogId) >= 0;
-            KeyValuePair<DialogBoxResult, string[]> answer = new KeyValuePair<DialogBoxResult, string[]>(credentialsDialog ? DialogBoxResult.Cancel : dialogAnswer, null);
+            KeyValuePair<DialogBoxResult, string[]> answer = new KeyValuePair<DialogBoxResult, string[]>(credentialsDialog ? DialogBoxResult.Cancel : DialogBoxResult.Ok, null);
             lock (syncRoot)
             {
                 Queue<KeyValuePair<DialogBoxResult, string[]>> queue;
