@@ -70,6 +70,38 @@ namespace SystemDevice.Tests
             }
         }
 
+        [Fact]
+        public void ParametersLackingTheColumnAttributeAreSortedFirstAndKeepTheirGroups()
+        {
+            using (BrickHost host = new BrickHost())
+            {
+                host.Identify();
+                DeviceBrick drive = (DeviceBrick)host.Brick.SubDevices["1"];
+                // A bitmap tree column, sorted, whose Hidden property hides a row; Note has no Value attribute
+                drive.ExtraDataParametersManager.LoadModelFromResource("Check", "<Models><Model id='CheckPM'>"
+                    + "<Configuration id='Status'><Parameter id='ETA'><Attribute id='Value' type='String' default='RDY'>"
+                    + "<Property id='State' type='String' default='ok'/><Property id='Hidden' type='Boolean' default='false'/></Attribute></Parameter>"
+                    + "<Parameter id='Note'><Attribute id='Text' type='String' default='n'/></Parameter></Configuration>"
+                    + "<Group id='Menu'><Group id='Drive'><ParameterRef path='CFG#Status|PRM#ETA'/><ParameterRef path='CFG#Status|PRM#Note'/></Group>"
+                    + "<Group id='Notes'><ParameterRef path='CFG#Status|PRM#Note'/></Group></Group></Model>"
+                    + "<Model id='CheckGrid'><Configuration id='GridSetting'><Attribute id='GridMode' type='String' default='Hierarchical'/>"
+                    + "<Attribute id='HideNodeWithNoChild' type='String' default='true'/><Parameter id='Value'>"
+                    + "<Attribute id='EditParamAttribName' type='String' default='Value'/><Attribute id='ColumnDisplayType' type='String' default='Tree'/>"
+                    + "<Attribute id='StyleType' type='String' default='Bitmap'/><Attribute id='StyleElementType' type='String' default='Attribute'/>"
+                    + "<Attribute id='StyleElementName' type='String' default='State'/><Attribute id='Styles' type='String' default='ok=ok.bmp'/>"
+                    + "<Attribute id='HideRowElementType' type='String' default='Attribute'/><Attribute id='HideRowElementName' type='String' default='Hidden'/>"
+                    + "<Attribute id='HideRowElementValue' type='String' default='true'/><Attribute id='SortOrder' type='Int32' default='1'/>"
+                    + "</Parameter></Configuration></Model></Models>", null);
+
+                object[] table = drive.ExecuteSynchronousDeviceService("DeviceGetParameterTableToPrint", drive.ExtraDataParametersManager.GetModel("CheckPM"),
+                    false, "Check", "Menu", drive.ExtraDataParametersManager.GetModel("CheckGrid"));
+
+                Assert.DoesNotContain("ERROR", host.Output);
+                Assert.Equal(new[] { "Drive: Note=Note, ETA=ok", "Notes: Note=Note" },
+                    XElement.Parse((string)table[0]).Elements("NestedTable").Select(n => n.Attribute("label").Value + ": " + Rows(n)));
+            }
+        }
+
         /// <summary>The parameters list of an element as the print manager asks the drive for it (filter on the Value column's unit).</summary>
         private static XElement Table(DeviceBrick drive, string elementId, string unit)
         {

@@ -472,15 +472,12 @@ namespace RENLAVO.SysDev.Device
                 }
                 else if (elementType == ExtGUILibrary.Common.eElementType.Attribute && (!String.IsNullOrEmpty(elementName) && !String.IsNullOrEmpty(extendedAttribName)))
                 {
-                    hiddenAttrib = (param.GetAttribute(extendedAttribName)).GetProperty(elementName);
+                    hiddenAttrib = param.GetAttribute(extendedAttribName)?.GetProperty(elementName);
                 }
 
-                if (hiddenAttrib != null)
-                {
-                    hiddenStatus |= !hiddenAttrib.AsBoolean();
-                    if (hiddenStatus)
-                        break;
-                }
+                hiddenStatus |= hiddenAttrib == null || !hiddenAttrib.AsBoolean();
+                if (hiddenStatus)
+                    break;
             }
 
             return hiddenStatus;
@@ -697,7 +694,7 @@ namespace RENLAVO.SysDev.Device
 
             public override int Compare(IParameter x, IParameter y)
             {
-                int result = -1;
+                int result = 0;
                 PSRecordComparer comparer = new PSRecordComparer();
                 
                 List<ColumnSetting> columnSettings = new List<ColumnSetting>();
@@ -731,8 +728,8 @@ namespace RENLAVO.SysDev.Device
                             colSetting.StyleType == ExtGUILibrary.Common.StyleDefinitionSetting.eStyleType.Bitmap &&
                             colSetting.StyleElementType == ExtGUILibrary.Common.eElementType.Attribute)
                         {
-                            IAttribute xStyleAttrib = ((IExtendedAttribute)xAttrib).GetProperty(colSetting.StyleElementName) as IAttribute;
-                            IAttribute yStyleAttrib = ((IExtendedAttribute)yAttrib).GetProperty(colSetting.StyleElementName) as IAttribute;
+                            IAttribute xStyleAttrib = ((IExtendedAttribute)xAttrib)?.GetProperty(colSetting.StyleElementName) as IAttribute;
+                            IAttribute yStyleAttrib = ((IExtendedAttribute)yAttrib)?.GetProperty(colSetting.StyleElementName) as IAttribute;
                             if (xStyleAttrib != null && yStyleAttrib != null)
                             {
                                 xAttrib = xStyleAttrib;
@@ -838,6 +835,7 @@ namespace RENLAVO.SysDev.Device
                 m_tableSetting.LoadConfiguration(tableConfigurationManager);
 
                 //filter settings
+                m_filterSettings = null;
                 if (arguments.Length > 5)
                 {
                     m_filterSettings = (Dictionary<string, string>)arguments[5];
