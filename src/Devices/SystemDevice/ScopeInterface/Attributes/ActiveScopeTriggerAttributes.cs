@@ -154,8 +154,8 @@ namespace RENLAVO.SysDev.Scope.ScopeInterface
                                                     #region condition exists
                                                     if (i == 0)
                                                     {
-                                                        //saves the fact the start triggers have been found
-                                                        bRes = true;
+                                                        //saves the fact the start triggers have been found with the selected mode, delay and filter
+                                                        bRes = this.selectedModeAttr != null && this.startSelectedDelayAttr != null && this.startSelectedFilterAttr != null;
                                                     }
                                                     this.startTriggerConditionsAttrs[i] = new TriggerConditionAttributes();
                                                     this.startTriggerConditionsAttrs[i].ParameterDeviceName = condition.GetAttribute("ParameterDeviceName") as StringAttribute;
@@ -196,6 +196,7 @@ namespace RENLAVO.SysDev.Scope.ScopeInterface
                                         {
                                             this.stopSelectedDelayAttr = stopTriggers.GetAttribute("SelectedDelay") as DoubleAttribute;
                                             this.stopSelectedFilterAttr = stopTriggers.GetAttribute("SelectedFilter") as DoubleAttribute;
+                                            bRes &= this.stopSelectedDelayAttr != null && this.stopSelectedFilterAttr != null;
                                             for (int i = 0; i < 10; i++)
                                             {
                                                 IParameter condition = stopTriggers.GetParameter("Condition" + (i + 1).ToString());

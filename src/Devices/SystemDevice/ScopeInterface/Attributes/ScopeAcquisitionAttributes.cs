@@ -164,7 +164,7 @@ namespace RENLAVO.SysDev.Scope.ScopeInterface
                     this.scopeConfigChangedAttr = scopeAcq.GetAttribute("ScopeConfigChanged") as BooleanAttribute;
 
                     if (this.runAttr != null && this.remainingRecordingTimeAttr != null && this.startRecordingTimeAttr != null &&
-                        this.startEnableAttr != null && this.stopEnableAttr != null && this.keepTraceActivatedAttr != null &&
+                        this.startEnableAttr != null && this.stopEnableAttr != null && this.keepTraceActivatedAttr != null && this.nextActiveTraceAttr != null &&
                         this.statusAttr != null && this.lastErrorServiceAttr != null && this.lastErrorMessageAttr != null &&
                         this.scopeStateNewAttr != null && this.scopeStateCurrentAttr != null && this.scopeStateLastAttr != null &&
                         this.scopeConfigChangedAttr != null)
