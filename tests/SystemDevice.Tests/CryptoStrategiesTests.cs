@@ -49,7 +49,7 @@ namespace SystemDevice.Tests
             string container = "SystemDeviceTests" + Guid.NewGuid().ToString("N");
             string otherContainer = container + "Other";
             AsymmetricCryptoServiceProvider provider = new AsymmetricCryptoServiceProvider(KeySize.Key2048);
-            AsymmetricCryptoServiceProvider other = new AsymmetricCryptoServiceProvider(KeySize.Key2048);
+            AsymmetricCryptoServiceProvider other = new AsymmetricCryptoServiceProvider();
             try
             {
                 Assert.True(provider.Initialize(new object[] { container, "FullControl" }));
@@ -59,6 +59,8 @@ namespace SystemDevice.Tests
                 byte[] cipher = provider.DoEncryption(symmetricKey);
                 Assert.Equal(symmetricKey, provider.DoDecryption(cipher));
                 Assert.Throws<CryptographicException>(() => other.DoDecryption(cipher));
+                // the default key has 2048 bits
+                Assert.Equal(256, other.DoEncryption(symmetricKey).Length);
             }
             finally
             {

@@ -40,7 +40,7 @@ namespace SystemDevice.Tests
                         File.WriteAllBytes(files[i], parts[i]);
                         store.EncryptCertificateFile(files[i], i == 0);
                         Assert.NotEqual(parts[i], File.ReadAllBytes(files[i]).Take(parts[i].Length));
-                        Assert.Equal(128, File.ReadAllBytes(files[i + 2]).Length);
+                        Assert.Equal(256, File.ReadAllBytes(files[i + 2]).Length);
                     }
 
                     Assert.Equal(new object[] { true }, Run(host, "FullLogin"));
@@ -87,6 +87,53 @@ namespace SystemDevice.Tests
                 Assert.True(security.DefaultPasswordUsed);
                 Assert.Equal(DriveSecurityCode.Success, security.Login("Admin", "Factory1"));
                 Assert.Contains("DIALOG CALPasswordDoItLaterSafetyDialog", host.Output);
+            }
+        }
+
+        [Fact]
+        public void AConnectionAllowedWithoutLoginStaysAndNoStoredCertificateIsAFailure()
+        {
+            using (BrickHost host = new BrickHost())
+            {
+                DriveSecurity security = SecuredDrive(host);
+                security.LoginRequired = false;
+
+                Assert.Equal(new object[] { true }, Run(host, "FullLogin"));
+                Assert.True(security.HandshakeDone);
+                Assert.Null(security.LoggedUser);
+
+                // No certificate files: the service fails and no certificate is offered
+                Assert.False((bool)host.Execute("CertificateManagerService", CertificateTypes.BCert)[0]);
+                Assert.Null(host.Kernel.ElementsProvider.GetElement<CalSupportedSecuritySuitesInfo>("CalSupportedSecuritySuitesInfoInfo").CertificateInfo);
+            }
+        }
+
+        [Fact]
+        public void ACertificateStaysPlainWhenItsKeyFileIsNotWritten()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "SystemDeviceTests" + Guid.NewGuid().ToString("N"));
+            string identifier = Path.GetFileName(folder);
+            string certificate = Path.Combine(folder, "Test.cert");
+            byte[] plain = Bytes(100);
+            CertificatePersistenceManager store = new CertificatePersistenceManager();
+            Directory.CreateDirectory(folder);
+            File.WriteAllBytes(certificate, plain);
+            try
+            {
+                // Not initialized: no key container
+                store.EncryptCertificateFile(certificate);
+                Assert.Equal(plain, File.ReadAllBytes(certificate));
+
+                // The key file cannot be written
+                Assert.Equal(1u, store.Initialize(identifier, folder));
+                Directory.CreateDirectory(Path.Combine(folder, identifier + "+.sek"));
+                Assert.Throws<UnauthorizedAccessException>(() => store.EncryptCertificateFile(certificate));
+                Assert.Equal(plain, File.ReadAllBytes(certificate));
+            }
+            finally
+            {
+                store.RemoveContainer(identifier);
+                Directory.Delete(folder, true);
             }
         }
 

@@ -6,7 +6,7 @@ namespace RENLAVO.SysDev.System.SecureCommunication
     {
         private readonly IAsymmetricCryptoStrategy _cryptoStrategy;
 
-        public AsymmetricCryptoServiceProvider(KeySize keySize = KeySize.Key1024)
+        public AsymmetricCryptoServiceProvider(KeySize keySize = KeySize.Key2048)
         {
             _cryptoStrategy = new RSACryptoStrategy((int)keySize);
         }

@@ -290,9 +290,8 @@ namespace RENLAVO.SysDev.System
             if (result)
             {
                 SecurityCETPolicyResult securityCETPolicyResult = GetSecurityCETPolicy();
-                result = securityCETPolicyResult != null && securityCETPolicyResult.ConnectionAllowed.HasValue && securityCETPolicyResult.ConnectionAllowed.Value && securityCETPolicyResult.LoginRequired!=null&& securityCETPolicyResult.LoginRequired.HasValue
-                    && securityCETPolicyResult.LoginRequired.Value;
-                if (result)
+                result = securityCETPolicyResult != null && securityCETPolicyResult.ConnectionAllowed.HasValue && securityCETPolicyResult.ConnectionAllowed.Value;
+                if (result && securityCETPolicyResult.LoginRequired.HasValue && securityCETPolicyResult.LoginRequired.Value)
                 {
                     result = DoLogin();
                 }
@@ -347,9 +346,8 @@ namespace RENLAVO.SysDev.System
                 //first step to connect
                 result = DoNamaste();
                 SecurityCETPolicyResult securityCETPolicyResult = GetSecurityCETPolicy();
-                result = securityCETPolicyResult != null && securityCETPolicyResult.ConnectionAllowed.HasValue && securityCETPolicyResult.ConnectionAllowed.Value && securityCETPolicyResult.LoginRequired != null && securityCETPolicyResult.LoginRequired.HasValue
-                    && securityCETPolicyResult.LoginRequired.Value;
-                if (result)
+                result = result && securityCETPolicyResult != null && securityCETPolicyResult.ConnectionAllowed.HasValue && securityCETPolicyResult.ConnectionAllowed.Value;
+                if (result && securityCETPolicyResult.LoginRequired.HasValue && securityCETPolicyResult.LoginRequired.Value)
                 {
                     result = DoLogin();
                 }
@@ -471,7 +469,10 @@ namespace RENLAVO.SysDev.System
                     bool result = (bool)arguments[0];
                     // CertificateManagerService successful if result (bool value) is true
                     BCertCertificateInfo bcert = arguments[1] as BCertCertificateInfo;
-                    certificateInfo = new BCertCertificateInfo(bcert.PrivateCertificateBytes, bcert.PublicCertificateBytes);
+                    if (result && bcert != null)
+                    {
+                        certificateInfo = new BCertCertificateInfo(bcert.PrivateCertificateBytes, bcert.PublicCertificateBytes);
+                    }
                 }
             }
             return certificateInfo;

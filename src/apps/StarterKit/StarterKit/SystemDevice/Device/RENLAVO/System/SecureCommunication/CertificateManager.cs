@@ -49,6 +49,9 @@ namespace RENLAVO.SysDev.System.SecureCommunication
 
                 byte[] pubCertBytes = _certificateManager.DecryptCertificateFile(global::System.IO.Path.Combine(_baseFilePath, _publicCertFileName), false);
                 _certificateInfo.PublicCertificateBytes = pubCertBytes;
+
+                // a missing key or certificate file gives no bytes
+                success = privCertBytes != null && pubCertBytes != null;
             }
             else
             {

@@ -20,7 +20,7 @@ namespace RENLAVO.SysDev.System.SecureCommunication
 
         public CertificatePersistenceManager()
         {
-            _keySize = KeySize.Key1024;
+            _keySize = KeySize.Key2048;
         }
 
         public CertificatePersistenceManager(KeySize keySize)
@@ -113,13 +113,12 @@ namespace RENLAVO.SysDev.System.SecureCommunication
 
                 byte[] cipherTextBytes = csp.DoEncryption(certContents);
 
-                WriteFile(certFilePath, cipherTextBytes,WriteContext.CertFile);
-
                 byte[] keyBytes = csp.GetKeyBytes();
 
-                if (keyBytes != null)
+                // the certificate is overwritten only once its key file is written
+                if (keyBytes != null && EncryptKeyFile(_keyFileName, keyBytes))
                 {
-                    EncryptKeyFile(_keyFileName, keyBytes);
+                    WriteFile(certFilePath, cipherTextBytes,WriteContext.CertFile);
                 }
             }
         }
@@ -165,11 +164,11 @@ namespace RENLAVO.SysDev.System.SecureCommunication
             return decryptedCertContents;
         }
 
-        private void EncryptKeyFile(string keyFileName, byte[] keyBytes)
+        private bool EncryptKeyFile(string keyFileName, byte[] keyBytes)
         {
             if (string.IsNullOrEmpty(_containerName))
             {
-                return;
+                return false;
             }
 
             AsymmetricCryptoServiceProvider csp = new AsymmetricCryptoServiceProvider(_keySize);
@@ -177,13 +176,15 @@ namespace RENLAVO.SysDev.System.SecureCommunication
 
             byte[] encryptedKey = csp.DoEncryption(keyBytes);
 
-            if (Directory.Exists(_appBasePath))
+            if (encryptedKey != null && Directory.Exists(_appBasePath))
             {
                 string keyFileFullName = keyFileName + KeyFileExt;
                 string keyFilePath = Path.Combine(_appBasePath, keyFileFullName);
 
                 WriteFile(keyFilePath, encryptedKey,WriteContext.KeyFile);
+                return true;
             }
+            return false;
         }
 
         private byte[] DecryptKeyFile(string keyFilePath)
@@ -242,6 +243,8 @@ namespace RENLAVO.SysDev.System.SecureCommunication
                 }
                 catch (Exception)
                 {
+                    // the caller learns that the file was not written
+                    throw;
                 }
             }
         }
