@@ -94,7 +94,7 @@ namespace RENLAVO.SysDev.System
                     }
                     if (topologyOK)
                     {
-                        LaunchDownload();
+                        topologyOK = LaunchDownload();
                     }
                 }
             }
@@ -111,6 +111,10 @@ namespace RENLAVO.SysDev.System
             if (isLocked)
             {
                 isLocked = systemDevice.ExecuteAsynchronousDeviceService("DownloadSystem", this);
+                if (!isLocked)
+                {
+                    systemDevice.ProtocolManager.ReleaseProtocolLock();
+                }
             }
             return isLocked;
         }

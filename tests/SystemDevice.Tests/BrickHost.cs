@@ -26,11 +26,25 @@ namespace SystemDevice.Tests
         }
 
         /// <summary>Starts the brick, opening a saved project file first when one is given.</summary>
-        public BrickHost(string projectFile)
+        public BrickHost(string projectFile) : this(projectFile, AppDomain.CurrentDomain.BaseDirectory)
+        {
+        }
+
+        private BrickHost(string projectFile, string root)
         {
             output = TextWriter.Synchronized(text);
-            Root = AppDomain.CurrentDomain.BaseDirectory;
+            Root = root;
             Kernel = SystemDeviceHost.Program.Start(Root, projectFile, output);
+        }
+
+        /// <summary>Starts the brick on a copy of data/ (removed on Dispose) in which the given file's text is changed.</summary>
+        public static BrickHost OnChangedData(string file, Func<string, string> change)
+        {
+            string root = Path.Combine(Path.GetTempPath(), "BrickHost." + Guid.NewGuid().ToString("N"));
+            CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"), Path.Combine(root, "data"));
+            string path = Path.Combine(root, "data", file);
+            File.WriteAllText(path, change(File.ReadAllText(path)));
+            return new BrickHost(null, root);
         }
 
         /// <summary>The application root (holds data/).</summary>
@@ -111,6 +125,10 @@ namespace SystemDevice.Tests
         public void Dispose()
         {
             Kernel.Release();
+            if (Root != AppDomain.CurrentDomain.BaseDirectory)
+            {
+                Directory.Delete(Root, true);
+            }
         }
 
         /// <summary>Waits until the condition holds, at most the time given; whether it holds at the end.</summary>

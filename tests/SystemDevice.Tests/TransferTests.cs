@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Devices.Simulation;
 using ParametersManager.Valorizations.Attributes;
@@ -92,6 +94,22 @@ namespace SystemDevice.Tests
                 second.WriteParameter("HSP", "42.5");
                 host.RunAndWait("RefreshConfiguration", "FINISHED");
                 Assert.True(BrickHost.WaitUntil(() => Value(brick, second.Slot.ToString(CultureInfo.InvariantCulture), "HSP") == 42.5, 10000));
+            }
+        }
+
+        [Fact]
+        public void ATransferTheDeviceLibraryCannotStartEndsUnsuccessfullyAndGivesTheProtocolBack()
+        {
+            // A device library that ships no download or upload service
+            using (BrickHost host = BrickHost.OnChangedData(Path.Combine("SystemDeviceModule", "module.context"),
+                text => Regex.Replace(text, "<Service serviceId=\"(Up|Down)loadSystem\"[^>]*>", "")))
+            {
+                Assert.True(host.Identify(), "DeepIdentify");
+                Assert.Contains("<DownloadFinished invokeId=\"8\" success=\"False\" />", host.RunAndWait("Download <DownloadArgs invokeId=\"8\"/>", "OnDownloadFinished"));
+                Assert.Contains("<UploadFinished invokeId=\"7\" success=\"False\" />", host.RunAndWait("Upload <UploadArgs invokeId=\"7\"/>", "OnUploadFinished"));
+                // The user actions come back as the drives' lock is given back
+                Assert.True(BrickHost.WaitUntil(() => host.Protocols.LockCount == 0
+                    && Regex.Matches(host.Output, "FUNCTIONS restored").Count == Regex.Matches(host.Output, "FUNCTIONS suspended").Count, 10000));
             }
         }
 

@@ -45,7 +45,10 @@ namespace RENLAVO.SysDev.System
             systemDevice.protocolsManager.LockProtocol();
 
             // demarre la synchronisation des services asynchrone
-            systemDevice.ExecuteAsynchronousDeviceService("DownloadServiceAsync", this, invokeId);
+            if (!systemDevice.ExecuteAsynchronousDeviceService("DownloadServiceAsync", this, invokeId))
+            {
+                systemDevice.protocolsManager.ReleaseProtocolLock();
+            }
 
             // retourne le resultat de la synchro
             return new object[] { bRes };   

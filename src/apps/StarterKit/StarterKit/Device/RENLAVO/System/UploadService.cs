@@ -176,9 +176,9 @@ namespace RENLAVO.SysDev.System
                 if (bResult)
                 {
                     //  Do the upload
-                    this.LaunchUpload();
+                    bResult = this.LaunchUpload();
                 }
-                else
+                if (!bResult)
                 {
                     NotifyAsynchronousServiceExecutionFinished("", null, new object[1] { false });
                 }
@@ -197,6 +197,10 @@ namespace RENLAVO.SysDev.System
             if (success)
             {
                 success = systemDevice.ExecuteAsynchronousDeviceService("UploadSystem", this);
+                if (!success)
+                {
+                    this.systemDevice.ProtocolManager.ReleaseProtocolLock();
+                }
             }
             return success;
         }
