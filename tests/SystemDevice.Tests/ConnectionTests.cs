@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Devices.Simulation;
 using ParametersManager.Architecture;
@@ -114,7 +116,26 @@ namespace SystemDevice.Tests
                 Assert.Equal(new object[] { false }, host.Run("GoOnlineService"));
                 Assert.Contains("ERROR Warning Connect is not allowed: the drive in slot 2 does not answer.", host.Output);
                 Assert.Equal("NO", environment.GetAttribute(Synchronized).AsString());
+                // In the connect-to-device use case the checks are left to the entry into connected mode, which refuses too
+                environment.GetAttribute(States + "ApplicativeStates|ATB#CurrentUC").ChangeFromString(this, "ConnectToDevice");
+                Assert.Equal(new object[] { false }, host.Run("GoOnlineService"));
+                Assert.Equal("NO", environment.GetAttribute(Synchronized).AsString());
                 Assert.DoesNotContain("ERROR Error", host.Output);
+            }
+        }
+
+        [Fact]
+        public void WithoutAConnectionStatusInTheModelDisconnectIsLetThrough()
+        {
+            using (BrickHost host = BrickHost.OnChangedData(Path.Combine("SystemDeviceModule", "Environment.PM.xml"),
+                text => Regex.Replace(text, "<Parameter id=\"ConnexionStatus\">.*?</Parameter>", "", RegexOptions.Singleline)))
+            {
+                Assert.True(host.Identify(15000));
+                Assert.Equal(new object[] { true }, host.Run("GoOnlineService"));
+                host.RunLine("Disconnect");
+                Assert.True(BrickHost.WaitUntil(() => host.Output.Contains("FINISHED Disconnect"), 15000), host.Output);
+                Assert.Equal("NO", host.Brick.ExtraDataParametersManager.GetAttribute(Synchronized).AsString());
+                Assert.Equal(0, host.Protocols.ConnectionCount);
             }
         }
     }

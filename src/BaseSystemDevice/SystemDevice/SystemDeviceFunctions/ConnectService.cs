@@ -72,7 +72,7 @@ namespace RENLAVO.SysDev.System
                     if (!currentId.Equals(localDtmId, StringComparison.InvariantCultureIgnoreCase))
                     {
                         this.dtmSynchronizedModeAtt.ChangeFrom(this, NOTSYNCHRONIZED);
-                        this.connectedAtt.ChangeFrom(this, 0u);
+                        this.connectedAtt?.ChangeFrom(this, 0u);
                         kernel.ServicesManager.NotifyError(ErrorLevel.Warning, Resources.MESSAGE_ANOTHER_DTM_IN_SYNC_MODE);
                         this.servicesStarted=false;
                         return false;
@@ -143,11 +143,11 @@ namespace RENLAVO.SysDev.System
                 canExecuteConnect = false;
                 kernel.ServicesManager.NotifyError(ErrorLevel.Warning, Resources.DTM_IS_OFFLINE);
             }
-            if(!canExecuteConnect)
+            if(!result)
             {
+                this.synchronizedAtt.ChangeFrom(this, (uint)SynchronizedState.No);
                 if(dtmSynchronizedModeAtt != null)
                 {
-                    this.synchronizedAtt.ChangeFrom(this, (uint)SynchronizedState.No);
                     this.dtmSynchronizedModeAtt.ChangeFrom(this, NOTSYNCHRONIZED);
                 }
             }
@@ -184,55 +184,63 @@ namespace RENLAVO.SysDev.System
                 {
                     this.dtmSynchronizedModeAtt.ChangeFrom(this, SYNCHRONIZED);
                 }
-                statesSynchroFinished = false;
-                monitoringFinished = false;
-                commandFinished = false;
-                checkForDrivePresenceFinished = false;
-                scopeSynchroFinished = false;
-
-                if (!systemDevice.ExecuteAsynchronousDeviceService(STATES_SYNCHRO_SERVICE_ID, this, synchroFrequency))
+                lock(this)
                 {
-                    this.synchronizedAtt.ChangeFrom(this, (uint)SynchronizedState.No);
-                    systemDevice.FunctionManager.EnableNotifications(true);
-                    statesSynchroFinished = true;
-                    return this.servicesStarted;
-                }
+                    statesSynchroFinished = false;
+                    monitoringFinished = false;
+                    commandFinished = false;
+                    checkForDrivePresenceFinished = false;
+                    scopeSynchroFinished = false;
 
-                if (!systemDevice.ExecuteAsynchronousDeviceService(MONITORING_SYNCHRO_SERVICE_ID, this, synchroFrequency))
-                {
-                    monitoringFinished = true;
-                }
+                    if (!systemDevice.ExecuteAsynchronousDeviceService(STATES_SYNCHRO_SERVICE_ID, this, synchroFrequency))
+                    {
+                        this.kernel.ServicesManager.ExecuteInternalService(AFTER_SYNCHRO_SERVICE_ID, this.systemDevice);
+                        this.synchronizedAtt.ChangeFrom(this, (uint)SynchronizedState.No);
+                        if(this.dtmSynchronizedModeAtt != null)
+                        {
+                            this.dtmSynchronizedModeAtt.ChangeFrom(this, NOTSYNCHRONIZED);
+                        }
+                        systemDevice.FunctionManager.EnableNotifications(true);
+                        statesSynchroFinished = true;
+                        return this.servicesStarted;
+                    }
+                    this.systemDevice.protocolsManager.LockProtocol();
 
-                if (this.launchCommand)
-                {
-                    if (!systemDevice.ExecuteAsynchronousDeviceService(COMMAND_SYNCHRO_SERVICE_ID, this, 1000))
+                    if (!systemDevice.ExecuteAsynchronousDeviceService(MONITORING_SYNCHRO_SERVICE_ID, this, synchroFrequency))
+                    {
+                        monitoringFinished = true;
+                    }
+
+                    if (this.launchCommand)
+                    {
+                        if (!systemDevice.ExecuteAsynchronousDeviceService(COMMAND_SYNCHRO_SERVICE_ID, this, 1000))
+                        {
+                            commandFinished = true;
+                        }
+                    }
+                    else
                     {
                         commandFinished = true;
                     }
-                }
-                else
-                {
-                    commandFinished = true;
-                }
 
-                if (!systemDevice.ExecuteAsynchronousDeviceService(CHECK_FOR_DRIVE_PRESENCE_SERVICE_ID, this))
-                {
-                    checkForDrivePresenceFinished = true;
-                }
+                    if (!systemDevice.ExecuteAsynchronousDeviceService(CHECK_FOR_DRIVE_PRESENCE_SERVICE_ID, this))
+                    {
+                        checkForDrivePresenceFinished = true;
+                    }
 
-                if (systemDevice.ScopeSupported)
-                {
-                    if (!systemDevice.ExecuteAsynchronousDeviceService(SCOPE_SYNCHRO_SERVICE_ID, this, synchroFrequency))
+                    if (systemDevice.ScopeSupported)
+                    {
+                        if (!systemDevice.ExecuteAsynchronousDeviceService(SCOPE_SYNCHRO_SERVICE_ID, this, synchroFrequency))
+                        {
+                            scopeSynchroFinished = true;
+                        }
+                    }
+                    else
                     {
                         scopeSynchroFinished = true;
                     }
+                    servicesStarted = true;
                 }
-                else
-                {
-                    scopeSynchroFinished = true;
-                }
-                servicesStarted = true;
-                this.systemDevice.protocolsManager.LockProtocol();
                 systemDevice.FunctionManager.EnableNotifications(true);
             }
             return servicesStarted;

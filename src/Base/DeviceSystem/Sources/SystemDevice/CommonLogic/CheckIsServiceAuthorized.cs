@@ -201,7 +201,7 @@ namespace RENLAVO.SysDev.System
             {
                 case "Disconnect":
                     //If Deconnexion, check if the command is active
-                    if (connectedAtt.AsString() == "ONLINE")
+                    if (connectedAtt != null && connectedAtt.AsString() == "ONLINE")
                     {
                         if (isCommandPanelActive.AsBoolean() || isControlPanelActive.AsBoolean())
                         {
