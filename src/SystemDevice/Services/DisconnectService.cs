@@ -35,6 +35,7 @@ namespace RENLAVO.SysDev.System
 
         public override bool BeforeRun(params object[] arguments)
         {
+            synchroFinished?.Close();
             synchroFinished = new ManualResetEvent(false);
             servicesEnded = false;
             syncrhroAtt = systemDevice.extraDataParametersManager.GetAttribute(SYNCHRO_ATT_PATH);
@@ -99,6 +100,11 @@ namespace RENLAVO.SysDev.System
                     WaitHandle[] events = syncEvents.ToArray();
                     WaitHandle.WaitAll(events);
                 }
+                stateEvent.Close();
+                scopeEvent.Close();
+                monitoringEvent.Close();
+                commandEvent.Close();
+                checkForDrivePresenceEvent.Close();
 
                 bool timeout = false;
 

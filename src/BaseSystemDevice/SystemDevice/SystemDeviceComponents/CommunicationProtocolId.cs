@@ -45,7 +45,7 @@ namespace RENLAVO.SysDev.System
                 {
                     if(dataItemReader.NodeType == XmlNodeType.Element)
                     {
-                        string tempStringDataTagName = dataItemReader.Prefix + ":" + DataElement;
+                        string tempStringDataTagName = dataItemReader.Prefix.Length > 0 ? dataItemReader.Prefix + ":" + DataElement : DataElement;
                         if(dataItemReader.Name.Equals(tempStringDataTagName) && dataItemReader.AttributeCount > 0)
                         {
                             Data = dataItemReader.GetAttribute(stringAttribute);

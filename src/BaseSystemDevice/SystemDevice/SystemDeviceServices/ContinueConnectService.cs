@@ -51,6 +51,11 @@ namespace RENLAVO.SysDev.System
                 WaitHandle[] waitHandles = events.ToArray();
                 WaitHandle.WaitAll(waitHandles);
             }
+            syncroEvent.Close();
+            monitoringEvent.Close();
+            commandEvent.Close();
+            scopeEvent.Close();
+            checkForDriveEvent.Close();
             return new object[] { true };
         }
 

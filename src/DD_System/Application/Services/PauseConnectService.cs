@@ -63,6 +63,11 @@ namespace RENLAVO.SysDev.System
                 WaitHandle[] _waitHandles = eventlist.ToArray();
                 WaitHandle.WaitAll(_waitHandles);
             }
+            stateSynchroEvent.Close();
+            monitoringEvent.Close();
+            commandSynchroEvent.Close();
+            scopeSynchroEvent.Close();
+            checkForDrivePresenceEvent.Close();
 
             servicesPaused = true;
             return new object[] { servicesPaused };

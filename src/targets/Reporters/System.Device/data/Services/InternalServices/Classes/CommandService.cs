@@ -874,6 +874,8 @@ namespace RENLAVO.SysDev.System
 					{
 						kernel.ServicesManager.NotifyError(ErrorLevel.Error, notificationMessage);
 					}
+
+					ChangeWaitTime(_DefaultWaitTime);
 				}
 			}
 			else
@@ -1056,7 +1058,7 @@ namespace RENLAVO.SysDev.System
 
 								if (isDisconnectCommand == true || wantQuit)
 								{
-									if (DoDisconnect(false) || wantQuit)
+									if (DoDisconnect(wantQuit) || wantQuit)
 									{
 										commandState = CommandStateIds.Inactive;
 
@@ -1515,7 +1517,7 @@ namespace RENLAVO.SysDev.System
 		{
 			bool result = ExecuteDisconnectCommandService();
 
-			if (result == true)
+			if (result == true || forceCommand == true)
 			{
 				connectedStateDataComponent.SetValue(this, false);
 				notConnectedStateDataComponent.SetValue(this, true);
@@ -1739,6 +1741,8 @@ namespace RENLAVO.SysDev.System
 							executionResult = true;
 						}
 					}
+
+					serviceReturnXmlReader.Close();
 				}
 				else
 				{
