@@ -112,7 +112,7 @@ namespace RENLAVO.SysDev.System
             document.LoadXml(buffer);
 
             String formatId;
-            String formatAttr = document.DocumentElement.Attributes[EXPORT_FORMATID_ARGS].Value;
+            String formatAttr = document.DocumentElement.GetAttribute(EXPORT_FORMATID_ARGS);
             if (!string.IsNullOrEmpty(formatAttr))
             {
                 formatId = formatAttr;

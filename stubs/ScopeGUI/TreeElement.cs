@@ -52,6 +52,21 @@ namespace ScopeGUI.tools
             }
         }
 
+        /// <summary>Keys of the children, in the order they were added.</summary>
+        public IList<string> ChildKeys
+        {
+            get { return Snapshot().ConvertAll(c => c.Key); }
+        }
+
+        /// <summary>Removes the child added under the key, if any.</summary>
+        public void RemoveChild(string ident)
+        {
+            lock (childrenLock)
+            {
+                children.RemoveAll(c => c.Key == ident);
+            }
+        }
+
         /// <summary>Removes every child.</summary>
         public void RemoveAllChilds()
         {

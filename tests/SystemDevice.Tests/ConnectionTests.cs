@@ -4,6 +4,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Devices.Simulation;
 using ParametersManager.Architecture;
+using ParametersManager.Valorizations.Attributes;
 using RENLAVO.SysDev.Architecture;
 using RENLAVO.SysDev.Properties;
 using Xunit;
@@ -87,6 +88,23 @@ namespace SystemDevice.Tests
                 Thread.Sleep(500);
                 Assert.Equal(1, host.Protocols.LockCount);
                 Assert.DoesNotContain("ERROR", host.Output);
+            }
+        }
+
+        [Fact]
+        public void AConfigurationEditedWhileConnectedMarksTheEditing()
+        {
+            // data/ whose drives' Settings configuration has an editing attribute
+            using (BrickHost host = BrickHost.OnChangedData(Path.Combine("RD100", "Device.PM.xml"), text => text.Replace("<Configuration id=\"Settings\">",
+                "<Configuration id=\"Settings\"><Attribute id=\"editing\" type=\"Boolean\" default=\"false\"/>")))
+            {
+                Assert.True(host.Identify(15000));
+                Assert.Equal(new object[] { true }, host.Run("GoOnlineService"));
+                IAttribute editing = host.Brick.SubDevices["1"].ParametersManager.GetAttribute("MDL#DeviceParameters|CFG#Settings|ATB#editing");
+                editing.ChangeFrom(this, true);
+                Assert.Equal("true", host.Brick.ExtraDataParametersManager.GetAttribute(States + "ApplicativeStates|ATB#IsEditing").AsString());
+                editing.ChangeFrom(this, false);
+                host.RunAndWait("Disconnect");
             }
         }
 

@@ -47,6 +47,32 @@ namespace SystemDevice.Tests
         }
 
         [Fact]
+        public void ADrivesSubDeviceIsExportedInsideItAndItsSettingsAreNotImportedIntoTheDrive()
+        {
+            string file;
+            using (BrickHost host = new BrickHost())
+            {
+                host.Identify();
+                IDeviceBrick second = host.Brick.SubDevices["2"];
+                second.ParametersManager.GetAttribute(Settings + "ACC|ATB#Value").ChangeFromString(this, "4.5");
+                host.Brick.SetSubDevice(null, second.DeviceId, null);
+                host.Brick.SubDevices["1"].SetSubDevice("2", second.DeviceId, second);
+                XmlDocument answer = new XmlDocument();
+                answer.LoadXml((string)host.Execute("Export", "<ExportArg formatId=\"Loader\"/>")[0]);
+                Assert.Equal("True", answer.DocumentElement.GetAttribute("success"));
+                Assert.Equal("342E35", answer.SelectSingleNode("//Device[@DeviceID='DEV#1']/Device[@DeviceID='DEV#2']//Data").InnerText);
+                file = answer.DocumentElement.InnerXml;
+            }
+
+            // The new project has no sub-device in the drive: the file's one is skipped
+            using (BrickHost host = new BrickHost())
+            {
+                Assert.Equal("<ImportRet success=\"True\" />", host.Execute("Import", "<ImportArg formatId=\"Loader\">" + file + "</ImportArg>")[0]);
+                Assert.Equal("1 DEV#1 RD100 3 3 50", Topology(host.Brick));
+            }
+        }
+
+        [Fact]
         public void AFileWithADriveTypeNoModuleLoadsIsRejectedAndChangesNothing()
         {
             using (BrickHost host = new BrickHost())
@@ -70,6 +96,9 @@ namespace SystemDevice.Tests
                 Assert.Equal("<ImportRet success=\"False\" />", host.Execute("Import", "not xml")[0]);
                 Assert.Equal(2, host.Output.Split('\n').Count(l => l.StartsWith("DIALOG MessageBox Error")));
                 Assert.Equal("<ExportRet success=\"False\" />", host.Execute("Export", "<ExportArg formatId=\"Other\"/>")[0]);
+                // An export buffer naming no format has the default one
+                Assert.Equal("DefaultFormat", typeof(SystemDeviceBrick).Assembly.GetType("RENLAVO.SysDev.System.GetImportExportFormat")
+                    .GetMethod("GetExportFormat").Invoke(null, new object[] { "<ExportArg/>" }));
             }
         }
 

@@ -5,6 +5,7 @@ using ArchitectureLayer.Services;
 using Devices.Simulation;
 using RENLAVO.SysDev.Architecture;
 using RENLAVO.SysDev.System;
+using ScopeGUI.tools;
 using Xunit;
 
 namespace SystemDevice.Tests
@@ -52,6 +53,7 @@ namespace SystemDevice.Tests
                 Assert.Equal(new[] { "1", "3" }, brick.SubDevices.Keys.OrderBy(k => k));
                 Assert.Same(first, brick.SubDevices["1"]);
                 Assert.Null(host.Kernel.ElementsProvider.GetElement("Domain#DEV#2"));
+                Assert.Equal(new[] { "DEV#1", "DEV#3" }, ((TreeElement)brick.DevicePMTree).ChildKeys.OrderBy(k => k));
                 Assert.Equal("Before {DEV#2=data\\RD100} {DEV#3=data\\RD100}", recorder.Calls[0]);
                 Assert.Equal(2, applied);
                 Assert.DoesNotContain("ERROR", host.Output);

@@ -1688,8 +1688,8 @@ namespace RENLAVO.SysDev.Architecture
             {
                 isEditing.ChangeFrom(this, v);
             }
-            IParameter p = (IParameter)attribute.Parent;
-            if (systemDevice.IsInSynchroMode)
+            IParameter p = attribute.Parent as IParameter;
+            if (systemDevice.IsInSynchroMode && p != null)
             {
                 lock (editLock)
                 {
@@ -2101,18 +2101,7 @@ namespace RENLAVO.SysDev.Architecture
         {
             if (devicePMTree != null)
             {
-                string efulIdent = string.Empty;
-                if (SlotId != null)
-                {
-                    efulIdent += SlotId;
-                }
-                efulIdent += ",";
-                efulIdent += deviceId;
-
-                if (parentDevice != null)
-                {
-                    parentDevice.RemoveChildPMTree(efulIdent);
-                }
+                devicePMTree.RemoveChild(ident);
             }
         }
 

@@ -84,7 +84,7 @@ namespace RENLAVO.SysDev.Device
 
                 foreach (IDeviceBrick subDevice in deviceBrick.SubDevices.Values)
                 {
-                    object[] result = subDevice.ExecuteSynchronousDeviceService(_ServiceId);
+                    object[] result = subDevice.ExecuteSynchronousDeviceService(_ServiceId, writer, compatibilityData);
                     exportResult = exportResult && ((bool)result[0]);
                 }
             }

@@ -62,6 +62,7 @@ namespace RENLAVO.SysDev.Device
             XmlReader reader = ((XmlReader)arguments[0]);
 
             bool importResult = true;
+            bool deviceNodeRead = false;
 
             while (reader.Read())
             {
@@ -75,6 +76,12 @@ namespace RENLAVO.SysDev.Device
                         {
                             importResult = importResult && CallImportDeviceLoaderDataOnSubDevice(currentDevice, reader.ReadSubtree());
                         }
+                        else if (deviceNodeRead)
+                        {
+                            //skip a device that is neither this one nor one of its sub-devices
+                            reader.ReadSubtree().Close();
+                        }
+                        deviceNodeRead = true;
                     }
                     else if (reader.Name == _DeviceConfigurationSlot && !reader.IsEmptyElement)
                     {
