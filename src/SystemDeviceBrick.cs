@@ -642,8 +642,8 @@ namespace RENLAVO.SysDev.Architecture
 
 					if (kernel != null && kernel.FilesManager.DataFolderZipped)
 					{
-						string fullpath = kernel.GetFullAbsoluteDataPath(null, pmFolderPath);
-						exists = File.Exists(fullpath.Remove(fullpath.IndexOf("data") + 4).Replace("data", "data.zip"));
+						string fullpath = kernel.GetFullAbsoluteDataPath(null, "data.zip");
+						exists = File.Exists(fullpath);
 					}
 					else
 					{
@@ -693,8 +693,8 @@ namespace RENLAVO.SysDev.Architecture
 
 					if (kernel != null && kernel.FilesManager.DataFolderZipped)
 					{
-						string fullpath = kernel.GetFullAbsoluteDataPath(null, deFolderPath);
-						exists = File.Exists(fullpath.Remove(fullpath.IndexOf("data") + 4).Replace("data", "data.zip"));
+						string fullpath = kernel.GetFullAbsoluteDataPath(null, "data.zip");
+						exists = File.Exists(fullpath);
 					}
 					else
 					{
@@ -1287,6 +1287,7 @@ namespace RENLAVO.SysDev.Architecture
 				form.Size = testPanel.Size;
 				form.Controls.Add(testPanel);
 				form.ShowDialog();
+				form.Dispose();
 			}
 
 			if (hasError)
@@ -1475,6 +1476,10 @@ namespace RENLAVO.SysDev.Architecture
 						UserLevelValue = UserLevel.APPLICATIVE_OBSERVER_ON_ACCESIT;
 					}
 					break;
+			}
+			if (UserLevelValue != UserLevel.APPLICATIVE_OBSERVER_ON_ACCESIT)
+			{
+				this.functionManager.EnableFunctions(new string[] { "EditTopologyDialog" });
 			}
 			kernel.UserLevel = UserLevelValue;
 		}

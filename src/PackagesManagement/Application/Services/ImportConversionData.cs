@@ -97,8 +97,10 @@ namespace RENLAVO.SysDev.System
 
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    kernel.ServicesManager.NotifyError(ErrorLevel.Severe, "Unable to convert the saved model: " + ex.Message);
+                    return;
                 }
                 systemDevice.deviceConversionPMPort.LoadModelFromResource(xmlOutputString.ToString(), null);
         }
@@ -187,7 +189,7 @@ namespace RENLAVO.SysDev.System
             }
             catch
             {
-                kernel.ServicesManager.NotifyError(ErrorLevel.Severe, "Unable to launch the service 'DeviceConversion.SetTopology': " + objArray.ToString());
+                kernel.ServicesManager.NotifyError(ErrorLevel.Severe, "Unable to launch the service 'DeviceConversion.SetTopology': " + objArray);
                 result = false;
             }
             return result;
@@ -209,7 +211,7 @@ namespace RENLAVO.SysDev.System
             }
             catch
             {
-                kernel.ServicesManager.NotifyError(ErrorLevel.Severe, "Unable to launch the service 'DeviceConversion.BeforeSystemConvert': " + objArray.ToString());
+                kernel.ServicesManager.NotifyError(ErrorLevel.Severe, "Unable to launch the service 'DeviceConversion.BeforeSystemConvert': " + objArray);
                 result = false;
             }
             return result;
@@ -230,7 +232,7 @@ namespace RENLAVO.SysDev.System
             }
             catch
             {
-                kernel.ServicesManager.NotifyError(ErrorLevel.Severe, "Unable to launch the service 'DeviceConversion.SystemConvert': " + objArray.ToString());
+                kernel.ServicesManager.NotifyError(ErrorLevel.Severe, "Unable to launch the service 'DeviceConversion.SystemConvert': " + objArray);
                 result = false;
             }
             return result;
@@ -252,7 +254,7 @@ namespace RENLAVO.SysDev.System
             }
             catch
             {
-                kernel.ServicesManager.NotifyError(ErrorLevel.Severe, "Unable to launch the service 'DeviceConversion.AfterSystemConvert': " + objArray.ToString());
+                kernel.ServicesManager.NotifyError(ErrorLevel.Severe, "Unable to launch the service 'DeviceConversion.AfterSystemConvert': " + objArray);
                 result = false;
             }
             return result;
@@ -267,23 +269,27 @@ namespace RENLAVO.SysDev.System
             if (storedData != null)
             {
                 systemDevice.LoadConversionModule();
-
-                LoadParameterModels();
-
-                systemDevice.PrepareForEditTopology(true);
-                result = SetTopology();
-                if (result)
+                try
                 {
-                    systemDevice.ApplyTopology(true);
-                    result = BeforeSystemConvert();
+                    LoadParameterModels();
+
+                    systemDevice.PrepareForEditTopology(true);
+                    result = SetTopology();
                     if (result)
                     {
-                        result = SystemConvert();
-                        result = AfterSystemConvert() && result;
+                        systemDevice.ApplyTopology(true);
+                        result = BeforeSystemConvert();
+                        if (result)
+                        {
+                            result = SystemConvert();
+                            result = AfterSystemConvert() && result;
+                        }
                     }
                 }
-
-                systemDevice.UnloadConversionModule();
+                finally
+                {
+                    systemDevice.UnloadConversionModule();
+                }
             }
             else
             {
@@ -317,7 +323,7 @@ namespace RENLAVO.SysDev.System
                                 guidTargetApplicationType = new Guid(IdName.Value);
                             zippedDataNode = zippedDataNode.NextSibling;
                         }
-                        if (zippedDataNode != null && zippedDataNode.Name == _SourceDTMInformation)
+                        if (zippedDataNode != null && zippedDataNode.Name == _SourceDTMInformation && zippedDataNode.HasChildNodes)
                         {
                             if (zippedDataNode.FirstChild.Name == "ZippedSavedData")
                             {
@@ -331,7 +337,7 @@ namespace RENLAVO.SysDev.System
                     }
                 }
             }
-            catch (XmlException ex)
+            catch (Exception ex) when (ex is XmlException || ex is FormatException)
             {
                 kernel.ServicesManager.NotifyError(ErrorLevel.Severe, ex.Message + '\t' + "BUFFER TO IMPORT: " + _buffer);
             }

@@ -1589,7 +1589,7 @@ namespace RENLAVO.SysDev.Architecture
                 if (kernel != null)
                 {
                     content = kernel.FilesManager.BuildStringReader(helpParametersManagerModelFiles[0]);
-                    helpProviderData = kernel.FilesManager.BuildStringReader(helpProviderFiles[0]);
+                    helpProviderData = helpProviderFiles.Count > 0 ? kernel.FilesManager.BuildStringReader(helpProviderFiles[0]) : null;
                 }
                 HelpManager.RegisterHelp(this, content, helpProviderData);
                 TimeSpan timeSpan = DateTime.Now - chrono;
@@ -2168,7 +2168,7 @@ namespace RENLAVO.SysDev.Architecture
                     );
                     functionServiceAssemblyPathes.AddRange(tempoDico[_ContextXmlFileFunctionServiceAssemblyPathAttributeName]);
 
-                    foreach (XmlElement mappingElement in ((XmlElement)elementContext.SelectSingleNode("Mappings")).ChildNodes)
+                    foreach (XmlElement mappingElement in ((XmlElement)elementContext.SelectSingleNode("Mappings")).SelectNodes("*"))
                     {
                         string functionModel = mappingElement.GetAttribute("functionModelId");
                         string serviceId = mappingElement.GetAttribute("serviceId");

@@ -215,7 +215,7 @@ namespace RENLAVO.SysDev.DeviceServices
 
             Dictionary<string, string> currentProtocolServices = new Dictionary<string, string>();
 
-            foreach (XmlNode protocolServiceNode in protocolServices.ChildNodes)
+            foreach (XmlNode protocolServiceNode in protocolServices.SelectNodes("*"))
             {
                 serviceId = protocolServiceNode.Attributes["serviceId"].Value;
                 assemblyPath = protocolServiceNode.Attributes["assemblyPath"].Value;
@@ -235,7 +235,7 @@ namespace RENLAVO.SysDev.DeviceServices
             Dictionary<string, List<string>> servicesByAssemblies = new Dictionary<string, List<string>>();
             List<string> listOfServiceForAssembly;
 
-            foreach (XmlNode notProtocolNode in notProtocols.ChildNodes)
+            foreach (XmlNode notProtocolNode in notProtocols.SelectNodes("*"))
             {
                 serviceId = notProtocolNode.Attributes["serviceId"].Value;
                 assemblyPath = notProtocolNode.Attributes["assemblyPath"].Value;
