@@ -143,7 +143,7 @@ namespace SystemDevice.Tests
         }
 
         /// <summary>Copies a folder with its files and sub-folders (a data/ of its own for a kernel started on it).</summary>
-        public static void CopyFolder(string source, string target)
+        private static void CopyFolder(string source, string target)
         {
             Directory.CreateDirectory(target);
             foreach (string file in Directory.GetFiles(source))

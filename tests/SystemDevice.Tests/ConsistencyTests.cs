@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using ArchitectureLayer.Architecture;
@@ -66,31 +65,15 @@ namespace SystemDevice.Tests
         /// <summary>Starts the host on a copy of data/ whose PS3DB.xml holds the given keys and runs the check.</summary>
         private static Outcome CheckWith(string ps3DatabaseKeys)
         {
-            string root = Path.Combine(Path.GetTempPath(), "ConsistencyTests." + Guid.NewGuid().ToString("N"));
-            try
+            using (BrickHost host = BrickHost.OnChangedData("PS3DB.xml", text => "<PS3DB>" + ps3DatabaseKeys + "</PS3DB>"))
             {
-                BrickHost.CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"), Path.Combine(root, "data"));
-                File.WriteAllText(Path.Combine(root, "data", "PS3DB.xml"), "<PS3DB>" + ps3DatabaseKeys + "</PS3DB>");
-                StringWriter output = new StringWriter();
-                Kernel kernel = SystemDeviceHost.Program.Start(root, null, TextWriter.Synchronized(output));
-                try
-                {
-                    Outcome outcome = new Outcome();
-                    outcome.Result = Check(kernel, out outcome.DialogText);
-                    outcome.ConsistencyError = ConsistencyError(kernel);
-                    outcome.Functions = (string)kernel.ServicesManager.ExecuteInternalService(
-                        "GetFunctions", new object[] { "<GetFunctionsArgs operationPhase=\"\"/>" })[0];
-                    outcome.Output = output.ToString();
-                    return outcome;
-                }
-                finally
-                {
-                    kernel.Release();
-                }
-            }
-            finally
-            {
-                Directory.Delete(root, true);
+                Outcome outcome = new Outcome();
+                outcome.Result = Check(host.Kernel, out outcome.DialogText);
+                outcome.ConsistencyError = ConsistencyError(host.Kernel);
+                outcome.Functions = (string)host.Kernel.ServicesManager.ExecuteInternalService(
+                    "GetFunctions", new object[] { "<GetFunctionsArgs operationPhase=\"\"/>" })[0];
+                outcome.Output = host.Output;
+                return outcome;
             }
         }
 

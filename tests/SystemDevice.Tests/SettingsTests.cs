@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using ArchitectureLayer.Architecture;
 using ArchitectureLayer.Languages;
@@ -122,29 +121,14 @@ namespace SystemDevice.Tests
         [Fact]
         public void DomainInformationsOtherThanTheDefaultsReachTheEnvironment()
         {
-            string root = Path.Combine(Path.GetTempPath(), "SettingsTests." + Guid.NewGuid().ToString("N"));
-            try
+            using (BrickHost host = BrickHost.OnChangedData("Informations.xml", text =>
+                "<Informations><Domain id=\"FDT\"><Information id=\"IsPS3Fdt\" value=\"true\"/>" +
+                "<Information id=\"Show/Hide identification area\" value=\"false\"/></Domain></Informations>"))
             {
-                BrickHost.CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"), Path.Combine(root, "data"));
-                File.WriteAllText(Path.Combine(root, "data", "Informations.xml"),
-                    "<Informations><Domain id=\"FDT\"><Information id=\"IsPS3Fdt\" value=\"true\"/>" +
-                    "<Information id=\"Show/Hide identification area\" value=\"false\"/></Domain></Informations>");
-                Kernel kernel = SystemDeviceHost.Program.Start(root, null, TextWriter.Null);
-                try
-                {
-                    IParametersManagerPort environment = EnvironmentPM(kernel);
-                    Assert.True(environment.GetAttribute(ApplicativeStates + "ATB#IsPS3Fdt").AsBoolean());
-                    Assert.False(environment.GetAttribute(ApplicativeStates + "ATB#ShowHideIdentificationArea").AsBoolean());
-                    Assert.Equal("", environment.GetAttribute(ApplicativeStates + "PRM#FdtToolIdentification|ATB#Name").AsString());
-                }
-                finally
-                {
-                    kernel.Release();
-                }
-            }
-            finally
-            {
-                Directory.Delete(root, true);
+                IParametersManagerPort environment = EnvironmentPM(host.Kernel);
+                Assert.True(environment.GetAttribute(ApplicativeStates + "ATB#IsPS3Fdt").AsBoolean());
+                Assert.False(environment.GetAttribute(ApplicativeStates + "ATB#ShowHideIdentificationArea").AsBoolean());
+                Assert.Equal("", environment.GetAttribute(ApplicativeStates + "PRM#FdtToolIdentification|ATB#Name").AsString());
             }
         }
 
