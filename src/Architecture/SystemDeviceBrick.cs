@@ -1109,7 +1109,7 @@ namespace RENLAVO.SysDev.Architecture
 				this.devicePMTree.SetElement(childDeviceTum, this.parametersManager);
 				if (null != this.devicesPMPort)
 				{
-					this.devicesPMPort.SetDevicesPM(this.devicePMTree as ITreeElement);
+					this.devicesPMPort.SetDevicesPM(this.devicePMTree);
 				}
 			}
 		}
@@ -2786,13 +2786,13 @@ namespace RENLAVO.SysDev.Architecture
 			string valueInCurrent = string.Empty;
 			if (deviceModulesListOfStrings.Count > 0)
 			{
-				valueInCurrent = ((ListTemplateAttribute<string>)deviceModulesListOfStrings).GetItem(0);
+				valueInCurrent = deviceModulesListOfStrings.GetItem(0);
 			}
 			ListOfStringsAttribute deviceModulesListOfStringsNew = (ListOfStringsAttribute)newConfig.GetAttribute("DeviceModuleToLoad");
 			string valueInNew = string.Empty;
 			if (deviceModulesListOfStringsNew.Count > 0)
 			{
-				valueInNew = ((ListTemplateAttribute<string>)deviceModulesListOfStringsNew).GetItem(0);
+				valueInNew = deviceModulesListOfStringsNew.GetItem(0);
 			}
 
 			if (!valueInCurrent.Equals(valueInNew))
@@ -2819,9 +2819,9 @@ namespace RENLAVO.SysDev.Architecture
 			ListOfStringsAttribute addititionalModulesInNew = newConfig.GetAttribute("AdditionalModulesToLoad") as ListOfStringsAttribute;
 
 			// Current additional modules id
-			foreach (string additionalModuleInCurrRef in ((ListTemplateAttribute<string>)addititionalModulesInCurrent).Value)
+			foreach (string additionalModuleInCurrRef in addititionalModulesInCurrent.Value)
 			{
-				if (!((ListTemplateAttribute<string>)addititionalModulesInNew).Contains(additionalModuleInCurrRef))
+				if (!addititionalModulesInNew.Contains(additionalModuleInCurrRef))
 				{
 					// Make path
 					string additionalModuleFullId = _BuilAddModulePath(devicePath, additionalModuleInCurrRef);
@@ -2834,9 +2834,9 @@ namespace RENLAVO.SysDev.Architecture
 			}
 
 			// New additional modules id
-			foreach (string additionalModuleInNewRef in ((ListTemplateAttribute<string>)addititionalModulesInNew).Value)
+			foreach (string additionalModuleInNewRef in addititionalModulesInNew.Value)
 			{
-				if (!((ListTemplateAttribute<string>)addititionalModulesInCurrent).Contains(additionalModuleInNewRef))
+				if (!addititionalModulesInCurrent.Contains(additionalModuleInNewRef))
 				{
 					// Make path
 					string additionalModuleFullId = _BuilAddModulePath(devicePath, additionalModuleInNewRef);
