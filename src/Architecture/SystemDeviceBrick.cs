@@ -1099,14 +1099,14 @@ namespace RENLAVO.SysDev.Architecture
 		{
 			if (this.parametersManager != null)
 			{
-				string childDeviceTum = string.Empty;
+				string ident = string.Empty;
 				if (this.SlotId != null)
 				{
-					childDeviceTum = this.SlotId;
+					ident = this.SlotId;
 				}
-				childDeviceTum += ",";
-				childDeviceTum += this.deviceId;
-				this.devicePMTree.SetElement(childDeviceTum, this.parametersManager);
+				ident += ",";
+				ident += this.deviceId;
+				this.devicePMTree.SetElement(ident, this.parametersManager);
 				if (null != this.devicesPMPort)
 				{
 					this.devicesPMPort.SetDevicesPM(this.devicePMTree);
@@ -1282,10 +1282,10 @@ namespace RENLAVO.SysDev.Architecture
 				consistencyError.ChangeFromString(this, errorMessage.ToString());
 
 				Form form = new Form();
-				ErrorDialogPanel testPanel = new ErrorDialogPanel(errorMessage.ToString(), form);
-				testPanel.Dock = DockStyle.Fill;
-				form.Size = testPanel.Size;
-				form.Controls.Add(testPanel);
+				ErrorDialogPanel errorDialogPanel = new ErrorDialogPanel(errorMessage.ToString(), form);
+				errorDialogPanel.Dock = DockStyle.Fill;
+				form.Size = errorDialogPanel.Size;
+				form.Controls.Add(errorDialogPanel);
 				form.ShowDialog();
 				form.Dispose();
 			}
@@ -1782,7 +1782,7 @@ namespace RENLAVO.SysDev.Architecture
 			//            nothing to do with the original so the final serialized Document is kind of 
 			//            the device instance serialized DocumentElement & ModuleData elements
 			XmlDocument savedModulesData = null;
-			XmlDocument savedModulesData2 = null;
+			XmlDocument tempFileModulesData = null;
 
 			string tag = string.Empty;
 			// Save current Topology data to ensure knowing exactly current state
@@ -1820,9 +1820,9 @@ namespace RENLAVO.SysDev.Architecture
 						tempfileStream.Close();
 					}
 
-					savedModulesData2 = new XmlDocument();
-					savedModulesData2.XmlResolver = null;
-					savedModulesData2.Load(tempFilePath);
+					tempFileModulesData = new XmlDocument();
+					tempFileModulesData.XmlResolver = null;
+					tempFileModulesData.Load(tempFilePath);
 				}
 			}
 
@@ -1902,11 +1902,11 @@ namespace RENLAVO.SysDev.Architecture
 					}
 					else if (this.ModeChangingBetweenStandardAndExpert)
 					{
-						if (savedModulesData2 != null)
+						if (tempFileModulesData != null)
 						{
 							// Create the device module & additional module instances
 							//  but restore their data first
-							string innerXml = savedModulesData2.DocumentElement.InnerXml;
+							string innerXml = tempFileModulesData.DocumentElement.InnerXml;
 							XmlDocument xmlDocument = new XmlDocument() { InnerXml = CommonTools.IO.FilesManager.Decompress(innerXml) };
 							this.kernel.ModulesManager.LoadModulesData(xmlDocument);
 							initializeDevice = false;
