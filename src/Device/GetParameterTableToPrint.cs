@@ -205,7 +205,7 @@ namespace RENLAVO.SysDev.Device
 
                             if (extendedAttribute == null)
                             {
-                                if ((object)columnSetting == (object)m_tableSetting.ColumnSettings[0])
+                                if (columnSetting == m_tableSetting.ColumnSettings[0])
                                 {
                                     xmlWriter.WriteAttributeString(_XMLELEMENTATTRIB_VALUE, param.Id);
                                 }
@@ -359,7 +359,7 @@ namespace RENLAVO.SysDev.Device
                     //si extendedGroupNameAttrib est différent de nul on recupère la valeur d'attribut
                     if (extendedGroupNameAttrib != null)
                     {
-                        elementTitle = extendedGroupNameAttrib.AsDisplayedValue() as string;
+                        elementTitle = extendedGroupNameAttrib.AsDisplayedValue();
                     }
                 }
                 else
@@ -373,7 +373,7 @@ namespace RENLAVO.SysDev.Device
 
                     if (extendedGroupNameAttrib != null)
                     {
-                        elementTitle = extendedGroupNameAttrib.AsDisplayedValue() as string;
+                        elementTitle = extendedGroupNameAttrib.AsDisplayedValue();
                     }
                 }
 
@@ -699,7 +699,7 @@ namespace RENLAVO.SysDev.Device
                 
                 List<ColumnSetting> columnSettings = new List<ColumnSetting>();
 
-                if ((object)x == (object)y)
+                if (x == y)
                 {
                     result = 0; // Same object
                 }
@@ -728,8 +728,8 @@ namespace RENLAVO.SysDev.Device
                             colSetting.StyleType == ExtGUILibrary.Common.StyleDefinitionSetting.eStyleType.Bitmap &&
                             colSetting.StyleElementType == ExtGUILibrary.Common.eElementType.Attribute)
                         {
-                            IAttribute xStyleAttrib = ((IExtendedAttribute)xAttrib)?.GetProperty(colSetting.StyleElementName) as IAttribute;
-                            IAttribute yStyleAttrib = ((IExtendedAttribute)yAttrib)?.GetProperty(colSetting.StyleElementName) as IAttribute;
+                            IAttribute xStyleAttrib = ((IExtendedAttribute)xAttrib)?.GetProperty(colSetting.StyleElementName);
+                            IAttribute yStyleAttrib = ((IExtendedAttribute)yAttrib)?.GetProperty(colSetting.StyleElementName);
                             if (xStyleAttrib != null && yStyleAttrib != null)
                             {
                                 xAttrib = xStyleAttrib;
