@@ -29,7 +29,7 @@ namespace RENLAVO.SysDev.Device
                 {
                     return null;
                 }
-                return new IParameterComparer(m_tableSetting, kernel.ServicesManager.ExecuteInternalService);
+                return new SortedColumnsParameterComparer(m_tableSetting, kernel.ServicesManager.ExecuteInternalService);
             }
         }
 

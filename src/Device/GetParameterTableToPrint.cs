@@ -668,8 +668,8 @@ namespace RENLAVO.SysDev.Device
         }
         #endregion
 
-        #region class IColumnSettingComparer
-        private class IColumnSettingComparer : Comparer<ColumnSetting>
+        #region class ColumnSettingComparer
+        private class ColumnSettingComparer : Comparer<ColumnSetting>
         {
             public override int Compare(ColumnSetting x, ColumnSetting y)
             {
@@ -678,15 +678,15 @@ namespace RENLAVO.SysDev.Device
         }
         #endregion
 
-        #region class IParameterComparer
+        #region class SortedColumnsParameterComparer
         public delegate object[] ServicesManagerExecuteInternalService(string serviceId, params object[] arguments);
         
-        protected class IParameterComparer : Comparer<IParameter>
+        protected class SortedColumnsParameterComparer : Comparer<IParameter>
         {
             private PSGridSetting m_tableSetting;
             private ServicesManagerExecuteInternalService m_executeInternalService;
 
-            public IParameterComparer(PSGridSetting tableSetting, ServicesManagerExecuteInternalService executeInternalService)
+            public SortedColumnsParameterComparer(PSGridSetting tableSetting, ServicesManagerExecuteInternalService executeInternalService)
             {
                 m_tableSetting = tableSetting;
                 m_executeInternalService = executeInternalService;
@@ -714,7 +714,7 @@ namespace RENLAVO.SysDev.Device
                         }
                     }
 
-                    columnSettings.Sort(new IColumnSettingComparer());
+                    columnSettings.Sort(new ColumnSettingComparer());
 
                     foreach (ColumnSetting colSetting in columnSettings)
                     {
