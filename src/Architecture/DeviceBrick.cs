@@ -2443,13 +2443,13 @@ namespace RENLAVO.SysDev.Architecture
                     extraDataParametersManagerModelFiles.Add(PMFileName);
                 }
             }
-            IDictionary<string, IList<string>> tempory;
-            tempory = Utilities._GetXmlNodeAttributesValues(
+            IDictionary<string, IList<string>> temporary;
+            temporary = Utilities._GetXmlNodeAttributesValues(
                  elementContext,
                  currentNode + "/DEFile",
                  "file"
              );
-            foreach (string xmlName in tempory["file"])
+            foreach (string xmlName in temporary["file"])
             {
                 string fullAbsoluteDataPath = kernel.GetFullAbsoluteDataPath(this, xmlName);
                 if (currentNode == _ContextXmlFileParametersManagerFilesNodeName)

@@ -475,7 +475,7 @@ namespace RENLAVO.SysDev.Architecture
 		private bool topologyCreated;
 		private bool isInSynchroMode;
 		private bool predefinedTopoLoaded;
-		private string zipppedSavedData;
+		private string zippedSavedData;
 		private bool m_isLoadingTranslations;
 		private FileStream tempfileStream;
 		private bool systemDeviceWasLoaded;
@@ -1437,10 +1437,10 @@ namespace RENLAVO.SysDev.Architecture
 			synchronizedPMAttribute.ValueChanged += OnSynchronizationChanged;
 
 			// Read user level attribute from PM, call UserLevelChanged on modification
-			IAttribute userLevelPMAtttribute;
-			userLevelPMAtttribute = this.extraDataParametersManager.GetAttribute("MDL#Environment|CFG#ProjectInformation|PRM#UserInformation|ATB#UserLevel");
-			userLevelPMAtttribute.ValueChanged += userLevelAtt_ValueChanged;	// on each user level attribute change from PM, the event handler will send the corresponding user level to the kernel.
-			userLevelAtt_ValueChanged(null, userLevelPMAtttribute);             // to reload user level at DT load, by calling manually the event.
+			IAttribute userLevelPMAttribute;
+			userLevelPMAttribute = this.extraDataParametersManager.GetAttribute("MDL#Environment|CFG#ProjectInformation|PRM#UserInformation|ATB#UserLevel");
+			userLevelPMAttribute.ValueChanged += userLevelAtt_ValueChanged;	// on each user level attribute change from PM, the event handler will send the corresponding user level to the kernel.
+			userLevelAtt_ValueChanged(null, userLevelPMAttribute);             // to reload user level at DT load, by calling manually the event.
 		}
 
 		private void userLevelAtt_ValueChanged(object sender, IAttribute attribute)
@@ -2220,7 +2220,7 @@ namespace RENLAVO.SysDev.Architecture
 
 			foreach (IDeviceBrick device in this.SubDevices.Values)
 			{
-				this.UpdateVibilityOfFunctions(device, FdtDtmContextPhase.TopologyCreated);
+				this.UpdateVisibilityOfFunctions(device, FdtDtmContextPhase.TopologyCreated);
 			}
 
 			SpecificFdtDtmcontextTopologyCreated();
@@ -2244,7 +2244,7 @@ namespace RENLAVO.SysDev.Architecture
 		/// </summary>
 		/// <param name="brick"></param>
 		/// <param name="phase"></param>
-		private void UpdateVibilityOfFunctions(IDeviceBrick brick, FdtDtmContextPhase phase)
+		private void UpdateVisibilityOfFunctions(IDeviceBrick brick, FdtDtmContextPhase phase)
 		{
 			object[] functionLists = brick.ExecuteSynchronousDeviceService("GetFunctionsIdToHideOrShow", new object[] { phase });
 
@@ -2286,7 +2286,7 @@ namespace RENLAVO.SysDev.Architecture
 			{
 				foreach (IDeviceBrick device in this.SubDevices.Values)
 				{
-					UpdateVibilityOfFunctions(device, FdtDtmContextPhase.SwitchToConnectedMode);
+					UpdateVisibilityOfFunctions(device, FdtDtmContextPhase.SwitchToConnectedMode);
 				}
 
 				this.FunctionManager.ChangeFunctionState("SystemFunctions", "Connect", "Status.enabled", "false");
@@ -2303,7 +2303,7 @@ namespace RENLAVO.SysDev.Architecture
 				foreach (IDeviceBrick device in this.SubDevices.Values)
 				{
 					device.ExecuteSynchronousDeviceService("GetFunctionsIdToHideOrShow", new object[] { FdtDtmContextPhase.SwitchToDisconnectedMode });
-					UpdateVibilityOfFunctions(device, FdtDtmContextPhase.SwitchToDisconnectedMode);
+					UpdateVisibilityOfFunctions(device, FdtDtmContextPhase.SwitchToDisconnectedMode);
 				}
 				this.FunctionManager.ChangeFunctionState("SystemFunctions", "Connect", "Status.enabled", "true");
 				this.FunctionManager.ChangeFunctionState("SystemFunctions", "Disconnect", "Status.enabled", "false");
@@ -2408,9 +2408,9 @@ namespace RENLAVO.SysDev.Architecture
             if(!string.IsNullOrEmpty(factorySettingsHierarchy))
             {
                 EnumAttribute<uint> synchronizedPMAttribute = (EnumAttribute<uint>)this.ExtraDataParametersManager.GetAttribute(_SynchronizedAttributeParametersManagerPath);
-                string sychronizedState = synchronizedPMAttribute.AsString();
+                string synchronizedState = synchronizedPMAttribute.AsString();
                 bool synchronized = false;
-                if (sychronizedState == _SynchronizedAttributeEnumYesId)
+                if (synchronizedState == _SynchronizedAttributeEnumYesId)
                 {
                     synchronized = true;
                 }
@@ -2485,9 +2485,9 @@ namespace RENLAVO.SysDev.Architecture
 			if (!string.IsNullOrEmpty(macroConfigurationsHierarchy))
 			{
 				EnumAttribute<uint> synchronizedPMAttribute = (EnumAttribute<uint>)this.ExtraDataParametersManager.GetAttribute(_SynchronizedAttributeParametersManagerPath);
-				string sychronizedState = synchronizedPMAttribute.AsString();
+				string synchronizedState = synchronizedPMAttribute.AsString();
 				bool synchronized = false;
-				if (sychronizedState == _SynchronizedAttributeEnumYesId)
+				if (synchronizedState == _SynchronizedAttributeEnumYesId)
 				{
 					synchronized = true;
 				}
@@ -2527,12 +2527,12 @@ namespace RENLAVO.SysDev.Architecture
 									  toAddList);
 				}
 
-				IAttribute addititionalModulesAttribute = deviceConfig.GetAttribute("AdditionalModulesToLoad");
-				string[] additionalModulesIds = ((ListOfStringsAttribute)addititionalModulesAttribute).Value.ToArray();
+				IAttribute additionalModulesAttribute = deviceConfig.GetAttribute("AdditionalModulesToLoad");
+				string[] additionalModulesIds = ((ListOfStringsAttribute)additionalModulesAttribute).Value.ToArray();
 				foreach (string additionalModuleId in additionalModulesIds)
 				{
 					// Make path
-					string additionalModuleFullId = _BuilAddModulePath(configPath, additionalModuleId);
+					string additionalModuleFullId = _BuildAddModulePath(configPath, additionalModuleId);
 
 					// Once found, we set the additional module to the device brick
 					// NB : the module maybe has been found but not in the topology (Protocol missing or VE install problem)
@@ -2552,7 +2552,7 @@ namespace RENLAVO.SysDev.Architecture
 		/// <param name="configPath"></param>
 		/// <param name="valueInCurrent"></param>
 		/// <returns></returns>
-		private static string _BuilAddModulePath(string configPath, string valueInCurrent)
+		private static string _BuildAddModulePath(string configPath, string valueInCurrent)
 		{
 			return configPath + "|ADD#" + valueInCurrent;
 		}
@@ -2815,16 +2815,16 @@ namespace RENLAVO.SysDev.Architecture
 																ref Dictionary<string, string> toRemove,
 																ref Dictionary<string, string> toAdd)
 		{
-			ListOfStringsAttribute addititionalModulesInCurrent = currentConfig.GetAttribute("AdditionalModulesToLoad") as ListOfStringsAttribute;
-			ListOfStringsAttribute addititionalModulesInNew = newConfig.GetAttribute("AdditionalModulesToLoad") as ListOfStringsAttribute;
+			ListOfStringsAttribute additionalModulesInCurrent = currentConfig.GetAttribute("AdditionalModulesToLoad") as ListOfStringsAttribute;
+			ListOfStringsAttribute additionalModulesInNew = newConfig.GetAttribute("AdditionalModulesToLoad") as ListOfStringsAttribute;
 
 			// Current additional modules id
-			foreach (string additionalModuleInCurrRef in addititionalModulesInCurrent.Value)
+			foreach (string additionalModuleInCurrRef in additionalModulesInCurrent.Value)
 			{
-				if (!addititionalModulesInNew.Contains(additionalModuleInCurrRef))
+				if (!additionalModulesInNew.Contains(additionalModuleInCurrRef))
 				{
 					// Make path
-					string additionalModuleFullId = _BuilAddModulePath(devicePath, additionalModuleInCurrRef);
+					string additionalModuleFullId = _BuildAddModulePath(devicePath, additionalModuleInCurrRef);
 
 					if (!toRemove.ContainsKey(additionalModuleFullId))
 					{
@@ -2834,12 +2834,12 @@ namespace RENLAVO.SysDev.Architecture
 			}
 
 			// New additional modules id
-			foreach (string additionalModuleInNewRef in addititionalModulesInNew.Value)
+			foreach (string additionalModuleInNewRef in additionalModulesInNew.Value)
 			{
-				if (!addititionalModulesInCurrent.Contains(additionalModuleInNewRef))
+				if (!additionalModulesInCurrent.Contains(additionalModuleInNewRef))
 				{
 					// Make path
-					string additionalModuleFullId = _BuilAddModulePath(devicePath, additionalModuleInNewRef);
+					string additionalModuleFullId = _BuildAddModulePath(devicePath, additionalModuleInNewRef);
 
 					if (!toAdd.ContainsKey(additionalModuleFullId))
 					{
@@ -3003,9 +3003,9 @@ namespace RENLAVO.SysDev.Architecture
 				if (results.Length > 0)
 				{
 					// Validation of the xml return by the service
-					XmlDocument chekDoc = new XmlDocument();
-					chekDoc.XmlResolver = null;
-					chekDoc.InnerXml = results[0] as string;
+					XmlDocument checkDoc = new XmlDocument();
+					checkDoc.XmlResolver = null;
+					checkDoc.InnerXml = results[0] as string;
 					bool docIsValid = false;
 					if (kernel != null && kernel.FilesManager.DataFolderZipped)
 					{
@@ -3013,9 +3013,9 @@ namespace RENLAVO.SysDev.Architecture
 					}
 					else
 					{
-						chekDoc.Schemas.Add(null, base.Kernel.GetFullAbsoluteDataPath(null, _DataToPrintTopologyXmlFileSystemDeviceValidationSchemaName));
+						checkDoc.Schemas.Add(null, base.Kernel.GetFullAbsoluteDataPath(null, _DataToPrintTopologyXmlFileSystemDeviceValidationSchemaName));
 						XmlValidationState state = new XmlValidationState();
-						chekDoc.Validate(state.ValidationEventHandler);
+						checkDoc.Validate(state.ValidationEventHandler);
 						docIsValid = state.IsValid;
 					}
 					if (docIsValid)
@@ -3135,15 +3135,15 @@ namespace RENLAVO.SysDev.Architecture
 		{
 			get
 			{
-				if (zipppedSavedData != null)
+				if (zippedSavedData != null)
 				{
-					return new XmlDocument() { InnerXml = CommonTools.IO.FilesManager.Decompress(zipppedSavedData) }.DocumentElement;
+					return new XmlDocument() { InnerXml = CommonTools.IO.FilesManager.Decompress(zippedSavedData) }.DocumentElement;
 				}
 				return null;
 			}
 			set
 			{
-				zipppedSavedData = value != null ? CommonTools.IO.FilesManager.Compress(value.OuterXml) : null;
+				zippedSavedData = value != null ? CommonTools.IO.FilesManager.Compress(value.OuterXml) : null;
 			}
 		}
 
