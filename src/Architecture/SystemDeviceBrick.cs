@@ -29,7 +29,6 @@ using RENLAVO.SysDev.Scope.System;
 using RENLAVO.SysDev.System;
 using RENLAVO.SysDev.System.SecureCommunication;
 using RENLAVO.SysDev.SystemTools;
-using RENLAVO.SysDev.src.System;
 using Generic.Tools;
 using GUIManager.Architecture;
 using KernelInterfaces.Architecture;

@@ -7,7 +7,7 @@ using RENLAVO.SysDev.Architecture;
 using GUILibraryInterfaces.DialogBox;
 
 
-namespace RENLAVO.SysDev.src.System {
+namespace RENLAVO.SysDev.System {
     public class DefaultPasswordChangeService : SynchronousService {
 
         #region Specific fields

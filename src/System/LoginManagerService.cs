@@ -10,7 +10,7 @@ using ZallanexSecurity;
 using System;
 using System.Linq;
 
-namespace RENLAVO.SysDev.src.System
+namespace RENLAVO.SysDev.System
 {
     public class LoginManagerService : SynchronousService
     {
