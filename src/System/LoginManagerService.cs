@@ -40,7 +40,7 @@ namespace RENLAVO.SysDev.System
             {
                 loginCredentialCollection = kernel.ElementsProvider.GetElement<LoginCredentialInfoCollection>("CALLoginCredentials");
             }
-            loginCredential = loginCredentialCollection.GetLoginCredentialInfo(0);
+            loginCredential = loginCredentialCollection.GetLoginCredentialInfo(SlotId.Service);
             if (loginCredential != null)
             {
                 if (loginCredential.HasValidCredentials())
