@@ -59,17 +59,17 @@ namespace RENLAVO.SysDev.System {
             object[] attributes = _systemDevice.ProtocolsManager.ExecuteCommunicationService("GetSecurityUserPolicy");
 
             if ((attributes != null) && (0 < attributes.Length)) {
-                var info = this.kernel.ElementsProvider.GetElement<LoginCredentialInfoCollection>("CALLoginCredentials");
-                LoginCredentialInfo loginCredentialInfoCollection = info.GetLoginCredentialInfo(SlotId.FirstService);
-                if (loginCredentialInfoCollection != null && loginCredentialInfoCollection.HasValidCredentials())
+                var loginCredentialCollection = this.kernel.ElementsProvider.GetElement<LoginCredentialInfoCollection>("CALLoginCredentials");
+                LoginCredentialInfo loginCredentialInfo = loginCredentialCollection.GetLoginCredentialInfo(SlotId.FirstService);
+                if (loginCredentialInfo != null && loginCredentialInfo.HasValidCredentials())
                 {
-                    loginCredentialInfoCollection.LoginCredentialRules = attributes[0] as CredentialRules;
+                    loginCredentialInfo.LoginCredentialRules = attributes[0] as CredentialRules;
 
-                    if (loginCredentialInfoCollection.LoginCredentialRules != null) {
-                        if (loginCredentialInfoCollection.LoginCredentialRules.PasswordResetRequested ||
-                            loginCredentialInfoCollection.LoginCredentialRules.DefaultPasswordUsed) {
-                            displayChangePasswordDialog = loginCredentialInfoCollection.LoginCredentialRules.PasswordResetRequested
-                                || loginCredentialInfoCollection.LoginCredentialRules.DefaultPasswordUsed;
+                    if (loginCredentialInfo.LoginCredentialRules != null) {
+                        if (loginCredentialInfo.LoginCredentialRules.PasswordResetRequested ||
+                            loginCredentialInfo.LoginCredentialRules.DefaultPasswordUsed) {
+                            displayChangePasswordDialog = loginCredentialInfo.LoginCredentialRules.PasswordResetRequested
+                                || loginCredentialInfo.LoginCredentialRules.DefaultPasswordUsed;
 
                             if (this._systemDevice != null && this._systemDevice.FunctionManager != null) {
                                 do {
