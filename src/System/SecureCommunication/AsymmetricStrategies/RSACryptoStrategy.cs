@@ -11,7 +11,7 @@ namespace RENLAVO.SysDev.System.SecureCommunication.AsymmetricStrategies
     {
         private RSACryptoServiceProvider _rsaCryptoServiceProvider;
         private readonly int _keySize;
-        private const int RsaFullTypeName = 1;
+        private const int RsaFullProviderType = 1;
         private static bool _optimalAsymmetricEncryptionPadding = true;
 
         #region constructor
@@ -50,7 +50,7 @@ namespace RENLAVO.SysDev.System.SecureCommunication.AsymmetricStrategies
             {
                 if (arguments != null && arguments.Length != 0)
                 {
-                    string parametro = arguments[0].ToString();
+                    string keyContainerName = arguments[0].ToString();
 
                     CryptoKeyRights rights = (CryptoKeyRights)Enum.Parse(typeof(CryptoKeyRights), arguments[1].ToString());
 
@@ -60,9 +60,9 @@ namespace RENLAVO.SysDev.System.SecureCommunication.AsymmetricStrategies
                         AccessControlType.Allow
                     );
                     // hacemos uso del Csp
-                    CspParameters parameters = new CspParameters(RsaFullTypeName)
+                    CspParameters parameters = new CspParameters(RsaFullProviderType)
                     {
-                        KeyContainerName = parametro,
+                        KeyContainerName = keyContainerName,
                         Flags = CspProviderFlags.UseMachineKeyStore,
                         CryptoKeySecurity = new CryptoKeySecurity(),
                         ProviderName = "Microsoft Strong Cryptographic Provider"
@@ -96,7 +96,7 @@ namespace RENLAVO.SysDev.System.SecureCommunication.AsymmetricStrategies
             {
                 if (arguments != null && arguments.Length > 1)
                 {
-                    string parametro = arguments[0].ToString();
+                    string keyContainerName = arguments[0].ToString();
 
                     CryptoKeyRights rights = (CryptoKeyRights)Enum.Parse(typeof(CryptoKeyRights), arguments[1].ToString());
 
@@ -106,9 +106,9 @@ namespace RENLAVO.SysDev.System.SecureCommunication.AsymmetricStrategies
                         AccessControlType.Allow
                     );
                     // hacemos uso del Csp
-                    CspParameters parameters = new CspParameters(RsaFullTypeName)
+                    CspParameters parameters = new CspParameters(RsaFullProviderType)
                     {
-                        KeyContainerName = parametro,
+                        KeyContainerName = keyContainerName,
                         Flags = CspProviderFlags.UseMachineKeyStore,
                         CryptoKeySecurity = new CryptoKeySecurity(),
                         ProviderName = "Microsoft Strong Cryptographic Provider"
