@@ -120,7 +120,7 @@ namespace RENLAVO.SysDev.System
         {
             List<ChannelDetails> channelDetailsList = null;
             object[] resultUid = ownerDeviceBrick.ProtocolsManager.ExecuteCommunicationService("GetAllChannelsUID");
-            if ((resultUid != null) && (resultUid != null))
+            if (resultUid != null)
             {
                 if ((resultUid != null) && (resultUid.Length == 1))
                 {
@@ -328,8 +328,7 @@ namespace RENLAVO.SysDev.System
 
                 foreach (ChannelDetails channelDetail in getAllChannelUid)
                 {
-                    SlotId slotId = SlotId.INT1_SLOT_ID;
-                    slotId = (channelDetail.SlotId).Equals("1") ? SlotId.INT2_SILOT_ID : SlotId.INT3_SILOT_ID;
+                    SlotId slotId = (channelDetail.SlotId).Equals("1") ? SlotId.INT2_SILOT_ID : SlotId.INT3_SILOT_ID;
                     loginCredInfoColl.UpdateLoginCredentialInfo(channelDetail.ChannelUid, slotId);
                 }
             }
@@ -508,11 +507,7 @@ namespace RENLAVO.SysDev.System
             object[] resultCETPolicy = ownerDeviceBrick.ProtocolsManager.ExecuteCommunicationService("GetSecurityCETPolicy");
             if ((resultCETPolicy != null) && (resultCETPolicy.Length != 0))
             {
-                SecurityCETPolicyResult restTemp = resultCETPolicy[0] as SecurityCETPolicyResult;
-                if (restTemp != null)
-                {
-                    result = restTemp;
-                }
+                result = resultCETPolicy[0] as SecurityCETPolicyResult;
             }
             return result;
         }
