@@ -304,7 +304,7 @@ namespace RENLAVO.SysDev.System
             return result;
         }
 
-        private void UpdateChannelInfo(List<ChannelDetails> getAllChannelUid)
+        private void UpdateChannelInfo(List<ChannelDetails> channelDetailsList)
         {
             LoginCredentialInfoCollection loginCredInfoColl = null;
             if (!kernel.ElementsProvider.ContainsElement("CALLoginCredentials"))
@@ -317,16 +317,16 @@ namespace RENLAVO.SysDev.System
                 loginCredInfoColl = kernel.ElementsProvider.GetElement<LoginCredentialInfoCollection>("CALLoginCredentials");
             }
 
-            if ((getAllChannelUid != null) && (loginCredInfoColl != null))
+            if ((channelDetailsList != null) && (loginCredInfoColl != null))
             {
                 loginCredInfoColl.ClearLoginCredentialInfo();
 
                 if (ownerDeviceBrick != null && ownerDeviceBrick.SynchronousServiceExists("UpdateIsCALOptionBoardStateService"))
                 {
-                    ownerDeviceBrick.ExecuteSynchronousDeviceService("UpdateIsCALOptionBoardStateService", (getAllChannelUid.Count) > 0);
+                    ownerDeviceBrick.ExecuteSynchronousDeviceService("UpdateIsCALOptionBoardStateService", (channelDetailsList.Count) > 0);
                 }
 
-                foreach (ChannelDetails channelDetail in getAllChannelUid)
+                foreach (ChannelDetails channelDetail in channelDetailsList)
                 {
                     SlotId slotId = (channelDetail.SlotId).Equals("1") ? SlotId.INT2_SILOT_ID : SlotId.INT3_SILOT_ID;
                     loginCredInfoColl.UpdateLoginCredentialInfo(channelDetail.ChannelUid, slotId);
@@ -402,7 +402,7 @@ namespace RENLAVO.SysDev.System
             handshakeDone = false;
             if (!kernel.ElementsProvider.ContainsElement("CalSupportedSecuritySuitesInfoInfo"))
             {
-                CalSupportedSecuritySuitesInfo();
+                RegisterCalSupportedSecuritySuitesInfo();
             }
             object[] resultHandShake = ownerDeviceBrick.ProtocolsManager.ExecuteCommunicationService("TryHandshake");
             if ((resultHandShake != null) && (resultHandShake.Length > 1))
@@ -419,7 +419,7 @@ namespace RENLAVO.SysDev.System
             return result;
         }
 
-        private void CalSupportedSecuritySuitesInfo()
+        private void RegisterCalSupportedSecuritySuitesInfo()
         {
             CalSupportedSecuritySuitesInfo cipherSuites = new CalSupportedSecuritySuitesInfo(InitializeCipherSuites(), InitializeCertificateInfo());
             kernel.ElementsProvider.RegisterElement("CalSupportedSecuritySuitesInfoInfo", cipherSuites);
@@ -462,12 +462,12 @@ namespace RENLAVO.SysDev.System
             }
             else if (kernel.ServicesManager.SynchronousServiceRegistered("CertificateManagerService"))
             {
-                var arguments = kernel.ServicesManager.ExecuteInternalService("CertificateManagerService", CertificateTypes.BCert);
-                if (arguments != null && arguments.Length > 1)
+                var certificateResults = kernel.ServicesManager.ExecuteInternalService("CertificateManagerService", CertificateTypes.BCert);
+                if (certificateResults != null && certificateResults.Length > 1)
                 {
-                    bool result = (bool)arguments[0];
+                    bool result = (bool)certificateResults[0];
                     // CertificateManagerService successful if result (bool value) is true
-                    BCertCertificateInfo bcert = arguments[1] as BCertCertificateInfo;
+                    BCertCertificateInfo bcert = certificateResults[1] as BCertCertificateInfo;
                     if (result && bcert != null)
                     {
                         certificateInfo = new BCertCertificateInfo(bcert.PrivateCertificateBytes, bcert.PublicCertificateBytes);
