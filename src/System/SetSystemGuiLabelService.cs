@@ -11,7 +11,7 @@ namespace RENLAVO.SysDev.System
         private const string _SERVICE_SCHEMA_FILE = @".\data\Schemas\DtmFmk\Interface_DD_TL\DDTechnoInt\Services\Internal\App\SetSystemGuiLabelArgs.xsd";
         private const string _XpathLabelSelect = "./SetSystemGuiLabelArgs/@label";
 
-        private const String _SetSystelGuiLabelRetNodeName = "SetSystemGuiLabelRet";
+        private const String _SetSystemGuiLabelRetNodeName = "SetSystemGuiLabelRet";
         private const String _SuccessAttributeName = "success";
 
         private SystemDeviceBrick systemDevice;
@@ -38,10 +38,10 @@ namespace RENLAVO.SysDev.System
                 document.Validate(new global::System.Xml.Schema.ValidationEventHandler(_OnSchemaValidationFailed));
             }
 
-            XmlAttribute domainIdAttribute = document.SelectSingleNode(_XpathLabelSelect) as XmlAttribute;
-            if (domainIdAttribute != null)
+            XmlAttribute labelAttribute = document.SelectSingleNode(_XpathLabelSelect) as XmlAttribute;
+            if (labelAttribute != null)
             {
-                retVal = new object[] { domainIdAttribute.Value };
+                retVal = new object[] { labelAttribute.Value };
             }
 			
 			return retVal;
@@ -58,7 +58,7 @@ namespace RENLAVO.SysDev.System
             XmlNode docNode = doc.CreateNode(XmlNodeType.XmlDeclaration, null, null);
             doc.AppendChild(docNode);
 
-            XmlElement root = doc.CreateElement(_SetSystelGuiLabelRetNodeName);
+            XmlElement root = doc.CreateElement(_SetSystemGuiLabelRetNodeName);
             root.SetAttribute(_SuccessAttributeName, Convert.ToString(parameters[0], global::System.Globalization.CultureInfo.InvariantCulture).ToLower());
                        
             doc.AppendChild(root);
