@@ -20,14 +20,14 @@ namespace RENLAVO.SysDev.System
 
         protected override object[] DoExecute(params object[] arguments)
         {
-            TopologyServiceType arg1 = TopologyServiceType.None;
+            TopologyServiceType serviceType = TopologyServiceType.None;
             if (typeof(TopologyServiceType).IsInstanceOfType(arguments[0]))
             {
-                arg1 = (TopologyServiceType)arguments[0];
+                serviceType = (TopologyServiceType)arguments[0];
             }
 
             // Call the appropriate topology service
-            switch (arg1)
+            switch (serviceType)
             {
                 case TopologyServiceType.None:
                     return new object[] { }; ;
