@@ -25,7 +25,7 @@ namespace RENLAVO.SysDev.System
 
         protected override object[] DecodeParameters(object[] parameters)
         {
-            // Récupération du document XML -> le loader de service a déący vérifié sa validité
+            // Récupération du document XML -> le loader de service a déjà vérifié sa validité
             XmlDocument serviceDoc = new XmlDocument();
             string serviceDescription = (string)parameters[0];
             serviceDoc.LoadXml(serviceDescription);
