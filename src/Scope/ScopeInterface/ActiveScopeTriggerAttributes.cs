@@ -96,8 +96,8 @@ namespace RENLAVO.SysDev.Scope.ScopeInterface
 
         public ActiveScopeTriggerAttributes(ParametersManager.Architecture.IParametersManagerPort scopeIntPM) : base(scopeIntPM) 
         {
-            this.startTriggerConditionsAttrs = new TriggerConditionAttributes[10];
-            this.stopTriggerConditionsAttrs = new TriggerConditionAttributes[10];
+            this.startTriggerConditionsAttrs = new TriggerConditionAttributes[ScopeConstants.TRIGGER_CONDITION_NUMBER];
+            this.stopTriggerConditionsAttrs = new TriggerConditionAttributes[ScopeConstants.TRIGGER_CONDITION_NUMBER];
         }
 
         #endregion
@@ -140,13 +140,13 @@ namespace RENLAVO.SysDev.Scope.ScopeInterface
                                     if (selectedDataDisplay != null)
                                     {
                                         this.selectedModeAttr = selectedDataDisplay.GetAttribute("SelectedMode") as StringAttribute;
-                                        IConfiguration startTriggers = selectedDataDisplay.GetSubConfiguration(mode + this.selectedDisplayModeAttr.AsString() + "Trigger" + 1.ToString());
-                                        IConfiguration stopTriggers = selectedDataDisplay.GetSubConfiguration(mode + this.selectedDisplayModeAttr.AsString() + "Trigger" + 2.ToString());
+                                        IConfiguration startTriggers = selectedDataDisplay.GetSubConfiguration(mode + this.selectedDisplayModeAttr.AsString() + "Trigger" + ScopeConstants.TRIGGER_START_ID.ToString());
+                                        IConfiguration stopTriggers = selectedDataDisplay.GetSubConfiguration(mode + this.selectedDisplayModeAttr.AsString() + "Trigger" + ScopeConstants.TRIGGER_STOP_ID.ToString());
                                         if (startTriggers != null)
                                         {
                                             this.startSelectedDelayAttr = startTriggers.GetAttribute("SelectedDelay") as DoubleAttribute;
                                             this.startSelectedFilterAttr = startTriggers.GetAttribute("SelectedFilter") as DoubleAttribute;
-                                            for (int i = 0; i < 10; i++)
+                                            for (int i = 0; i < ScopeConstants.TRIGGER_CONDITION_NUMBER; i++)
                                             {
                                                 IParameter condition = startTriggers.GetParameter("Condition" + (i + 1).ToString());
                                                 if (condition != null)
@@ -197,7 +197,7 @@ namespace RENLAVO.SysDev.Scope.ScopeInterface
                                             this.stopSelectedDelayAttr = stopTriggers.GetAttribute("SelectedDelay") as DoubleAttribute;
                                             this.stopSelectedFilterAttr = stopTriggers.GetAttribute("SelectedFilter") as DoubleAttribute;
                                             bRes &= this.stopSelectedDelayAttr != null && this.stopSelectedFilterAttr != null;
-                                            for (int i = 0; i < 10; i++)
+                                            for (int i = 0; i < ScopeConstants.TRIGGER_CONDITION_NUMBER; i++)
                                             {
                                                 IParameter condition = stopTriggers.GetParameter("Condition" + (i + 1).ToString());
                                                 if (condition != null)

@@ -7,7 +7,7 @@ namespace RENLAVO.SysDev.Scope.ScopeInterface
     public class ScopeChannelsConfigAttributes : ScopeAttributes
     {
         public ChannelAttributes[] ChannelsArray { get { return channelsArray; } }
-        private readonly ChannelAttributes[] channelsArray = new ChannelAttributes[10];
+        private readonly ChannelAttributes[] channelsArray = new ChannelAttributes[ScopeConstants.SCOPE_CHANNELS_NUMBER];
         
         private readonly string scopeTypeName;
         public ScopeChannelsConfigAttributes(IParametersManagerPort scopeIntPM, string scTypeName)
@@ -32,7 +32,7 @@ namespace RENLAVO.SysDev.Scope.ScopeInterface
                             var scopeChannelsConfig = scopeConfig.GetSubConfiguration(scopeTypeName + "Channels");
                             if (scopeChannelsConfig != null)
                             {
-                                for (int i = 0; i < 10; i++)
+                                for (int i = 0; i < ScopeConstants.SCOPE_CHANNELS_NUMBER; i++)
                                 {
                                     var channel = scopeChannelsConfig.GetParameter("Channel" + (i + 1));
                                     if (channel != null)

@@ -44,7 +44,7 @@ namespace RENLAVO.SysDev.Scope.ScopeInterface
                             success = true;
                         }
 
-                        for (int i = 1; i <= 4; i++)
+                        for (int i = 1; i <= ScopeConstants.TRACE_CHANNEL_LINKS_MAX_TRACE_NUMBER; i++)
                         {
                             var traceAttr = traceChannelLink.GetAttribute("Trace" + i.ToString()) as StringAttribute;
                             tracesAttrsDic.Add(i, traceAttr);

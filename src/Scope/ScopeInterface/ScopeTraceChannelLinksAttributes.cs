@@ -14,7 +14,7 @@ namespace RENLAVO.SysDev.Scope.ScopeInterface
         #region Attributes
 
         private readonly ScopeTraceChannelLinkAttributes[] channelsLinksArray = 
-            new ScopeTraceChannelLinkAttributes[10];
+            new ScopeTraceChannelLinkAttributes[ScopeConstants.SCOPE_CHANNELS_NUMBER];
         /// <summary>
         /// Getter property on the Trace Channel Links Attribute
         /// </summary>
@@ -56,7 +56,7 @@ namespace RENLAVO.SysDev.Scope.ScopeInterface
             {
                 ScopeModel.GetConfiguration("ScopeTraceChannelLinks");
 
-                for (int i = 1; i <= 10; i++)
+                for (int i = 1; i <= ScopeConstants.SCOPE_CHANNELS_NUMBER; i++)
                 {
                     if (i == 1)
                     {

@@ -57,7 +57,7 @@ namespace RENLAVO.SysDev.Scope.ScopeInterface
             {
                 ScopeModel.GetConfiguration("ScopeTraces");
 
-                for (int i = 1; i <= 40; i++)
+                for (int i = 1; i <= ScopeConstants.SCOPE_TRACES_NUMBER; i++)
                 {
                     if (i == 1)
                     {

@@ -29,7 +29,7 @@ namespace RENLAVO.SysDev.Scope.ScopeInterface
             }
         }
 
-        private readonly ScopeTriggerAttributes[] scopeTriggersArray = new ScopeTriggerAttributes[2];
+        private readonly ScopeTriggerAttributes[] scopeTriggersArray = new ScopeTriggerAttributes[ScopeConstants.TRIGGER_NUMBER];
         /// <summary>
         /// Getter property on the ScopeTriggers Attribute
         /// </summary>
@@ -103,11 +103,11 @@ namespace RENLAVO.SysDev.Scope.ScopeInterface
 
                                 ScopeTriggerAttributes scTrigger1 = 
                                     new ScopeTriggerAttributes(ScopeInterfacePM, scopeTypeName, 
-                                                               scopeDisplayName, 1);
+                                                               scopeDisplayName, ScopeConstants.TRIGGER_START_ID);
 
                                 ScopeTriggerAttributes scTrigger2 =
                                     new ScopeTriggerAttributes(ScopeInterfacePM, scopeTypeName,
-                                                               scopeDisplayName, 2);
+                                                               scopeDisplayName, ScopeConstants.TRIGGER_STOP_ID);
 
                                 found &= scTrigger1.GetAttributes();
                                 found &= scTrigger2.GetAttributes();
