@@ -65,8 +65,7 @@ namespace RENLAVO.SysDev.Scope.Device
             }
             else
             {
-                string DebugMessage = "DeviceForceTriggerStop: Unknown Scope Type";
-                retour = new object[2] { false, DebugMessage };
+                retour = new object[2] { false, "DeviceForceTriggerStop: Unknown Scope Type" };
             }
             return retour;
         }

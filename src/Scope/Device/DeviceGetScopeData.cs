@@ -54,8 +54,7 @@ namespace RENLAVO.SysDev.Scope.Device
                 bInitialized = true;
             }
 
-            object[] retour = new object[2] { true, string.Empty };
-            return retour;
+            return new object[2] { true, string.Empty };
         }
 
         protected bool FallingEdgeHappened(double currentValue, double lastValue, double triggerLevelValue)

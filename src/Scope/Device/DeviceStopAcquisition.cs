@@ -65,8 +65,7 @@ namespace RENLAVO.SysDev.Scope.Device
             }
             else
             {
-                string DebugMessage = "DeviceStopAcquisition: Unknown Scope Type";
-                retour = new object[2] { false, DebugMessage };
+                retour = new object[2] { false, "DeviceStopAcquisition: Unknown Scope Type" };
             }
             return retour;
         }

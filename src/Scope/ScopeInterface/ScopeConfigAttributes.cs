@@ -122,10 +122,8 @@ namespace RENLAVO.SysDev.Scope.ScopeInterface
 
             if (RootConfig == null)
             {
-                IConfiguration localRootConfig =
+                this.RootConfig =
                     ScopeModel.GetConfiguration("ScopeConfig");
-
-                this.RootConfig = localRootConfig;
             }
 
             if (RootConfig != null)
