@@ -15,7 +15,7 @@ namespace RENLAVO.SysDev.System
 
         public Export(SystemDeviceBrick serviceOwner) : base("Export", serviceOwner)
         {
-            systemDevice = serviceOwner as SystemDeviceBrick;
+            systemDevice = serviceOwner;
         }
 
         protected override object[] DecodeParameters(object[] parameters)
@@ -62,7 +62,7 @@ namespace RENLAVO.SysDev.System
             XmlWriter endWriter = Writing.CreateXmlWriter(true, true, output);
 
             Writing.StartBuffer(endWriter, "ExportRet");
-            endWriter.WriteAttributeString("success", success.ToString());
+            endWriter.WriteAttributeString("success", success);
             endWriter.WriteRaw(data);
             Writing.CloseBuffer(endWriter);
 

@@ -85,7 +85,7 @@ namespace RENLAVO.SysDev.System
         private string uploadInvokeId;
 
         public UploadServiceAsync(RENLAVO.SysDev.Architecture.SystemDeviceBrick serviceOwner)
-            : base(SERVICE_ID, (IServiceOwner)serviceOwner)
+            : base(SERVICE_ID, serviceOwner)
         {
             this.systemDevice = serviceOwner;
         }
@@ -221,7 +221,7 @@ namespace RENLAVO.SysDev.System
             xml.WriteAttributeString("success", success.ToString());
 
             Tools.Xml.Writing.CloseBuffer(xml);
-            ((ArchitectureElement)systemDevice).Kernel.ServicesManager.NotifyEvent("OnUploadFinished", sb.ToString());
+            systemDevice.Kernel.ServicesManager.NotifyEvent("OnUploadFinished", sb.ToString());
             systemDevice.ChangeUserActionsStateDuringTransfer(false);
         }
 
