@@ -28,9 +28,8 @@ namespace RENLAVO.SysDev.System
 
                 XmlDocument myXmlDoc = new XmlDocument();
                 myXmlDoc.LoadXml((string)parameters[0]);
-                string xmlnode = myXmlDoc.DocumentElement.Attributes["formatId"].Value;
 
-                result[0] = xmlnode;
+                result[0] = myXmlDoc.DocumentElement.Attributes["formatId"].Value;
             }
             else
             {

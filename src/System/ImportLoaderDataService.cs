@@ -147,9 +147,8 @@ namespace RENLAVO.SysDev.System
                             thisDevice.CompatibilityData = reader.Value.Trim();
                             break;
                         case _DeviceConfigurationSlot:
-                            LoaderConfigWrapper tempDC = new LoaderConfigWrapper();
-                            currentConfig = tempDC;
-                            thisDevice.Configuration.Add(tempDC);
+                            currentConfig = new LoaderConfigWrapper();
+                            thisDevice.Configuration.Add(currentConfig);
                             currentConfig.ConfigName = reader.GetAttribute(_DeviceConfigurationSlotAttribute_SlotID);
                             break;
                         case _ConfigFile:
