@@ -37,7 +37,7 @@ namespace RENLAVO.SysDev.System
         {
             bool bRes = false;
 
-            IAttribute syncrhroAtt = systemDevice.extraDataParametersManager.GetAttribute("MDL#Environment|CFG#States|CFG#ApplicativeStates|PRM#Synchronized|ATB#value");
+            IAttribute synchroAtt = systemDevice.extraDataParametersManager.GetAttribute("MDL#Environment|CFG#States|CFG#ApplicativeStates|PRM#Synchronized|ATB#value");
 
             systemDevice.ProtocolManager.SetTimeoutFlag(false);
             bRes = true;

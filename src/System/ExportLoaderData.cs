@@ -62,8 +62,8 @@ namespace RENLAVO.SysDev.System
             WriteConfigFileHeader(endWriter, _XmlFormatVersion, res[0] as string);
 
             // recovering data tree
-            object[] arg2 = systemDevice.ExecuteSynchronousDeviceService(_GetExportData);
-            DeviceStructure ds = (DeviceStructure)arg2[0];
+            object[] exportData = systemDevice.ExecuteSynchronousDeviceService(_GetExportData);
+            DeviceStructure ds = (DeviceStructure)exportData[0];
 
             WriteDeviceNode(endWriter, _XmlFormatVersion, ds);
 

@@ -32,7 +32,7 @@ namespace RENLAVO.SysDev.System
 
         protected override object[] DecodeParameters(object[] parameters)
         {
-            bool isFilenameOk = false;
+            bool isFormatOk = false;
             string formatId = string.Empty;
             if (parameters.Length != 0 && parameters[0] is string)
             {
@@ -40,21 +40,21 @@ namespace RENLAVO.SysDev.System
                 try
                 {
                     formatId = GetImportFormat(buffer);
-                    isFilenameOk = true;
+                    isFormatOk = true;
                 }
                 catch (XmlException e)
                 {
                     this.kernel.ServicesManager.NotifyError(ArchitectureLayer.Services.ErrorLevel.NOTIFY_DEVELOPMENT_INFORMATION, e.Message + "\tBUFFER IMPORT : " + buffer);
                 }
 
-                if (!isFilenameOk)
+                if (!isFormatOk)
                 {
                     MsgConf messageConf = new MsgConf(MsgIco.Error, MsgStyle.AUTOCLOSE, MsgBt.Ok, Properties.Resources.MESSAGE_IMPORT_ERROR_TITLE);
                     systemDevice.functionManager.DisplayMessageDialogBox(messageConf, new List<string> { Properties.Resources.MESSAGE_IMPORT_ERROR });
                 }
             }
 
-            return new object[] { isFilenameOk, formatId };
+            return new object[] { isFormatOk, formatId };
         }
 	    
         /// <summary>
