@@ -180,11 +180,11 @@ namespace RENLAVO.SysDev.System
         public void UpdateCommandPanelState()
         {
             //Toggle the Function commandPanel only when it is not hidden
-            object hiddenState = functionManager.GetFunctionState(_ServiceId_Subtake, _ServiceId, "Status.hidden");
+            object hiddenState = functionManager.GetFunctionState(_ProviderId, _ServiceId, "Status.hidden");
             if (!((bool)hiddenState))
             {
-                object state = functionManager.GetFunctionState(_ServiceId_Subtake, _ServiceId, _ID);
-                functionManager.ChangeFunctionState(_ServiceId_Subtake, _ServiceId, _ID, (!((bool)state)).ToString());
+                object state = functionManager.GetFunctionState(_ProviderId, _ServiceId, _ID);
+                functionManager.ChangeFunctionState(_ProviderId, _ServiceId, _ID, (!((bool)state)).ToString());
             }
 
         }
@@ -202,7 +202,7 @@ namespace RENLAVO.SysDev.System
         #region fonction id
 
         const string _ID = "Status.checked";
-        const string _ServiceId_Subtake = "SystemFunctions";
+        const string _ProviderId = "SystemFunctions";
 
         const string functionsDataProvider = "#FunctionModule#FunctionModule.CD.ParameterModel";
         #endregion

@@ -187,7 +187,7 @@ namespace RENLAVO.SysDev.System
 
 		private const string _ErrorMsgNoCommandTool = "{0}-{1} : no command tool has been provided.";
 
-		private const string _ErrorMsgNoNoServiceReturnedData = "{0}-{1} : service \"{2}\" has no return data.";
+		private const string _ErrorMsgNoServiceReturnedData = "{0}-{1} : service \"{2}\" has no return data.";
 
 		private const string _ErrorMsgCanNotEvaluateServiceExecutionResult = "{0}-{1} : can not evaluate service \"{2}\" execution result : type \"{3}\" is expected, type \"{4}\" has been found.";
 
@@ -1747,7 +1747,7 @@ namespace RENLAVO.SysDev.System
 				else
 				{
 					string notificationMessage =
-						String.Format(CultureInfo.InvariantCulture, _ErrorMsgNoNoServiceReturnedData, GetType().FullName,
+						String.Format(CultureInfo.InvariantCulture, _ErrorMsgNoServiceReturnedData, GetType().FullName,
 							_FunctionNameCheckServiceExecutionResult, serviceId);
 
 					if (kernel != null)

@@ -50,7 +50,7 @@ namespace RENLAVO.SysDev.System
             return true;            
         }
 
-        public bool CanLaunchUpload(params object[] arguments)
+        public bool CanLaunchConnect(params object[] arguments)
         {
             bool canExecuteConnect = true;
             bool operationAllowed = false;
@@ -176,7 +176,7 @@ namespace RENLAVO.SysDev.System
                     }
                 }
             }
-            if (authorize && CanLaunchUpload())
+            if (authorize && CanLaunchConnect())
             {                
                 systemDevice.FunctionManager.EnableNotifications(false);
                 this.synchronizedAtt.ChangeFrom(this, (uint)SynchronizedState.Yes);

@@ -22,7 +22,7 @@ namespace RENLAVO.SysDev.System
         private const string SYNCHRO_ON = "YES";
         private const string SYNCHRO_OFF = "NO";
 
-        private IAttribute syncrhroAtt = null;
+        private IAttribute synchroAtt = null;
         private bool servicesEnded = false;
         private ManualResetEvent synchroFinished;
 
@@ -38,7 +38,7 @@ namespace RENLAVO.SysDev.System
             synchroFinished?.Close();
             synchroFinished = new ManualResetEvent(false);
             servicesEnded = false;
-            syncrhroAtt = systemDevice.extraDataParametersManager.GetAttribute(SYNCHRO_ATT_PATH);
+            synchroAtt = systemDevice.extraDataParametersManager.GetAttribute(SYNCHRO_ATT_PATH);
             return true;
         }
 
@@ -53,9 +53,9 @@ namespace RENLAVO.SysDev.System
         protected override bool ExecuteFunction()
         {
             const int SYNCHRONIZATION_TIMEOUT = 30 * 1000; // 30 seconds
-            syncrhroAtt.ValueChanged += syncrhroAtt_ValueChanged;
+            synchroAtt.ValueChanged += synchroAtt_ValueChanged;
 
-            if (syncrhroAtt.AsString() == SYNCHRO_ON)
+            if (synchroAtt.AsString() == SYNCHRO_ON)
             {
                 ManualResetEvent stateEvent = new ManualResetEvent(false);
                 ManualResetEvent scopeEvent = new ManualResetEvent(false);
@@ -116,7 +116,7 @@ namespace RENLAVO.SysDev.System
                 servicesEnded = true;
             }
 
-            syncrhroAtt.ValueChanged -= syncrhroAtt_ValueChanged;
+            synchroAtt.ValueChanged -= synchroAtt_ValueChanged;
 
             //Important !!! : force la reprise de connection е activer, e la fin du Disconnect (aprиs la synchronisation et aprиs la fermeture des services). Si on appel cd le service separement, il prendra la reprise de connexion des que le service est fini, et pas е la fin du Disconnect
             if (kernel.ServicesManager.SynchronousServiceRegistered("ManageSingleConnectionService"))
@@ -127,7 +127,7 @@ namespace RENLAVO.SysDev.System
             return true;
         }
 
-        private void syncrhroAtt_ValueChanged(object sender, IAttribute attribute)
+        private void synchroAtt_ValueChanged(object sender, IAttribute attribute)
         {
             if (attribute.AsString() == SYNCHRO_OFF)
             {

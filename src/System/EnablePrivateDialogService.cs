@@ -42,11 +42,11 @@ namespace RENLAVO.SysDev.System
                 document.Validate(new global::System.Xml.Schema.ValidationEventHandler(_OnSchemaValidationFailed));
             }
 
-            XmlAttribute domainIdAttribute = document.SelectSingleNode(_XpathEnabledSelect) as XmlAttribute;
+            XmlAttribute enabledAttribute = document.SelectSingleNode(_XpathEnabledSelect) as XmlAttribute;
             CultureInfo invariantCultureInfo = new CultureInfo(DefaultCultureName);
-            if (domainIdAttribute != null)
+            if (enabledAttribute != null)
             {
-                retVal = new object[] { Convert.ToBoolean(domainIdAttribute.Value, invariantCultureInfo) };
+                retVal = new object[] { Convert.ToBoolean(enabledAttribute.Value, invariantCultureInfo) };
             }
 
 			return retVal;

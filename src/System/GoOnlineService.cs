@@ -43,9 +43,9 @@ namespace RENLAVO.SysDev.System
 
             if (systemDevice != null && this.systemDevice.TopologyCreated && !systemDevice.IsPS3FDT())
             {
-                DD.FM.Architecture.ServiceResult syncDisconnectResult;
-                this.systemDevice.functionManager.ExecuteFunctionId("Connect", this, out syncDisconnectResult);
-                if (syncDisconnectResult == DD.FM.Architecture.ServiceResult.PENDING)
+                DD.FM.Architecture.ServiceResult syncConnectResult;
+                this.systemDevice.functionManager.ExecuteFunctionId("Connect", this, out syncConnectResult);
+                if (syncConnectResult == DD.FM.Architecture.ServiceResult.PENDING)
                 {
                     connectFinishedEvent.WaitOne();
                 }

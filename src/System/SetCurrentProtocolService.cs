@@ -40,10 +40,10 @@ namespace RENLAVO.SysDev.System
                 document.Validate(new global::System.Xml.Schema.ValidationEventHandler(_OnSchemaValidationFailed));
             }
 
-            XmlAttribute domainIdAttribute = document.SelectSingleNode(_XpathProtocolIdSelect) as XmlAttribute;
-            if (domainIdAttribute != null)
+            XmlAttribute protocolIdAttribute = document.SelectSingleNode(_XpathProtocolIdSelect) as XmlAttribute;
+            if (protocolIdAttribute != null)
             {
-                retVal = new object[] { domainIdAttribute.Value.ToLower() };
+                retVal = new object[] { protocolIdAttribute.Value.ToLower() };
             }
 
 			return retVal;
