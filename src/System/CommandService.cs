@@ -1706,7 +1706,7 @@ namespace RENLAVO.SysDev.System
 
 			if (serviceReturn != null)
 			{
-				if (serviceReturn.Length > 0 && serviceReturn[0] is bool)
+				if (serviceReturn.Length > 0 && serviceReturn[_ServiceExecutionResultIndex] is bool)
 				{
 					try
 					{
@@ -1717,7 +1717,7 @@ namespace RENLAVO.SysDev.System
 						string notificationMessage =
 							String.Format(CultureInfo.InvariantCulture, _ErrorMsgCanNotEvaluateServiceExecutionResult,
 								GetType().FullName, _FunctionNameCheckServiceExecutionResult, serviceId, typeof(bool).FullName,
-								serviceReturn[0].GetType().FullName);
+								serviceReturn[_ServiceExecutionResultIndex].GetType().FullName);
 
 						if (kernel != null)
 						{

@@ -32,7 +32,6 @@ namespace RENLAVO.SysDev.System
 
         protected override object[] ExecuteService(object[] arguments)
         {
-            object[] result = null;
             serviceExResult = false;
             //Check if there is another single connection state
             if (kernel.ServicesManager.SynchronousServiceRegistered("ManageSingleConnectionService"))
@@ -60,7 +59,7 @@ namespace RENLAVO.SysDev.System
                 serviceExResult = true;
             }
 
-            return result;
+            return null;
         }
 
         protected override object[] EncodeResult(object[] parameters)

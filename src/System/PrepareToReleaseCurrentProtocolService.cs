@@ -71,7 +71,7 @@ namespace RENLAVO.SysDev.System
             xmlWriter.WriteAttributeString("success", success.ToString());
             Writing.CloseBuffer(xmlWriter);
 
-            ((ArchitectureElement)systemDevice).Kernel.ServicesManager.NotifyEvent("OnReadyToReleaseProtocol", buffer.ToString());
+            systemDevice.Kernel.ServicesManager.NotifyEvent("OnReadyToReleaseProtocol", buffer.ToString());
         }
 
         #endregion
