@@ -118,7 +118,7 @@ namespace RENLAVO.SysDev.System
 
             synchroAtt.ValueChanged -= synchroAtt_ValueChanged;
 
-            //Important !!! : force la reprise de connection е activer, e la fin du Disconnect (aprиs la synchronisation et aprиs la fermeture des services). Si on appel cd le service separement, il prendra la reprise de connexion des que le service est fini, et pas е la fin du Disconnect
+            //Important !!! : force la reprise de connection à activer, à la fin du Disconnect (après la synchronisation et après la fermeture des services). Si on appel cd le service separement, il prendra la reprise de connexion des que le service est fini, et pas à la fin du Disconnect
             if (kernel.ServicesManager.SynchronousServiceRegistered("ManageSingleConnectionService"))
             {
                 kernel.ServicesManager.ExecuteInternalService("ManageSingleConnectionService", "Disconnect");
