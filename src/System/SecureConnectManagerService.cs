@@ -122,7 +122,7 @@ namespace RENLAVO.SysDev.System
             object[] resultUid = ownerDeviceBrick.ProtocolsManager.ExecuteCommunicationService("GetAllChannelsUID");
             if (resultUid != null)
             {
-                if ((resultUid != null) && (resultUid.Length == 1))
+                if (resultUid.Length == 1)
                 {
                     channelDetailsList = resultUid[0] as List<ChannelDetails>;
                 }

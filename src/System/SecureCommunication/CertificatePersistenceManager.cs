@@ -223,28 +223,19 @@ namespace RENLAVO.SysDev.System.SecureCommunication
         {
             if (bytesToWrite != null)
             {
-                try
+                switch (writeContext)
                 {
-                    switch (writeContext)
-                    {
-                        case WriteContext.CertFile: 
-                            if (File.Exists(filePath))
-                            {
-                                File.WriteAllBytes(filePath, bytesToWrite);
-                            }
-                            break;
-                        case WriteContext.KeyFile:
+                    case WriteContext.CertFile: 
+                        if (File.Exists(filePath))
+                        {
                             File.WriteAllBytes(filePath, bytesToWrite);
-                            break;
-                        default:
-                            break;
-                    }
-
-                }
-                catch (Exception)
-                {
-                    // the caller learns that the file was not written
-                    throw;
+                        }
+                        break;
+                    case WriteContext.KeyFile:
+                        File.WriteAllBytes(filePath, bytesToWrite);
+                        break;
+                    default:
+                        break;
                 }
             }
         }
